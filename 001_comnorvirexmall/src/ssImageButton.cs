@@ -197,6 +197,7 @@ namespace com.norvirex.mall
             {
                 Aspect = Aspect.AspectFit,
                 Source = "ctrl_HasNew.png",
+                IsVisible = false,
             };
             box_Line = new BoxView()
             {

@@ -63,7 +63,7 @@ namespace com.norvirex.mall.Views.ImagePage
         /// productguid, shopid, code, oid) and only the first non-blank one is used; an item with
         /// all of them blank does nothing.
         /// </summary>
-        private void Tap_Tapped(object sender, EventArgs e)
+        internal static void Tap_Tapped(object sender, EventArgs e)
         {
             ADimg data;
             // Items are registered on their StackLayout, but an Image sender is also handled;
