@@ -1,0 +1,98 @@
+using System.Diagnostics;
+using System.Text;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MallTests
+{
+    /// <summary>
+    /// One run of the app as a person starts it: the server stand-in on a free loopback port with fresh data,
+    /// then the device stand-in in its own process with an empty data folder, driven by its commands.
+    /// </summary>
+    public sealed class Mall : IDisposable
+    {
+        public const string Prompt = ">";
+        readonly MallServer.Server server;
+        Process phone;
+        public string DataDir { get; } = Directory.CreateTempSubdirectory("mall-device-").FullName;
+        public string Url => server.BaseAddress;
+
+        public Mall(bool serverUp = true)
+        {
+            server = MallServer.Server.Start("http://127.0.0.1:0");
+            if (!serverUp)
+            {
+                server.Dispose();
+            }
+            StartPhone();
+        }
+
+        /// <summary> Starts the phone (again, after Restart): Android starts the app from its launcher. </summary>
+        public string StartPhone()
+        {
+            string dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "MallTests"), Path.Combine("stubs", "Device")), "Device.dll");
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{DataDir}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8,
+                UseShellExecute = false,
+            };
+            info.Environment["MALL_SERVER"] = Url;
+            phone = Process.Start(info);
+            return ReadToPrompt();
+        }
+
+        /// <summary> Runs one device command and returns what the device printed for it. </summary>
+        public string Do(string command)
+        {
+            phone.StandardInput.WriteLine(command);
+            return ReadToPrompt();
+        }
+
+        /// <summary> The device's screen after the commands, one a line. </summary>
+        public string Screen(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                Do(command);
+            }
+            return Do("show");
+        }
+
+        string ReadToPrompt()
+        {
+            var text = new StringBuilder();
+            var read = Task.Run(() =>
+            {
+                string line;
+                while ((line = phone.StandardOutput.ReadLine()) != null && line != Prompt)
+                {
+                    text.AppendLine(line);
+                }
+            });
+            if (!read.Wait(TimeSpan.FromSeconds(60)))
+            {
+                throw new TimeoutException("the device did not answer:\n" + text);
+            }
+            return text.ToString();
+        }
+
+        /// <summary> Closes the app as Android ends its process; its data folder stays for the next start. </summary>
+        public void StopPhone()
+        {
+            if (!phone.HasExited)
+            {
+                phone.Kill(true);
+                phone.WaitForExit();
+            }
+        }
+
+        public void Dispose()
+        {
+            StopPhone();
+            server.Dispose();
+            Directory.Delete(DataDir, true);
+        }
+    }
+}
