@@ -12,7 +12,7 @@ namespace MallTests
     public sealed class Mall : IDisposable
     {
         public const string Prompt = ">";
-        readonly MallServer.Server server;
+        readonly MallServer.RunningServer server;
         Process phone;
         public string DataDir { get; } = Directory.CreateTempSubdirectory("mall-device-").FullName;
         public string Url => server.BaseAddress;

@@ -8,6 +8,7 @@ namespace MallServer.Areas
 
         public static void Map(Routes r)
         {
+            r.Map("api", req => "ok");  // the app's connectivity check at start
             r.Map("api/ShopGGlist/{type}", ImageList);
         }
 
