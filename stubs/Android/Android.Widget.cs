@@ -1,0 +1,23 @@
+// Stand-in for android.widget.Toast: a short message the host keeps for the screen.
+using Android.Content;
+using Android.StandIn;
+
+namespace Android.Widget
+{
+    public enum ToastLength
+    {
+        Short = 0,
+        Long = 1,
+    }
+
+    public class Toast : Java.Lang.Object
+    {
+        readonly string text;
+
+        Toast(string text) { this.text = text; }
+
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+
+        public void Show() => Host.Screen.AddToast(text);
+    }
+}

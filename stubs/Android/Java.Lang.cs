@@ -1,0 +1,19 @@
+// Stand-in for the Java base types of the Android bindings (java.lang.Object, Throwable, Exception).
+namespace Java.Lang
+{
+    public class Object
+    {
+    }
+
+    public class Throwable : System.Exception
+    {
+        public Throwable() { }
+        public Throwable(string message) : base(message) { }
+    }
+
+    public class Exception : Throwable
+    {
+        public Exception() { }
+        public Exception(string message) : base(message) { }
+    }
+}
