@@ -55,7 +55,6 @@ namespace Android.Content.PM
             var intent = new Intent(Intent.ActionMain);
             intent.AddCategory(Intent.CategoryLauncher);
             intent.Component = new ComponentName(null, Host.LauncherType);
-            intent.SetFlags(ActivityFlags.NewTask);
             return intent;
         }
 

@@ -21,10 +21,9 @@ namespace Android.Net
 
 namespace Android.Util
 {
-    // Stand-in placeholder: android.util.Log writes to the console's standard error.
-    public static class Log
+    public class AndroidRuntimeException : System.Exception
     {
-        public static int Info(string tag, string msg) { System.Console.Error.WriteLine(tag + ": " + msg); return 0; }
+        public AndroidRuntimeException(string message) : base(message) { }
     }
 }
 

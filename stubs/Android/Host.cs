@@ -84,6 +84,9 @@ namespace Android.StandIn
         public static void StartActivity(Context from, Intent intent)
         {
             if (intent == null) throw new ArgumentNullException(nameof(intent));
+            if (from != null && !(from is Activity) && (intent.Flags & ActivityFlags.NewTask) == 0)
+                throw new Android.Util.AndroidRuntimeException(
+                    "Calling StartActivity() from outside of an Activity context requires the NewTask flag.");
             Post(() => StartActivityNow(intent));
         }
 
@@ -181,6 +184,13 @@ namespace Android.StandIn
         public void AddCrash(Exception e) { lock (gate) crashes.Add(e.GetType().Name + ": " + e.Message); Console.Error.WriteLine(e); }
         public void ShowDialog(ProgressDialog d) { lock (gate) { dialogs.Remove(d); dialogs.Add(d); } }
         public void DismissDialog(ProgressDialog d) { lock (gate) dialogs.Remove(d); }
+        /// <summary>The back key cancels the top progress dialog.</summary>
+        public void DismissTop()
+        {
+            ProgressDialog top;
+            lock (gate) top = dialogs.LastOrDefault();
+            top?.Dismiss();
+        }
         public void ShowAlert(Alert alert) { lock (gate) alerts.Add(alert); }
         public void CloseAlert(Alert alert) { lock (gate) alerts.Remove(alert); }
 

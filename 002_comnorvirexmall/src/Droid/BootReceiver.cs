@@ -10,6 +10,7 @@ using CN.Jpush.Android.Api;
 namespace com.norvirex.mall.Droid
 {
     //初始化后开机自动启动程序
+    [BroadcastReceiver, IntentFilter(new[] { Intent.ActionBootCompleted })]
     public class BootReceiver : BroadcastReceiver
     {
 
@@ -17,7 +18,7 @@ namespace com.norvirex.mall.Droid
         {
             Toast.MakeText(context, "接收到开机广播", ToastLength.Long).Show();
             Intent service = context.PackageManager.GetLaunchIntentForPackage("com.norvirex.mall");
-            context.StartService(service);
+            context.StartActivity(service.AddFlags(ActivityFlags.NewTask));
         }
     }
 }
