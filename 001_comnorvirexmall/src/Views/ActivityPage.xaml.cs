@@ -17,10 +17,8 @@ namespace com.norvirex.mall.Views
             NavigationPage.SetHasNavigationBar(this, false);
             img_Close.GestureRecognizers.Add(tap);
             tap.Tapped += Tap_Tapped;
-            // Navigating does not cancel the load, so Navigated also sees the same link and runs
-            // its own dispatch.
+            // Links are dispatched once, when the load completes.
             Web_view.Navigated += Web_view_Navigated; ;
-            Web_view.Navigating += Web_view_Navigating;
         }
 
         private void Web_view_Navigating(object sender, WebNavigatingEventArgs e)

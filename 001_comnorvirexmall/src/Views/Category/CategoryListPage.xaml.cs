@@ -39,7 +39,7 @@ namespace com.norvirex.mall.Views.Category
         /// <summary>
         /// H 首页跳转 S搜索页面
         /// </summary>
-        public string PageSource { get; set; }
+        public string PageSource { get; set; } = string.Empty;
 
         /// <summary>
         /// 店铺号
@@ -236,7 +236,7 @@ namespace com.norvirex.mall.Views.Category
             {
                 // Home and activity lists take no sort parameters, so the sort bar is hidden.
                 stack_isASC.IsVisible = false;
-                url = Common.appDomain + "product/ActiveProduct1/" + oid + detail + "?pageIndex=" + pIndex + "&pageCount=20";
+                url = Common.appDomain + "product/ActiveProduct1/?oid=" + Ooid + "&detail=" + Odetail + "&pageIndex=" + pIndex + "&pageCount=20";
             }
             else if (PageSource.Equals("O"))
             {

@@ -290,7 +290,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            ViewHelper.OpenPage(new Category.AgentListPage(), false, false);
+                            ViewHelper.OpenPage(new Category.AgentListPage() { PageSource = "Daili" }, false, false);
                             LoginClass.Login_isWDStore = 1;
                             ViewHelper.RemovePage(this);
                         });

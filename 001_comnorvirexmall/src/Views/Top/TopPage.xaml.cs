@@ -30,7 +30,7 @@ namespace com.norvirex.mall.Views.Top
         protected override void OnAppearing()
         {
             base.OnAppearing();
-          
+            if (Stack_Content.Children.Count == 0)
                 LoadData();
             
             
