@@ -40,7 +40,7 @@ namespace com.norvirex.mall.Views
                 }
                 else if (WQ[1].Equals("FreeTake"))
                 {
-                    ViewHelper.OpenPage(new FreeNaPage());
+                    ViewHelper.OpenPage(new PersonalCenter.CenterFreeNaPage());
                 }
                 else if (WQ[1].Equals("WH"))
                 {
@@ -114,7 +114,7 @@ namespace com.norvirex.mall.Views
                 }
                 else if (WQ[1].Equals("FreeTake"))
                 {
-                    ViewHelper.OpenPage(new FreeNaPage());
+                    ViewHelper.OpenPage(new PersonalCenter.CenterFreeNaPage());
                 }
                 else if (WQ[1].Equals("WH"))
                 {

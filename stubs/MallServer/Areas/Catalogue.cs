@@ -2,7 +2,8 @@
 // A product belongs to the category whose Code is its ProductCategoryCode; codes nest by prefix
 // (level 1 "001", level 2 "001001", level 3 "001001001"). Also "brands" (by Group; "pinpai" is the logo grid),
 // "activities" (oid, detail, ProductGuids), "jianhuo" (top picks), "specifications" (ProductGuid, SpecValueName,
-// Values), "productcomments", and the member's cart rows in "cart" added from the product page.
+// Values), "productcomments", the activity web pages "activepages", and the member's cart rows in "cart" added from the
+// product page.
 using Newtonsoft.Json.Linq;
 
 namespace MallServer.Areas
@@ -26,6 +27,21 @@ namespace MallServer.Areas
             r.Map("api/SpecificationList/{guid}", Specifications);
             r.Map("api/ProductComment/{guid}", Comments);
             r.Map("api/shoppingcart/add", AddToCart);
+            r.Map("wfx/Active/{name}", ActivePage);
+        }
+
+        // GET wfx/Active/{name}  ->  the activity's web page (table "activepages"): its title and one link a line,
+        // each "{the page}?norvirex={CMD=ARG}", the in-app links ActivityPage turns into pages.
+        private static object ActivePage(Req req)
+        {
+            var page = req.Store.Find("activepages", "Name", req["name"] ?? "");
+            if (page == null)
+            {
+                return null;
+            }
+            var self = req.Base + "wfx/Active/" + Store.Text(page, "Name");
+            var links = page["Links"].OfType<JObject>().Select(l => "<p><a href=\"" + self + "?norvirex=" + Store.Text(l, "Link") + "\">" + Store.Text(l, "Text") + "</a></p>");
+            return Reply.Html("<html><head><meta charset=\"utf-8\"><title>" + Store.Text(page, "Title") + "</title></head><body><h3>" + Store.Text(page, "Title") + "</h3>" + string.Concat(links) + "</body></html>");
         }
 
         // GET productcatagory/{id}  ->  productcatagory: the categories whose FatherID is id (0: the first level).
