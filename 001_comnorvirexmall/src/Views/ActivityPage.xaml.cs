@@ -17,10 +17,8 @@ namespace com.norvirex.mall.Views
             NavigationPage.SetHasNavigationBar(this, false);
             img_Close.GestureRecognizers.Add(tap);
             tap.Tapped += Tap_Tapped;
-            // Navigating does not cancel the load, so Navigated also sees the same link and runs
-            // its own dispatch.
+            // Links are dispatched once, when the load completes.
             Web_view.Navigated += Web_view_Navigated; ;
-            Web_view.Navigating += Web_view_Navigating;
         }
 
         private void Web_view_Navigating(object sender, WebNavigatingEventArgs e)
@@ -42,7 +40,7 @@ namespace com.norvirex.mall.Views
                 }
                 else if (WQ[1].Equals("FreeTake"))
                 {
-                    ViewHelper.OpenPage(new FreeNaPage());
+                    ViewHelper.OpenPage(new PersonalCenter.CenterFreeNaPage());
                 }
                 else if (WQ[1].Equals("WH"))
                 {
@@ -116,7 +114,7 @@ namespace com.norvirex.mall.Views
                 }
                 else if (WQ[1].Equals("FreeTake"))
                 {
-                    ViewHelper.OpenPage(new FreeNaPage());
+                    ViewHelper.OpenPage(new PersonalCenter.CenterFreeNaPage());
                 }
                 else if (WQ[1].Equals("WH"))
                 {
