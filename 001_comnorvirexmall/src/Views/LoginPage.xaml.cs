@@ -315,14 +315,6 @@ namespace com.norvirex.mall.Views
                             ((Category.CategoryPage)this.JumpPage).OpenCartPage();
                         });
                     }
-                    if (this.JumpPage.GetType().FullName == typeof(Category.CategoryPage).FullName)
-                    {
-                        Device.BeginInvokeOnMainThread(() =>
-                        {
-                            ViewHelper.RemovePage(this.JumpPage);
-                            ViewHelper.OpenPage(new OrderDetail.AgentOrderPage());
-                        });
-                    }
                     if (this.JumpPage.GetType().FullName == typeof(MainView.NoAgentPage).FullName)
                     {
                         Device.BeginInvokeOnMainThread(() =>
@@ -339,12 +331,12 @@ namespace com.norvirex.mall.Views
                             ViewHelper.OpenPage(new Category.AgentListPage() { PageSource = "Daili" });
                         });
                     }
-                    if (this.JumpPage.GetType().FullName == typeof(FreeNaPage).FullName)
+                    if (this.JumpPage.GetType().FullName == typeof(PersonalCenter.CenterFreeNaPage).FullName)
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             ViewHelper.RemovePage(this);
-                            ViewHelper.OpenPage(new FreeNaPage());
+                            ViewHelper.OpenPage(new PersonalCenter.CenterFreeNaPage());
                         });
                     }
                 }

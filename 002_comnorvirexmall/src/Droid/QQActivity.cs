@@ -170,7 +170,7 @@ namespace com.norvirex.mall.Droid
 
                                     if (string.IsNullOrEmpty(Login_Obj["Fatherid"].ToString()))
                                     {
-                                        SaveUserInfo(Login_Obj["MemLoginID"].ToString());
+                                        SaveUserInfo(Login_Obj["Memloginid"].ToString());
                                     }
                                     else
                                     {
@@ -343,11 +343,12 @@ namespace com.norvirex.mall.Droid
                             });
                         }
 
-                        if (LoginClass.JumpPage.GetType().FullName == (typeof(com.norvirex.mall.Views.FreeNaPage).FullName))
+                        if (LoginClass.JumpPage.GetType().FullName == (typeof(com.norvirex.mall.Views.PersonalCenter.CenterFreeNaPage).FullName))
                         {
                             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
                             {
-                                ViewHelper.OpenPage(new com.norvirex.mall.Views.FreeNaPage(), false);
+                                ViewHelper.OpenPage(new com.norvirex.mall.Views.PersonalCenter.CenterFreeNaPage(), false);
+                                ViewHelper.RemovePage(LoginClass.JumpRemvPage);
                                 thisActivity.Finish();
                             });
                         }

@@ -320,11 +320,11 @@ namespace com.norvirex.mall.wxapi
                         Finish();
                     });
                 }
-                if (Models.LoginClass.JumpPage.GetType().FullName == typeof(Views.FreeNaPage).FullName)
+                if (Models.LoginClass.JumpPage.GetType().FullName == typeof(Views.PersonalCenter.CenterFreeNaPage).FullName)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        Helpers.ViewHelper.OpenPage(new Views.FreeNaPage(), false, false);
+                        Helpers.ViewHelper.OpenPage(new Views.PersonalCenter.CenterFreeNaPage(), false, false);
                         Finish();
                     });
                 }
@@ -354,7 +354,7 @@ namespace com.norvirex.mall.wxapi
         private string GetToken(string code)
         {
             var url = string.Empty;
-            url = "https://api.weixin.qq.com/sns/oauth2/access_token?appid=" + WX_APP_ID + "&secret=" + WX_APP_SECRET + "&code=" + code + "&grant_type=authorization_code";
+            url = Helpers.Common.wxApiDomain + "sns/oauth2/access_token?appid=" + WX_APP_ID + "&secret=" + WX_APP_SECRET + "&code=" + code + "&grant_type=authorization_code";
 
             string contentString = webClient.DownloadString(url);
             return contentString;
@@ -369,7 +369,7 @@ namespace com.norvirex.mall.wxapi
         private string GetUserInfo(string token, string openid)
         {
             var url = string.Empty;
-            url = "https://api.weixin.qq.com/sns/userinfo?access_token=" + token + "&openid=" + openid ?? "";
+            url = Helpers.Common.wxApiDomain + "sns/userinfo?access_token=" + token + "&openid=" + openid ?? "";
             string contentString = webClient.DownloadString(url);
             return contentString;
         }
