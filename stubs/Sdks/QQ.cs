@@ -1,10 +1,17 @@
 // Stand-in for the QQ open SDK (com.tencent.tauth, com.tencent.connect): sign-in, user info and share calls.
-// QQ itself is not on this phone: a request stays pending (Tencent.Pending) until something answers its
-// listener; nothing answers it yet.
+// QQ itself is not on this phone: the stand-in plays it. The phone's QQ user (Tencent.PhoneUser) allows every
+// sign-in (openid derived from the nickname, a new access token each time) and sends every share; the answer
+// reaches the request's listener on the main thread, as QQ's activity result would. Tencent.Pending keeps the
+// last request until it is answered.
+using System;
+using System.Security.Cryptography;
+using System.Text;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.StandIn;
 using Com.Tencent.Connect.Auth;
+using Org.Json;
 
 namespace Com.Tencent.Tauth
 {
@@ -44,9 +51,28 @@ namespace Com.Tencent.Tauth
         public bool IsSessionValid => AccessToken != null;
         public QQToken QQToken => new QQToken(AppId, OpenId, AccessToken);
 
+        /// <summary>The QQ user signed in to QQ on this phone (a nickname).</summary>
+        public static string PhoneUser { get; set; } = "QQ用户";
+
+        /// <summary>The openid of the phone's QQ user for this app.</summary>
+        public static string PhoneOpenId =>
+            Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("qq:" + PhoneUser)));
+
+        /// <summary>QQ answers the request: its listener gets the reply on the main thread.</summary>
+        internal static void Answer(string request, IUiListener listener, JSONObject reply)
+        {
+            Pending = (request, listener);
+            Host.Post(() =>
+            {
+                Pending = null;
+                listener.OnComplete(reply);
+            });
+        }
+
         public int Login(Activity activity, string scope, IUiListener listener)
         {
-            Pending = ("login " + scope, listener);
+            Answer("login " + scope, listener, new JSONObject().Put("openid", PhoneOpenId)
+                .Put("access_token", Guid.NewGuid().ToString("N").ToUpperInvariant()).Put("expires_in", "7776000"));
             return 0;
         }
 
@@ -58,8 +84,12 @@ namespace Com.Tencent.Tauth
 
         public void SetAccessToken(string accessToken, string expiresIn) => AccessToken = accessToken;
 
-        public void ShareToQQ(Activity activity, Bundle @params, IUiListener listener) =>
-            Pending = ("share " + @params.GetString("targetUrl"), listener);
+        public void ShareToQQ(Activity activity, Bundle @params, IUiListener listener)
+        {
+            Host.Screen.AddExternal("QQ share (" + (@params.GetInt("req_type") == 1 ? "friend" : "Qzone") + "): "
+                + @params.GetString("title") + " " + @params.GetString("targetUrl"));
+            Answer("share " + @params.GetString("targetUrl"), listener, new JSONObject().Put("ret", "0"));
+        }
 
         /// <summary>Passes an activity result from QQ to the listener; false if it is not QQ's.</summary>
         public static bool OnActivityResultData(int requestCode, int resultCode, Intent data, IUiListener listener) => false;
@@ -92,6 +122,7 @@ namespace Com.Tencent.Connect
         public UserInfo(Context context, Auth.QQToken token) { this.token = token; }
 
         public void GetUserInfo(Tauth.IUiListener listener) =>
-            Tauth.Tencent.Pending = ("userinfo " + token.OpenId, listener);
+            Tauth.Tencent.Answer("userinfo " + token.OpenId, listener, new Org.Json.JSONObject().Put("ret", "0")
+                .Put("nickname", Tauth.Tencent.PhoneUser).Put("gender", "男").Put("figureurl_qq_2", ""));
     }
 }

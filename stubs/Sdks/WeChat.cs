@@ -1,7 +1,17 @@
 // Stand-in for the WeChat open SDK (com.tencent.mm.sdk): the app-side API object, and the request/response
 // types that WXEntryActivity reads. WeChat itself is not on this phone: an answer reaches the app only as an
 // intent to WXEntryActivity carrying the extras below, which HandleIntent turns into a response.
+// SendReq plays the WeChat app: a sign-in request is allowed by the phone's WeChat user (PhoneUser), whose code
+// comes from the WeChat web sign-in stand-in (B/weixin/, B = env MALL_SERVER or http://127.0.0.1:5080/); a share
+// is sent; a pay request goes to PayHandler, which the WeChat Pay (billing) stand-in sets.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using Android.App;
 using Android.Content;
+using Android.StandIn;
 using Com.Tencent.MM.Sdk.Modelbase;
 using Com.Tencent.MM.Sdk.Modelmsg;
 
@@ -52,10 +62,57 @@ namespace Com.Tencent.MM.Sdk.Modelmsg
 
     public static class SendMessageToWX
     {
+        public class Req : BaseReq
+        {
+            public const int WXSceneSession = 0;
+            public const int WXSceneTimeline = 1;
+            public WXMediaMessage Message { get; set; }
+            public int Scene { get; set; }
+            public override int Type => Openapi.ConstantsAPI.CommandSendmessageToWx;
+        }
+
         public class Resp : BaseResp
         {
             public override int Type => Openapi.ConstantsAPI.CommandSendmessageToWx;
         }
+    }
+}
+
+namespace Com.Tencent.MM.Sdk.Modelmsg
+{
+    public interface IMediaObject { }
+
+    public class WXWebpageObject : Java.Lang.Object, IMediaObject
+    {
+        public string WebpageUrl { get; set; }
+    }
+
+    public class WXTextObject : Java.Lang.Object, IMediaObject
+    {
+        public string Text { get; set; }
+    }
+
+    public class WXMediaMessage : Java.Lang.Object
+    {
+        public WXMediaMessage(IMediaObject mediaObject) { MediaObject = mediaObject; }
+        public IMediaObject MediaObject { get; set; }
+        public string Title { get; set; }
+        public string Description { get; set; }
+    }
+}
+
+namespace Com.Tencent.MM.Sdk.Modelpay
+{
+    public class PayReq : BaseReq
+    {
+        public string AppId { get; set; }
+        public string PartnerId { get; set; }
+        public string PrepayId { get; set; }
+        public string NonceStr { get; set; }
+        public string TimeStamp { get; set; }
+        public string PackageValue { get; set; }
+        public string Sign { get; set; }
+        public override int Type => Openapi.ConstantsAPI.CommandPayByWx;
     }
 }
 
@@ -65,6 +122,7 @@ namespace Com.Tencent.MM.Sdk.Openapi
     {
         public const int CommandSendauth = 1;
         public const int CommandSendmessageToWx = 2;
+        public const int CommandPayByWx = 5;
     }
 
     public interface IWXAPIEventHandler
@@ -77,6 +135,8 @@ namespace Com.Tencent.MM.Sdk.Openapi
     {
         bool RegisterApp(string appId);
         bool HandleIntent(Intent intent, IWXAPIEventHandler handler);
+        bool SendReq(BaseReq req);
+        bool IsWXAppInstalled { get; }
     }
 
     public static class WXAPIFactory
@@ -99,6 +159,62 @@ namespace Com.Tencent.MM.Sdk.Openapi
         {
             Registered = appId == AppId;
             return Registered;
+        }
+
+        /// <summary>The WeChat user signed in to WeChat on this phone (a nickname).</summary>
+        public static string PhoneUser { get; set; } = "微信用户";
+
+        /// <summary>WeChat Pay: gets every pay request the app sends (the billing stand-in sets it); none set, no answer.</summary>
+        public static Action<Modelpay.PayReq> PayHandler { get; set; }
+
+        public bool IsWXAppInstalled => true;
+
+        /// <summary>WeChat takes the request and answers through WXEntryActivity (a pay request: PayHandler).</summary>
+        public bool SendReq(BaseReq req)
+        {
+            switch (req)
+            {
+                case SendAuth.Req:
+                    string code = Authorize();
+                    Answer(ConstantsAPI.CommandSendauth, code == null ? BaseResp.ErrCode.ErrComm : BaseResp.ErrCode.ErrOk, code);
+                    return true;
+                case SendMessageToWX.Req share:
+                    Host.Screen.AddExternal("WeChat share (" + (share.Scene == SendMessageToWX.Req.WXSceneTimeline ? "moments" : "chat") + "): "
+                        + share.Message?.Title + " " + (share.Message?.MediaObject as WXWebpageObject)?.WebpageUrl);
+                    Answer(ConstantsAPI.CommandSendmessageToWx, BaseResp.ErrCode.ErrOk, null);
+                    return true;
+                case Modelpay.PayReq pay:
+                    PayHandler?.Invoke(pay);
+                    return true;
+            }
+            return false;
+        }
+
+        /// <summary>The phone's WeChat user allows the sign-in: WeChat's server issues a one-time code (null: no answer).</summary>
+        string Authorize()
+        {
+            string server = Environment.GetEnvironmentVariable("MALL_SERVER") ?? "http://127.0.0.1:5080/";
+            try
+            {
+                using var client = new HttpClient();
+                var body = new FormUrlEncodedContent(new[] { KeyValuePair.Create("appid", AppId), KeyValuePair.Create("user", PhoneUser) });
+                string reply = System.Threading.Tasks.Task.Run(async () =>
+                    await (await client.PostAsync(server + "weixin/sns/oauth2/authorize", body)).Content.ReadAsStringAsync()).Result;
+                return (string)Newtonsoft.Json.Linq.JObject.Parse(reply)["code"];
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>WeChat opens the app's WXEntryActivity (package + ".wxapi.WXEntryActivity") with its answer.</summary>
+        static void Answer(int type, int errCode, string code)
+        {
+            Type entry = Host.AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == Host.PackageName + ".wxapi.WXEntryActivity");
+            var intent = new Intent(Host.Application, entry).PutExtra(ExtraType, type).PutExtra(ExtraErrCode, errCode);
+            if (code != null) intent.PutExtra(ExtraCode, code);
+            Host.StartActivity(Host.Application, intent);
         }
 
         /// <summary>Hands WeChat's answer in the intent to the handler; false if the intent carries none.</summary>
