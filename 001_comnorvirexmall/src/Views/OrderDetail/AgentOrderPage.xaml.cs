@@ -244,7 +244,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             iCryptProvider Dependency = DependencyService.Get<iCryptProvider>(DependencyFetchTarget.GlobalInstance);
             string sign = Dependency.GetMD5(aString + "&key=" + outKey).ToUpper();
             NetHelper.Unifiedorder("<xml><appid>YOUR_WECHAT_APP_ID</appid><mch_id>YOUR_WECHAT_MCH_ID</mch_id><nonce_str>" + randomStr + "</nonce_str><sign>" + sign + "</sign><body>乐购坊电子商城</body><out_trade_no>" + OrderNo + "</out_trade_no> <total_fee>" + price.ToString() + "</total_fee><spbill_create_ip>127.0.0.1</spbill_create_ip><notify_url>" +
-                notifyUrl + "</notify_url><trade_type>APP</trade_type></xml>", "https://api.mch.weixin.qq.com/pay/unifiedorder").ContinueWith(t =>
+                notifyUrl + "</notify_url><trade_type>APP</trade_type></xml>", Common.wxPayDomain + "pay/unifiedorder").ContinueWith(t =>
                 {
                     if (t.Exception != null)
                     {
@@ -290,7 +290,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            ViewHelper.OpenPage(new Category.AgentListPage(), false, false);
+                            ViewHelper.OpenPage(new Category.AgentListPage() { PageSource = "Daili" }, false, false);
                             LoginClass.Login_isWDStore = 1;
                             ViewHelper.RemovePage(this);
                         });
@@ -327,6 +327,29 @@ namespace com.norvirex.mall.Views.OrderDetail
                     ihud.Show_Toast("支付密码不能为空。");
                 });
             }
+        }
+
+        [System.CodeDom.Compiler.GeneratedCode("Xamarin.Forms.Build.Tasks.XamlG", "0.0.0.0")]
+        private void InitializeComponent()
+        {
+            this.LoadFromXaml(typeof(AgentOrderPage));
+            img_Close = this.FindByName<Xamarin.Forms.Image>("img_Close");
+            img_Agentimg = this.FindByName<Xamarin.Forms.Image>("img_Agentimg");
+            lbl_ShopName = this.FindByName<Xamarin.Forms.Label>("lbl_ShopName");
+            lbl_ShopData = this.FindByName<Xamarin.Forms.Label>("lbl_ShopData");
+            lbl_ShopPrice = this.FindByName<Xamarin.Forms.Label>("lbl_ShopPrice");
+            Stack_Alipay = this.FindByName<Xamarin.Forms.StackLayout>("Stack_Alipay");
+            img_Alipay = this.FindByName<Xamarin.Forms.Image>("img_Alipay");
+            Stack_Wechat = this.FindByName<Xamarin.Forms.StackLayout>("Stack_Wechat");
+            img_Wechat = this.FindByName<Xamarin.Forms.Image>("img_Wechat");
+            Stack_Ycalipy = this.FindByName<Xamarin.Forms.StackLayout>("Stack_Ycalipy");
+            img_Ycalipy = this.FindByName<Xamarin.Forms.Image>("img_Ycalipy");
+            Grid_Submit = this.FindByName<Xamarin.Forms.Grid>("Grid_Submit");
+            Stack_Blank = this.FindByName<Xamarin.Forms.StackLayout>("Stack_Blank");
+            Stack_YcAlipay = this.FindByName<Xamarin.Forms.StackLayout>("Stack_YcAlipay");
+            lbl_colse = this.FindByName<Xamarin.Forms.Label>("lbl_colse");
+            ety_Pwd = this.FindByName<com.norvirex.mall.Controls.MyEntry>("ety_Pwd");
+            lbl_ForgotPassword = this.FindByName<Xamarin.Forms.Label>("lbl_ForgotPassword");
         }
     }
 }

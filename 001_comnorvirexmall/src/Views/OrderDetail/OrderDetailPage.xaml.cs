@@ -12,12 +12,13 @@ using com.norvirex.mall.Views.Shopping;
 using com.norvirex.mall.Services;
 using Newtonsoft.Json.Linq;
 using com.norvirex.mall.Views.Pay;
-using com.norvirex.mall.Views.Product;
 using com.norvirex.mall.Views.PersonalCenter.AddressManage;
 using System.Collections.ObjectModel;
 
 namespace com.norvirex.mall.Views.OrderDetail
 {
+    using ShoppingCart = com.norvirex.mall.Models.ShoppingCart;
+
     public partial class OrderDetailPage : ContentPage
     {
         public string State { get; set; }
@@ -609,7 +610,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                             List<decimal> DownMoneys = cList.Where(t => t.Shop == item.Key).Select(t => t.DownMoney).ToList();
 
-                            var ShopExpress = Expresss.FirstOrDefault() + Convert.ToDecimal(SuiFei);
+                            var ShopExpress = (SinceFlag ? 0 : Expresss.FirstOrDefault()) + scs.Sum(s => Convert.ToDecimal(s.SuiFei) * s.BuyNumber);
 
                             var ShopDownMoney = DownMoneys.FirstOrDefault();
 
@@ -763,7 +764,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                             List<decimal> DownMoneys = cList.Where(t => t.Shop == item.Key).Select(t => t.DownMoney).ToList();
 
-                            var ShopExpress = Expresss.FirstOrDefault() + Convert.ToDecimal(SuiFei);
+                            var ShopExpress = (SinceFlag ? 0 : Expresss.FirstOrDefault()) + scs.Sum(s => Convert.ToDecimal(s.SuiFei) * s.BuyNumber);
 
                             var ShopDownMoney = DownMoneys.FirstOrDefault();
 
@@ -913,7 +914,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                             List<decimal> DownMoneys = cList.Where(t => t.Shop == item.Key).Select(t => t.DownMoney).ToList();
 
-                            var ShopExpress = Expresss.FirstOrDefault() + Convert.ToDecimal(SuiFei);
+                            var ShopExpress = (SinceFlag ? 0 : Expresss.FirstOrDefault()) + scs.Sum(s => Convert.ToDecimal(s.SuiFei) * s.BuyNumber);
 
                             var ShopDownMoney = DownMoneys.FirstOrDefault();
 
@@ -1869,7 +1870,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         isHasAddress = true;
                         lbl_UserName.Text = model.NAME;
                         lbl_UserPhone.Text = model.Mobile;
-                        lbl_UserAddress.Text = model.AddressValue;
+                        lbl_UserAddress.Text = model.AddressDesc;
                         // 设置地址
                         Stack_NoAddress.IsVisible = false;
                         Stack_Address.IsVisible = true;
@@ -1952,8 +1953,16 @@ namespace com.norvirex.mall.Views.OrderDetail
                     }
                     else
                     {
+                        Vouchermoeny = 0;
+
+                        VoucherGuid = string.Empty;
+
+                        cAmount = camounta + totalExpress - totalDownMoney - Vouchermoeny + SuiFei;
+
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            lbl_sum.Text = cAmount.ToString();
+
                             lbl_Favorable.Text = "暂无优惠券";
                         });
                     }
@@ -2010,7 +2019,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         VoucherGuid = string.Empty;
 
-                        oAmount = oamounta + oExpress - oDownMoney - Vouchermoeny;
+                        oAmount = oamounta + oExpress - oDownMoney - Vouchermoeny + SuiFei;
 
                         Device.BeginInvokeOnMainThread(() =>
                         {

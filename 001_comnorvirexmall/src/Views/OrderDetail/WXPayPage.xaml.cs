@@ -44,7 +44,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                 iCryptProvider Dependency = DependencyService.Get<iCryptProvider>();
                 String strMD5_1 = Dependency.GetMD5(strSign + "&key=" + OutKey).ToUpper();
                 //统一下单接口接口
-                NetHelper.Unifiedorder("<xml><appid>YOUR_APP_ID</appid><mch_id>YOUR_MCH_ID</mch_id><nonce_str>" + strRandom + "</nonce_str><sign>" + strMD5_1 + "</sign><body>示例电子商城</body><out_trade_no>" + OrderNo + "</out_trade_no> <total_fee>" + price.ToString() + "</total_fee><spbill_create_ip>127.0.0.1</spbill_create_ip><notify_url>" + strNotifyUrl + "</notify_url><trade_type>APP</trade_type></xml>", "https://api.mch.weixin.qq.com/pay/unifiedorder").ContinueWith((t) =>
+                NetHelper.Unifiedorder("<xml><appid>YOUR_APP_ID</appid><mch_id>YOUR_MCH_ID</mch_id><nonce_str>" + strRandom + "</nonce_str><sign>" + strMD5_1 + "</sign><body>示例电子商城</body><out_trade_no>" + OrderNo + "</out_trade_no> <total_fee>" + price.ToString() + "</total_fee><spbill_create_ip>127.0.0.1</spbill_create_ip><notify_url>" + strNotifyUrl + "</notify_url><trade_type>APP</trade_type></xml>", Common.wxPayDomain + "pay/unifiedorder").ContinueWith((t) =>
                 {
                     if (t.Exception != null)
                     {

@@ -176,6 +176,8 @@ namespace com.norvirex.mall.Views.ShoppingCart
                         {
                             ihud.Show_Success("删除成功");
                             lbl_Total.Text = "合计：¥0";
+                            btn_Settlement.Text = "去结算(0)";
+                            hasData = false;
                             // On success the list is reloaded from page 1 and not patched in
                             // place, because the server now holds the true cart.
                             Shopping = null;
@@ -247,6 +249,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             }
                             LoginClass.Login_CollectProductCount = (Convert.ToInt32(LoginClass.Login_CollectProductCount) + 1).ToString();
                             lbl_Total.Text = "合计：¥0";
+                            btn_Settlement.Text = "去结算(0)";
+                            img_CheckAll.Source = "icon_CarNoCheck.png";
+                            hasData = false;
                             Shopping = null;
                             listView.ItemsSource = null;
                             PageIndex = 1;
@@ -263,6 +268,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
                         {
                             ihud.Show_Error("收藏成功，该商品已加入收藏");
                             lbl_Total.Text = "合计：¥0";
+                            btn_Settlement.Text = "去结算(0)";
+                            img_CheckAll.Source = "icon_CarNoCheck.png";
+                            hasData = false;
                             Shopping = null;
                             listView.ItemsSource = null;
                             PageIndex = 1;
@@ -313,6 +321,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
             lbl_Total.Text = "合计：¥0";
             btn_Settlement.Text = "去结算(0)";
             img_CheckAll.Source = "icon_CarNoCheck.png";
+            hasData = false;
             listView.ItemsSource = null;
             Shopping = null;
             PageIndex = 1;
@@ -450,6 +459,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
             {
                 Device.BeginInvokeOnMainThread(() => img_CheckAll.Source = "icon_CarNoCheck.png");
             }
+            hasData = Inumber == 0;
             MomenySum();
         }
         private void Tap_Reduce(object senders, EventArgs e)
