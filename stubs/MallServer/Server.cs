@@ -49,6 +49,7 @@ namespace MallServer
         private static void MapAreas(Routes r)
         {
             Areas.Account.Map(r);
+            Areas.Cart.Map(r);
             Areas.Catalogue.Map(r);
             Areas.Home.Map(r);
             Areas.Images.Map(r);
