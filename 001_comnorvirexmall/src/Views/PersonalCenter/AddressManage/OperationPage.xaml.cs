@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Region = com.norvirex.mall.Models.Region;
 
 namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
 {
@@ -72,9 +73,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                 var stack = (StackLayout)Stack_SpecificationList.Children[i];
                 if (((Label)(stack.Children[0])).Text.Equals(b.SpecName))
                 {
+                    ((Label)(stack.Children[1])).Text = b.SpecValueName;
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        ((Label)(stack.Children[1])).Text = b.SpecValueName;
                         st_top.IsVisible = false;
                         st_spec.IsVisible = false;
                     });
@@ -496,6 +497,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
             {
                 img_Default.Source = ImageSource.FromFile("icon_CarNoCheck.png");
             }
+            id = list[0].IsDefault;
             ety_Name.Text = list[0].NAME;//收货人
             ety_Phone.Text = list[0].Mobile;
             lbl_Area.Text = list[0].AddressValue;
@@ -580,6 +582,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                 // lbl_AreaCode takes the district's Code.
                 lbl_Area.Text = lbl_one.Text + "," + lbl_two.Text + "," + lbl_three.Text;
                 st_fenxiang.IsVisible = false;
+                st_top.IsVisible = false;
             }
         }
         /// <summary>
