@@ -52,6 +52,7 @@ namespace MallServer
             Areas.Catalogue.Map(r);
             Areas.Home.Map(r);
             Areas.Images.Map(r);
+            Areas.Orders.Map(r);
         }
 
         /// <summary>
