@@ -239,13 +239,13 @@ namespace com.norvirex.mall.Views.Shop
                         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(App.ScreenWidth / 7) });
                         grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(App.ScreenWidth / 7) });
 
-                        int row = cates.Count / 5;
-                        if (cates.Count % 5 != 0)
+                        int row = cates.Count / 6;
+                        if (cates.Count % 6 != 0)
                         {
                             row++;
                         }
 
-                        for (int j = 0; j > row; j++)
+                        for (int j = 0; j < row; j++)
                         {
                             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(App.ScreenWidth / 7) });
                         }
@@ -605,6 +605,7 @@ namespace com.norvirex.mall.Views.Shop
                 pageIndex = 1;
                 var search = ety_Search.Text.Trim();
                 list_DownMoney.IsVisible = false;
+                cate = "all";
                 LoadData("all", pageIndex, StoreID, search);
             }
             if (sender.Equals(stak_fenglei))
@@ -658,7 +659,7 @@ namespace com.norvirex.mall.Views.Shop
         }
         public void CollectShop()
         {
-            isCollected(LoginClass.StoreID, LoginClass.Login_MemLoginID);
+            isCollected(StoreID, LoginClass.Login_MemLoginID);
         }
         bool iscollected = true;
         public void isCollected(string shopID, string LoginID)
@@ -703,7 +704,7 @@ namespace com.norvirex.mall.Views.Shop
        
         public void CancelCollected()
         {
-            string url = Common.appDomain + "Shopcollect/delete/?shopid=" + LoginClass.StoreID + "&memLoginID=" + LoginClass.Login_MemLoginID;
+            string url = Common.appDomain + "Shopcollect/delete/?shopid=" + StoreID + "&memLoginID=" + LoginClass.Login_MemLoginID;
             AsyncMsg asyncm = new AsyncMsg();
             asyncm.Completion += (async, ess) =>
             {
@@ -728,7 +729,7 @@ namespace com.norvirex.mall.Views.Shop
                     {
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            ihud.Show_Success("取消店铺收藏失败！");
+                            ihud.Show_Error("取消店铺收藏失败！");
                         });
                         iscollected = true;
                     }
@@ -738,7 +739,7 @@ namespace com.norvirex.mall.Views.Shop
         }
         public void JoinCollected()
         {
-            string url = Common.appDomain + "Shopcollect/Add?memLoginID=" + LoginClass.Login_MemLoginID + "&shopid=" + LoginClass.StoreID;
+            string url = Common.appDomain + "Shopcollect/Add?memLoginID=" + LoginClass.Login_MemLoginID + "&shopid=" + StoreID;
             AsyncMsg asyncm = new AsyncMsg();
             asyncm.Completion += (async, ess) =>
             {
