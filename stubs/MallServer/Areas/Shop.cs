@@ -1,0 +1,177 @@
+// Mall server stand-in (see Server.cs), area Shop: the shops of table "shops" (Data/shop.json), keyed by their
+// MemLoginID (the app's StoreID), whose products are the rows of "products" (Data/catalogue.json) with that
+// MemLoginID; "NewProducts" lists a shop's new products. "shopCategories" are a shop's own categories, each with
+// the Guids of its "Products"; "shopVouchers" the vouchers a shop issues, claimed into "memberVouchers";
+// "collectShops" the shops members collect (MemLoginID, ShopID).
+using Newtonsoft.Json.Linq;
+
+namespace MallServer.Areas
+{
+    public static class Shop
+    {
+        private static readonly string[] CategoryFields = { "ID", "Name", "Keywords", "Description", "OrderID", "IsShow", "CategoryLevel", "FatherID", "Family", "Code", "MemLoginID" };
+
+        public static void Map(Routes r)
+        {
+            r.Map("api/shopsinfo/{id}", Info);
+            r.Map("api/product/search2/{code}", Search);
+            r.Map("api/shopproductbycategory", ByCategory);
+            r.Map("api/shopproductcategory/{name}", Categories);
+            r.Map("api/shopvoucher/{name}", Vouchers);
+            r.Map("api/addmembervoucher", Claim);
+            r.Map("api/Shopcollect/Check", IsCollected);
+            r.Map("api/Shopcollect/Add", Collect);
+            r.Map("api/Shopcollect/delete", Uncollect);
+        }
+
+        // GET shopsinfo/{id}  ->  Shop: the shop's fields; {} for an unknown shop.
+        private static object Info(Req req)
+        {
+            var shop = req.Store.Find("shops", "MemLoginID", req["id"]);
+            if (shop == null)
+            {
+                return new JObject();
+            }
+            var info = (JObject)shop.DeepClone();
+            info.Remove("NewProducts");
+            return new { Shop = info };
+        }
+
+        // GET product/search2/{code}?sorts=&isASC=&pageIndex=&pageCount=&name=&shopid=&isnew=  ->  Data: one page of
+        // the products in category code (-1: all) of shop shopid (blank: all shops) whose name contains name, only
+        // the shop's new products when isnew=1; an empty Data past the end.
+        private static object Search(Req req)
+        {
+            var code = req["code"] == "-1" ? "" : req["code"] ?? "";
+            var name = req["name"] ?? "";
+            var shopId = req["shopid"] ?? "";
+            var products = req.Store.Table("products").Where(p =>
+                Store.Text(p, "ProductCategoryCode").StartsWith(code, StringComparison.Ordinal)
+                && Store.Text(p, "Name").Contains(name, StringComparison.OrdinalIgnoreCase)
+                && (shopId == "" || Store.Text(p, "MemLoginID") == shopId));
+            if (req["isnew"] == "1")
+            {
+                var news = req.Store.Table("shops").Where(s => shopId == "" || Store.Text(s, "MemLoginID") == shopId)
+                    .SelectMany(s => s["NewProducts"]?.Values<string>() ?? Enumerable.Empty<string>()).ToHashSet();
+                products = products.Where(p => news.Contains(Store.Text(p, "Guid")));
+            }
+            return new { Data = Catalogue.Page(Catalogue.Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
+        }
+
+        // GET shopproductbycategory/?shopmemloginid=&code=&sorts=&isASC=&pageIndex=&pageCount=  ->  Data: one page of
+        // the products of the shop's categories whose Code starts with code.
+        private static object ByCategory(Req req)
+        {
+            var code = req["code"] ?? "";
+            var guids = req.Store.Where("shopCategories", "MemLoginID", req["shopmemloginid"] ?? "")
+                .Where(c => Store.Text(c, "Code").StartsWith(code, StringComparison.Ordinal))
+                .SelectMany(c => c["Products"]?.Values<string>() ?? Enumerable.Empty<string>()).ToHashSet();
+            var products = req.Store.Table("products").Where(p => guids.Contains(Store.Text(p, "Guid")));
+            return new { Data = Catalogue.Page(Catalogue.Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
+        }
+
+        // GET shopproductcategory/{ShopName}  ->  shopproductcategory: the shown categories of that shop by OrderID.
+        private static object Categories(Req req)
+        {
+            var shop = Store.Text(req.Store.Find("shops", "ShopName", req["name"]), "MemLoginID");
+            var rows = req.Store.Where("shopCategories", "MemLoginID", shop)
+                .Where(c => Store.Text(c, "IsShow") == "1")
+                .OrderBy(c => c.Value<int?>("OrderID") ?? 0)
+                .Select(c => new JObject(CategoryFields.Select(f => new JProperty(f, c[f]))));
+            return new { shopproductcategory = rows.ToList() };
+        }
+
+        // GET shopvoucher/{ShopName}  ->  shopvoucher: the audited, not deleted vouchers of that shop by OrderID.
+        private static object Vouchers(Req req)
+        {
+            var shop = Store.Text(req.Store.Find("shops", "ShopName", req["name"]), "MemLoginID");
+            var rows = req.Store.Where("shopVouchers", "ShopMemLoginID", shop)
+                .Where(v => Store.Text(v, "IsAudit") == "1" && Store.Text(v, "IsDeleted") == "0")
+                .OrderBy(v => v.Value<int?>("OrderID") ?? 0);
+            return new { shopvoucher = rows.ToList() };
+        }
+
+        // GET addmembervoucher/?memloginid=&VoucherGuid=  ->  result: "0" no such voucher, "1" expired, "2" all
+        // claimed (Circulation reached), "5" unknown member, "3" the member holds EveryOnlyNumber of it already,
+        // "4" claimed (a row of "memberVouchers").
+        private static object Claim(Req req)
+        {
+            var voucher = req.Store.Find("shopVouchers", "Guid", req["VoucherGuid"] ?? "");
+            if (voucher == null || Store.Text(voucher, "IsDeleted") != "0")
+            {
+                return new { result = "0" };
+            }
+            if (DateTime.Parse(Store.Text(voucher, "Validity")) < DateTime.Now)
+            {
+                return new { result = "1" };
+            }
+            var claimed = req.Store.Where("memberVouchers", "VoucherGuid", Store.Text(voucher, "Guid")).ToList();
+            if (claimed.Count >= (voucher.Value<int?>("Circulation") ?? 0))
+            {
+                return new { result = "2" };
+            }
+            var member = Account.FindMember(req.Store, req["memloginid"]);
+            if (member == null)
+            {
+                return new { result = "5" };
+            }
+            if (claimed.Count(c => Store.Text(c, "MemLoginID") == Store.Text(member, "MemLoginID")) >= (voucher.Value<int?>("EveryOnlyNumber") ?? 1))
+            {
+                return new { result = "3" };
+            }
+            req.Store.Table("memberVouchers").Add(new JObject
+            {
+                ["Guid"] = Guid.NewGuid().ToString(),
+                ["MemLoginID"] = Store.Text(member, "MemLoginID"),
+                ["VoucherGuid"] = Store.Text(voucher, "Guid"),
+                ["ShopMemLoginID"] = voucher["ShopMemLoginID"],
+                ["Name"] = voucher["Name"],
+                ["ParValue"] = voucher["ParValue"],
+                ["IsCondition"] = voucher["IsCondition"],
+                ["ConditionsMoney"] = voucher["ConditionsMoney"],
+                ["Validity"] = voucher["Validity"],
+                ["IsUsed"] = 0,
+                ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
+            });
+            return new { result = "4" };
+        }
+
+        private static JObject Collected(Req req) =>
+            req.Store.Where("collectShops", "MemLoginID", req["memLoginID"] ?? "").FirstOrDefault(c => Store.Text(c, "ShopID") == req["shopid"]);
+
+        // GET Shopcollect/Check?memLoginID=&shopid=  ->  Data: true when the member collects the shop, else false.
+        private static object IsCollected(Req req) => new { Data = Collected(req) != null };
+
+        // GET Shopcollect/Add?memLoginID=&shopid=  ->  return "200" collected; "909" for an unknown member or shop or
+        // a shop already collected.
+        private static object Collect(Req req)
+        {
+            var member = Account.FindMember(req.Store, req["memLoginID"]);
+            var shop = req.Store.Find("shops", "MemLoginID", req["shopid"] ?? "");
+            if (member == null || shop == null || Collected(req) != null)
+            {
+                return new { @return = "909" };
+            }
+            req.Store.Table("collectShops").Add(new JObject
+            {
+                ["MemLoginID"] = Store.Text(member, "MemLoginID"),
+                ["ShopID"] = Store.Text(shop, "MemLoginID"),
+                ["ShopName"] = shop["ShopName"],
+                ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
+            });
+            return new { @return = "200" };
+        }
+
+        // GET Shopcollect/delete/?shopid=&memLoginID=  ->  return "200" removed, "404" when not collected.
+        private static object Uncollect(Req req)
+        {
+            var row = Collected(req);
+            if (row == null)
+            {
+                return new { @return = "404" };
+            }
+            req.Store.Table("collectShops").Remove(row);
+            return new { @return = "200" };
+        }
+    }
+}
