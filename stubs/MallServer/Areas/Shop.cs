@@ -2,7 +2,7 @@
 // MemLoginID (the app's StoreID), whose products are the rows of "products" (Data/catalogue.json) with that
 // MemLoginID; "NewProducts" lists a shop's new products. "shopCategories" are a shop's own categories, each with
 // the Guids of its "Products"; "shopVouchers" the vouchers a shop issues, claimed into "memberVouchers";
-// "collectShops" the shops members collect (MemLoginID, ShopID).
+// "collectShops" the shops members collect (MemLoginID, ShopID); "service" the customer-service page's details.
 using Newtonsoft.Json.Linq;
 
 namespace MallServer.Areas
@@ -22,6 +22,16 @@ namespace MallServer.Areas
             r.Map("api/Shopcollect/Check", IsCollected);
             r.Map("api/Shopcollect/Add", Collect);
             r.Map("api/Shopcollect/delete", Uncollect);
+            r.Map("wfx/Service.aspx", Service);
+        }
+
+        // GET wfx/Service.aspx  ->  the customer-service web page (the app's customer-service address) from "service".
+        private static object Service(Req req)
+        {
+            var s = req.Store.Values["service"] as JObject ?? new JObject();
+            return Reply.Html("<html><head><meta charset=\"utf-8\"><title>" + Store.Text(s, "Title") + "</title></head><body><h3>"
+                + Store.Text(s, "Title") + "</h3><p>客服电话：" + Store.Text(s, "Phone") + "</p><p>服务时间：" + Store.Text(s, "Hours")
+                + "</p><p>客服QQ：" + Store.Text(s, "QQ") + "</p></body></html>");
         }
 
         // GET shopsinfo/{id}  ->  Shop: the shop's fields; {} for an unknown shop.
