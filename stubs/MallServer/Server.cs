@@ -54,6 +54,7 @@ namespace MallServer
             Areas.Home.Map(r);
             Areas.Images.Map(r);
             Areas.Orders.Map(r);
+            Areas.Shop.Map(r);
         }
 
         /// <summary>
