@@ -154,8 +154,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
             }else if(sender.Equals(lbl_FreeNumber))
             {
                 Device.BeginInvokeOnMainThread(() => {
-                    // Resets helper paging before reloading. Rows already held stay in
-                    // NaProductMember and new ones are appended.
+                    // Resets helper paging before reloading; LoadFreeNumber starts the rows afresh
+                    // for page 1.
                     freeNumberd = 1;
                     listView_Vip.IsVisible = true;
                     list_Data.IsVisible = false;
@@ -184,7 +184,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
             msg.Completion += delegate (object senders, string e)
             {
                 List<FreeNaProduct> FreeListData = NetHelper.LoadTry<FreeNaProduct>(senders.ToString(), "Data");
-                if(FreeListData.Equals(""))
+                if(pageIndex == 1 && FreeListData.Count.Equals(0))
                 {
                     Label lb = new Label() { Text = "抱歉，没有相关商品", TextColor = Color.Red, HorizontalOptions = LayoutOptions.CenterAndExpand };
                     Stack_list.Children.Add(lb);
@@ -278,6 +278,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
         private void LoadFreeNumber()
         {
 
+            if (freeNumberd == 1) NaProductMember = null;
             AsyncMsg msg = new AsyncMsg();
             string url = Common.appDomain+ "FreenaProduct/MyTeam20171018?memloginid="+LoginClass.Login_MemLoginID+"&pageIndex=" + freeNumberd + "&pageCount=10";
             msg.Completion += delegate (object senders, string e)

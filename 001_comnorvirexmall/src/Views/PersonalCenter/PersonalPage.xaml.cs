@@ -401,6 +401,15 @@ namespace com.norvirex.mall.Views.PersonalCenter
             {
                 ViewHelper.OpenPage(new SearchPage(), false);
             }
+            //扫一扫
+            if (sender.Equals(ico_Scan))
+            {
+                string result = await iscan.Scan();
+                if (!string.IsNullOrEmpty(result))
+                {
+                    ViewHelper.OpenPage(new ScanResultPage() { Result = result }, false);
+                }
+            }
 
             if (sender.Equals(btn_Dfk))
             {

@@ -66,9 +66,8 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                 string tx_Number = ety_Number.Text;
                 if (!string.IsNullOrWhiteSpace(tx_Number))
                 {
-                    double tixianMoney = Convert.ToDouble(tx_Number);
                     double keTixianMoney = Convert.ToDouble(lbl_sum.Text);
-                    if (!Regex.IsMatch(tx_Number, "^-?[1-9]\\d*$|^0$") && Convert.ToInt32(tixianMoney) > 0)
+                    if (!double.TryParse(tx_Number, out double tixianMoney) || !Regex.IsMatch(tx_Number, "^-?[1-9]\\d*$|^0$") && Convert.ToInt32(tixianMoney) > 0)
                     {
                         Device.BeginInvokeOnMainThread(() => {  ihud.Show_Toast("请输入正确的金额");  });
                         PostState = true;
@@ -181,9 +180,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                         else { Device.BeginInvokeOnMainThread(() => { Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("请上传图片");PostState = true; }); }); }
                     }
                 }
-                else { Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("请勿重新提交"); }); }
+                else { Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("请输入正确的金额"); }); PostState = true; }
 
             }
+            else if (sender.Equals(Grid_Submit)) { Device.BeginInvokeOnMainThread(() => { ihud.Show_Toast("请勿重新提交"); }); }
             if (sender.Equals(lbl_postimg))
             {
                 if (!CrossMedia.Current.IsPickPhotoSupported)
