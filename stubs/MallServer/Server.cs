@@ -52,6 +52,7 @@ namespace MallServer
             Areas.Catalogue.Map(r);
             Areas.Home.Map(r);
             Areas.Images.Map(r);
+            Areas.Personal.Map(r);
         }
 
         /// <summary>
