@@ -55,6 +55,7 @@ namespace MallServer
             Areas.Images.Map(r);
             Areas.Orders.Map(r);
             Areas.Shop.Map(r);
+            Areas.Personal.Map(r);
         }
 
         /// <summary>
