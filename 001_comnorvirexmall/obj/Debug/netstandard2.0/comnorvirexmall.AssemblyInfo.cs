@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("comnorvirexmall")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+ecb752011b1d3e46b51759357ae569127420e617")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+bc0b90f983852fcf685079f5b0cb039eb6a1c3e2")]
 [assembly: System.Reflection.AssemblyProductAttribute("comnorvirexmall")]
 [assembly: System.Reflection.AssemblyTitleAttribute("comnorvirexmall")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
