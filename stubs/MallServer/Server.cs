@@ -49,9 +49,13 @@ namespace MallServer
         private static void MapAreas(Routes r)
         {
             Areas.Account.Map(r);
+            Areas.Cart.Map(r);
             Areas.Catalogue.Map(r);
             Areas.Home.Map(r);
             Areas.Images.Map(r);
+            Areas.Orders.Map(r);
+            Areas.Shop.Map(r);
+            Areas.Personal.Map(r);
         }
 
         /// <summary>
