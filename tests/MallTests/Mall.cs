@@ -16,6 +16,8 @@ namespace MallTests
         Process phone;
         public string DataDir { get; } = Directory.CreateTempSubdirectory("mall-device-").FullName;
         public string Url => server.BaseAddress;
+        /// <summary> The server's data (lock Store.Sync), e.g. to read the SMS code it "sent". </summary>
+        public MallServer.Store Store => server.Store;
 
         public Mall(bool serverUp = true)
         {

@@ -25,7 +25,6 @@ namespace MallServer.Areas
             r.Map("api/updatepaypwdnew", req => SetPassword(req, "PayPwd"));
             r.Map("api/account/BindingMobile", BindMobile);
             r.Map("api/account/BindingEmail", BindEmail);
-            r.Map("api/membertixianaccount", CashAccount);
             r.Map("api/membertixianaccount/save", SaveCashAccount);
             r.Map("weixin/sns/oauth2/authorize", WxAuthorize);
             r.Map("weixin/sns/oauth2/access_token", WxAccessToken);
@@ -235,12 +234,16 @@ namespace MallServer.Areas
 
         // POST account/BindingMobile  MemLoginID, Mobile  ->  binds the mobile: return "200" with Fatherid. A member
         // without a mobile who binds the mobile of another (main) account is unified with it: Fatherid becomes that
-        // account. "409" when a member who has a mobile asks for another's; "400" for no member or no mobile.
+        // account. "409" when a member who has a mobile asks for another's; "404" for no member, "400" for no mobile.
         private static object BindMobile(Req req)
         {
             var member = FindMember(req.Store, req["MemLoginID"]);
             var mobile = req["Mobile"];
-            if (member == null || !IsMobile(mobile))
+            if (member == null)
+            {
+                return new { @return = "404", detail = "账号不存在" };
+            }
+            if (!IsMobile(mobile))
             {
                 return new { @return = "400", detail = "手机号码格式不正确" };
             }
@@ -271,28 +274,8 @@ namespace MallServer.Areas
             return new { @return = "200" };
         }
 
-        // GET membertixianaccount/?memloginid=  ->  Data: the member's withdrawable commission KeTIxianMoney and the
-        // withdrawal account (RealName, AliPayAccount, WeiXinQcrd); "404" for an unknown member.
-        private static object CashAccount(Req req)
-        {
-            var member = FindMember(req.Store, req["memloginid"]);
-            if (member == null)
-            {
-                return new { @return = "404" };
-            }
-            return new
-            {
-                Data = new
-                {
-                    KeTIxianMoney = (member.Value<decimal?>("KeTIxianMoney") ?? 0m).ToString("0.00"),
-                    RealName = Store.Text(member, "AliPayName"),
-                    AliPayAccount = Store.Text(member, "AliPayAccount"),
-                    WeiXinQcrd = Store.Text(member, "WeiXinQcrd"),
-                },
-            };
-        }
-
-        // POST membertixianaccount/save  MemloginId, RealName, AliPayAccount  ->  return "200"; "400" when a value
+        // POST membertixianaccount/save  MemloginId, RealName, AliPayAccount  ->  return "200" after setting the
+        // member's withdrawal account (table "tixianAccounts", which membertixianaccount/ reads); "400" when a value
         // is blank or the member unknown.
         private static object SaveCashAccount(Req req)
         {
@@ -301,8 +284,15 @@ namespace MallServer.Areas
             {
                 return new { @return = "400" };
             }
-            member["AliPayName"] = req["RealName"];
-            member["AliPayAccount"] = req["AliPayAccount"];
+            var id = Store.Text(member, "MemLoginID");
+            var account = req.Store.Find("tixianAccounts", "MemLoginID", id);
+            if (account == null)
+            {
+                account = new JObject { ["MemLoginID"] = id, ["WeiXinQcrd"] = "" };
+                req.Store.Table("tixianAccounts").Add(account);
+            }
+            account["RealName"] = req["RealName"];
+            account["AliPayAccount"] = req["AliPayAccount"];
             return new { @return = "200" };
         }
 

@@ -16,18 +16,27 @@ namespace com.norvirex.mall.Views.PersonalCenter.AccountManage
     public partial class BindingMobilePage : ContentPage
     {
         public string Type { get; set; }
-        bool unify = LoginClass.type == "账号统一";
+        bool unify;
         TapGestureRecognizer tgr = new TapGestureRecognizer();
         iHUD ihud = DependencyService.Get<iHUD>();
         public BindingMobilePage()
         {
             InitializeComponent();
             NavigationPage.SetHasNavigationBar(this, false);
-            LoginClass.type = "";
             tgr.Tapped += Tgr_Tapped;
             img_Close.GestureRecognizers.Add(tgr);
             btnGetCode.Clicked += BtnGetCode_Clicked;
             btn_Submit.Clicked += Btn_Submit_Clicked;
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (LoginClass.type == "账号统一")
+            {
+                unify = true;
+                LoginClass.type = "";
+            }
         }
 
         private void BtnGetCode_Clicked(object sender, EventArgs e)
