@@ -57,6 +57,15 @@ namespace MallTests
             Assert.Contains("page MainPage", mall.Screen("back"));
         }
 
+        [Fact]
+        public void LogIn_FromTheCartOfTheCategoryPage_EndsOnTheCart()
+        {
+            using var mall = new Mall();
+            Assert.Contains("page LoginPage", mall.Screen("tap btn_Footer_cate", "tap btn_Footer_cart"));
+            string screen = mall.Screen("type ety_Account 13800138000", "type ety_Password abc123456", "tap btn_Submit");
+            Assert.Contains("page CartPage", screen);
+        }
+
         [Fact] // D2
         public void Register_WithTheSmsCode_LogsInAndGivesTheNewMemberVoucher()
         {
