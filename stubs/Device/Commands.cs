@@ -19,7 +19,7 @@ namespace Device
     {
         public static readonly string Help =
             "show | tap <x:Name or text> [n] | type <x:Name> <text> | enter <x:Name> | row <x:Name> <index> | alert <button>"
-            + " | back | wait [seconds] | boot | link <url> | photo <file> | scan <text>";
+            + " | back | wait [seconds] | boot | launch | link <url> | photo <file> | scan <text>";
 
         public static string Run(string verb, string rest)
         {
@@ -33,6 +33,7 @@ namespace Device
                 case "alert": return Answer(rest);
                 case "back": return Back();
                 case "boot": Host.SendBroadcast(new Intent(Intent.ActionBootCompleted)); return "";
+                case "launch": Host.Launch(); return "";
                 case "link": return Link(rest);
                 case "photo": Plugin.Media.Gallery.NextPick = System.IO.Path.GetFullPath(rest); return "";
                 case "scan": ZXing.Mobile.MobileBarcodeScanner.NextCode = rest; return "";

@@ -53,7 +53,7 @@ namespace Device
             }
             else
             {
-                output = OnMain(() => Commands.Run(verb, rest));
+                output = OnMain(() => Commands.Run(verb, rest)) ?? "";
             }
             Settle();
             var crashes = Host.Screen.TakeCrashes();
