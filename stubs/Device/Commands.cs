@@ -18,8 +18,8 @@ namespace Device
     static class Commands
     {
         public static readonly string Help =
-            "show | tap <x:Name or text> [n] | type <x:Name> <text> | enter <x:Name> | row <x:Name> <index> | alert <button>"
-            + " | back | wait [seconds] | boot | link <url> | photo <file> | scan <text>";
+            "show | tap <x:Name or text> [n] | type <x:Name> <text> | enter <x:Name> | row <x:Name> <index> | scroll <x:Name> <index> | alert <button>"
+            + " | back | wait [seconds] | boot | link <url> | photo <file> | scan <text> | push <MsgType> [MsgValue]";
 
         public static string Run(string verb, string rest)
         {
@@ -30,9 +30,11 @@ namespace Device
                 case "type": return Type(rest);
                 case "enter": return Enter(rest);
                 case "row": return Row(rest);
+                case "scroll": return Scroll(rest);
                 case "alert": return Answer(rest);
                 case "back": return Back();
                 case "boot": Host.SendBroadcast(new Intent(Intent.ActionBootCompleted)); return "";
+                case "push": return Push(rest);
                 case "link": return Link(rest);
                 case "photo": Plugin.Media.Gallery.NextPick = System.IO.Path.GetFullPath(rest); return "";
                 case "scan": ZXing.Mobile.MobileBarcodeScanner.NextCode = rest; return "";
@@ -299,6 +301,19 @@ namespace Device
             return TapRow(list, index);
         }
 
+        /// <summary>The user scrolls a list down to a row: the rows from the top down to it come into view (ItemAppearing).</summary>
+        static string Scroll(string rest)
+        {
+            CheckTouchable();
+            int space = rest.LastIndexOf(' ');
+            if (space < 0 || !int.TryParse(rest.Substring(space + 1), out int index)) throw new CommandException("scroll <x:Name of list> <index>");
+            var list = Find(rest.Substring(0, space)).Element as ListView ?? throw new CommandException(rest.Substring(0, space) + " is not a list view");
+            var rows = Rows(list).ToList();
+            if (index < 0 || index >= rows.Count) throw new CommandException("the list has " + rows.Count + " rows");
+            for (int i = 0; i <= index; i++) list.SendCellAppearing((Cell)rows[i]);
+            return "";
+        }
+
         static InputView Input(string name)
         {
             Element e = Find(name).Element;
@@ -360,6 +375,24 @@ namespace Device
                 return "";
             }
             Host.Back();
+            return "";
+        }
+
+        /// <summary>
+        /// The user opens a push notification: JPush broadcasts "notification opened" with the message's extras
+        /// {"MsgType": ..., "MsgValue": ...}, as the shop's push server sends them.
+        /// </summary>
+        static string Push(string rest)
+        {
+            int space = rest.IndexOf(' ');
+            string type = space < 0 ? rest : rest.Substring(0, space);
+            if (type.Length == 0) throw new CommandException("push <MsgType> [MsgValue]");
+            var extras = new Newtonsoft.Json.Linq.JObject { ["MsgType"] = type, ["MsgValue"] = space < 0 ? "" : rest.Substring(space + 1) };
+            var intent = new Intent(CN.Jpush.Android.Api.JPushInterface.ActionNotificationOpened);
+            intent.PutExtra(CN.Jpush.Android.Api.JPushInterface.ExtraNotificationTitle, "商城");
+            intent.PutExtra(CN.Jpush.Android.Api.JPushInterface.ExtraAlert, type);
+            intent.PutExtra(CN.Jpush.Android.Api.JPushInterface.ExtraExtra, extras.ToString(Newtonsoft.Json.Formatting.None));
+            Host.SendBroadcast(intent);
             return "";
         }
 

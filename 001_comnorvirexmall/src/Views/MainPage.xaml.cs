@@ -42,8 +42,9 @@ namespace com.norvirex.mall.Views
                 loadLocker = false;
                 LoadBanner();
                 list_Product.ShowLoad = true;
-                list_Product.isShow();
+                // LoadData first: isShow holds the list's loading flag until the list is bound
                 list_Product.LoadData();
+                list_Product.isShow();
             }
         }
 

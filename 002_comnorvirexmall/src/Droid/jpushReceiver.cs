@@ -9,6 +9,7 @@ namespace com.norvirex.mall.Droid
 {
     //用户接受jpush推送过来的信息通过后台推送功能
     [BroadcastReceiver]
+    [Android.App.IntentFilter(new[] { JPushInterface.ActionRegistrationId, JPushInterface.ActionMessageReceived, JPushInterface.ActionNotificationReceived, JPushInterface.ActionNotificationOpened, JPushInterface.ActionRichpushCallback, JPushInterface.ActionConnectionChange }, Categories = new[] { "com.norvirex.mall" })]
     public class jpushReceiver : BroadcastReceiver
     {
         public override void OnReceive(Context context, Intent intent)
