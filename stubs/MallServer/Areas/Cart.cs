@@ -1,10 +1,10 @@
 // Mall server stand-in (see Server.cs), area Cart (Data/cart.json): the members' carts (table "cart": Guid,
-// MemLoginID, ProductGuid, BuyNumber, SpecificationValue; the rest is read from the product), moving cart items
-// to the favourites ("collectProducts"), the freight templates ("feeTemplates": a shop's Express, free from
-// FreeMoney) and full reductions ("fullReductions": Down off from Full) of the shops, the member's vouchers
-// ("memberVouchers") usable for an amount, the cross-border shops ("kjgShops") and the member's ID card, the
-// orders placed from the cart and by "buy now" (table "orders", see Orders.cs; PayPrice is what the trade still
-// has to pay), the balance payment of an order, and the agent package ("agentPackage", "agentOrders").
+// MemLoginID, ProductGuid, BuyNumber, SpecificationValue; the rest is read from the product; Catalogue.cs adds to
+// it), moving cart items to the favourites ("collectProducts"), the freight templates ("feeTemplates": a shop's
+// Express, free from FreeMoney) and full reductions ("fullReductions": Down off from Full) of the shops, the
+// member's vouchers ("memberVouchers") usable for an amount, the cross-border shops ("kjgShops") and the member's
+// ID card, the orders placed from the cart and by "buy now" (table "orders", see Orders.cs; PayPrice is what the
+// trade still has to pay), the balance payment of an order, and the agent package ("agentPackage", "agentOrders").
 using System.Globalization;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
@@ -16,7 +16,6 @@ namespace MallServer.Areas
         public static void Map(Routes r)
         {
             r.Map("api/shoppingcartnew/{id}", List);
-            r.Map("api/shoppingcart/add", Add);
             r.Map("api/shoppingcart/deleteAll", Delete);
             r.Map("api/newcollectAll", Collect);
             r.Map("api/product/LikeProduct", Like);
@@ -86,38 +85,6 @@ namespace MallServer.Areas
         {
             var rows = req.Store.Where("cart", "MemLoginID", MemberId(req, "id")).Reverse();
             return new { shoppingCart = Catalogue.Page(rows, req).Select(row => CartOut(req.Store, row)).ToList() };
-        }
-
-        // POST shoppingcart/add/  MemLoginID, ProductGuid, BuyNumber, SpecificationValue  ->  return "200" (the same
-        // product and specification adds to its row), "400" for an unknown member or product or a number below 1.
-        private static object Add(Req req)
-        {
-            var id = MemberId(req, "MemLoginID");
-            var product = Product(req.Store, req["ProductGuid"]);
-            var number = req.Int("BuyNumber", 0);
-            if (id == "" || product == null || number < 1)
-            {
-                return new { @return = "400" };
-            }
-            var spec = req["SpecificationValue"] ?? "";
-            var row = req.Store.Where("cart", "MemLoginID", id)
-                .FirstOrDefault(c => Store.Text(c, "ProductGuid") == Store.Text(product, "Guid") && Store.Text(c, "SpecificationValue") == spec);
-            if (row == null)
-            {
-                req.Store.Table("cart").Add(new JObject
-                {
-                    ["Guid"] = Guid.NewGuid().ToString(),
-                    ["MemLoginID"] = id,
-                    ["ProductGuid"] = Store.Text(product, "Guid"),
-                    ["BuyNumber"] = number,
-                    ["SpecificationValue"] = spec,
-                });
-            }
-            else
-            {
-                row["BuyNumber"] = (row.Value<int?>("BuyNumber") ?? 0) + number;
-            }
-            return new { @return = "200" };
         }
 
         // POST shoppingcart/deleteAll/  loginId, carId (cart Guids, comma-separated)  ->  return "200" when rows of
@@ -341,6 +308,9 @@ namespace MallServer.Areas
             return new { @return = Place(req, new List<JObject> { order }, true) ? "200" : "202" };
         }
 
+        /// <summary>What an order still has to pay: its PayPrice, or ShouldPayPrice for an order placed before PayPrice was kept.</summary>
+        private static decimal Due(JObject order) => D(order["PayPrice"] ?? order["ShouldPayPrice"]);
+
         private static List<JObject> Unpaid(Req req, string member) =>
             req.Store.Where("orders", "TradeID", req["tradeid"] ?? "").Where(o => Store.Text(o, "MemLoginID") == member && Store.Text(o, "PaymentStatus") != "1").ToList();
 
@@ -353,7 +323,7 @@ namespace MallServer.Areas
             {
                 return new { @return = "404" };
             }
-            return new { @return = "200", ShouldPayPrice = Money(orders.Sum(o => D(o["PayPrice"]))).ToString() };
+            return new { @return = "200", ShouldPayPrice = Money(orders.Sum(o => Due(o))).ToString() };
         }
 
         // POST order/balancepay/  memloginid, mempwd (login password), paypwd, tradeid  ->  pays the member's unpaid
@@ -371,7 +341,7 @@ namespace MallServer.Areas
             {
                 return new { @return = "-1" };
             }
-            var amount = orders.Sum(o => D(o["PayPrice"]));
+            var amount = orders.Sum(o => Due(o));
             if (D(member["AdvancePayment"]) < amount)
             {
                 return new { @return = "-2" };
