@@ -222,7 +222,9 @@ namespace Com.Tencent.MM.Sdk.Openapi
         {
             if (intent?.Extras?.ContainsKey(ExtraType) != true) return false;
             int errCode = intent.GetIntExtra(ExtraErrCode, BaseResp.ErrCode.ErrOk);
-            BaseResp resp = intent.GetIntExtra(ExtraType, 0) == ConstantsAPI.CommandSendmessageToWx
+            BaseResp resp = intent.GetIntExtra(ExtraType, 0) == ConstantsAPI.CommandPayByWx
+                ? new Modelpay.PayResp { MyErrCode = errCode, PrepayId = intent.GetStringExtra(ExtraCode) }
+                : intent.GetIntExtra(ExtraType, 0) == ConstantsAPI.CommandSendmessageToWx
                 ? new SendMessageToWX.Resp { MyErrCode = errCode }
                 : new SendAuth.Resp { MyErrCode = errCode, Code = intent.GetStringExtra(ExtraCode) };
             handler.OnResp(resp);
