@@ -271,7 +271,7 @@ namespace MallServer.Areas
             return new { @return = "200" };
         }
 
-        // GET membertixianaccount/?memloginid=  ->  Data: the member's withdrawable commission KeTIxianMoney and the
+        // GET membertixianaccount/?memloginid=  ->  Data: the member's withdrawable commission KeTIxianMoney (area Personal) and the
         // withdrawal account (RealName, AliPayAccount, WeiXinQcrd); "404" for an unknown member.
         private static object CashAccount(Req req)
         {
@@ -284,7 +284,7 @@ namespace MallServer.Areas
             {
                 Data = new
                 {
-                    KeTIxianMoney = (member.Value<decimal?>("KeTIxianMoney") ?? 0m).ToString("0.00"),
+                    KeTIxianMoney = Personal.Withdrawable(req.Store, Store.Text(member, "MemLoginID")).ToString("0.00"),
                     RealName = Store.Text(member, "AliPayName"),
                     AliPayAccount = Store.Text(member, "AliPayAccount"),
                     WeiXinQcrd = Store.Text(member, "WeiXinQcrd"),

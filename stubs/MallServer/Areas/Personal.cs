@@ -1,12 +1,11 @@
 // Mall server stand-in (see Server.cs), area Personal: what the personal centre reads (Data/personal.json).
 // "spreadTeam": who joined through whose promotion (MemLoginID the promoter, Member the one who joined, IsUser "0"
-// while the joined one has not registered yet); "earnings": an agent's commissions; "withdrawals" and
-// "tixianAccounts": withdrawals of those earnings and the payout account they went to; "freeNaProducts": the
-// free-take campaign's products (rows of "products" taken free for Number helpers until EndTime), "freeNaClaims"
-// the products members took. It also reads the tables of other areas: "orders" (MemLoginID, State: one of
-// daifukuan/daifahuo/daishouhuo/daituikuan/daipingjia/yipingjia), "collectProducts" (MemLoginID, ProductGuid),
-// "collectShops" and "memberVouchers" (area Shop). Web pages under B/wfx/: the campaign's rules, banner and product
-// page, the withdrawal help page and the promotion page.
+// while the joined one has not registered yet); "earnings": an agent's commissions; "withdrawals": withdrawals of
+// those earnings, to the payout account kept on the member (AliPayName, AliPayAccount, WeiXinQcrd: area Account);
+// "freeNaProducts": the free-take campaign's products (rows of "products" taken free for Number helpers until
+// EndTime), "freeNaClaims" the products members took. It also reads "collectProducts" (MemLoginID, ProductGuid),
+// "collectShops" and "memberVouchers" of other areas. Web pages under B/wfx/: the campaign's rules, banner and
+// product page, the withdrawal help page and the promotion page.
 using System.Globalization;
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -15,12 +14,9 @@ namespace MallServer.Areas
 {
     public static class Personal
     {
-        private static readonly string[] OrderStates = { "daifukuan", "daifahuo", "daishouhuo", "daituikuan", "daipingjia", "yipingjia" };
-
         public static void Map(Routes r)
         {
             r.Map("api/account/AddMember", AddMember);
-            r.Map("api/order/member/OrderListCount", OrderListCount);
             r.Map("api/account/YiYingLi/{id}", Earned);
             r.Map("api/account/MySpread/{id}", MySpread);
             r.Map("api/account/MemberVoucher/{id}", MemberVouchers);
@@ -31,7 +27,6 @@ namespace MallServer.Areas
             r.Map("api/FreenaProduct/MyTeam20171018", Team);
             r.Map("api/FreenaProduct/ReceiveFreeNaProduct20171101", Receive);
             r.Map("api/FreenaProduct/MyFreenaProduct", MyFreeProducts);
-            r.Map("api/membertixianaccount", PayoutAccount);
             r.Map("api/membertixianrecord", Withdrawals);
             r.Map("api/yongjingtixiantoalipay", req => Withdraw(req, "支付宝", req["AliPayAccount"], req["OwnerName"]));
             r.Map("api/yongjingtixiantoweixin", req => Withdraw(req, "微信", req["WeiXinQcrd"], null));
@@ -82,13 +77,6 @@ namespace MallServer.Areas
             return new { @return = "200" };
         }
 
-        // GET order/member/OrderListCount/?memLoginID=  ->  the member's orders counted by State, each as text.
-        private static object OrderListCount(Req req)
-        {
-            var orders = req.Store.Where("orders", "MemLoginID", req["memLoginID"] ?? "").ToList();
-            return OrderStates.ToDictionary(s => s, s => orders.Count(o => Store.Text(o, "State") == s).ToString());
-        }
-
         // GET account/YiYingLi/{id}  ->  return: the member's earnings in all, Today: those of today.
         private static object Earned(Req req)
         {
@@ -100,8 +88,8 @@ namespace MallServer.Areas
             };
         }
 
-        /// <summary>Earnings less the withdrawals that were not turned down (Status 2).</summary>
-        private static decimal Withdrawable(Store store, string id) =>
+        /// <summary>What a member can withdraw: earnings less the withdrawals that were not turned down (Status 2).</summary>
+        public static decimal Withdrawable(Store store, string id) =>
             store.Where("earnings", "MemLoginID", id).Sum(e => e.Value<decimal>("Money"))
             - store.Where("withdrawals", "MemLoginID", id).Where(w => Store.Text(w, "Status") != "2").Sum(w => w.Value<decimal>("WithdrawPrice"));
 
@@ -238,24 +226,6 @@ namespace MallServer.Areas
             Data = req.Store.Where("freeNaClaims", "MemLoginID", req["memloginid"] ?? "").Reverse().ToList(),
         };
 
-        // GET membertixianaccount/?memloginid=  ->  Data: KeTIxianMoney (what can be withdrawn) and the payout account
-        // last used (RealName, AliPayAccount, WeiXinQcrd; "" when none).
-        private static object PayoutAccount(Req req)
-        {
-            var id = Store.Text(Account.FindMember(req.Store, req["memloginid"]), "MemLoginID");
-            var account = req.Store.Find("tixianAccounts", "MemLoginID", id);
-            return new
-            {
-                Data = new
-                {
-                    KeTIxianMoney = Money(id == "" ? 0m : Withdrawable(req.Store, id)),
-                    RealName = Store.Text(account, "RealName"),
-                    AliPayAccount = Store.Text(account, "AliPayAccount"),
-                    WeiXinQcrd = Store.Text(account, "WeiXinQcrd"),
-                },
-            };
-        }
-
         // GET membertixianrecord/?memloginid=  ->  Data: the member's withdrawals (TiXianModel), the latest first.
         private static object Withdrawals(Req req) => new
         {
@@ -291,20 +261,14 @@ namespace MallServer.Areas
                 ["Status"] = 0,
                 ["State"] = "审核中",
             });
-            var account = req.Store.Find("tixianAccounts", "MemLoginID", id);
-            if (account == null)
-            {
-                account = new JObject { ["MemLoginID"] = id, ["RealName"] = "", ["AliPayAccount"] = "", ["WeiXinQcrd"] = "" };
-                req.Store.Table("tixianAccounts").Add(account);
-            }
             if (owner != null)
             {
-                account["RealName"] = owner;
-                account["AliPayAccount"] = number;
+                member["AliPayName"] = owner;
+                member["AliPayAccount"] = number;
             }
             else
             {
-                account["WeiXinQcrd"] = number;
+                member["WeiXinQcrd"] = number;
             }
             return new { @return = "200" };
         }
@@ -333,13 +297,13 @@ namespace MallServer.Areas
             return new { ImgPath = "~/pay/ImgUpload/qrcode/" + name };
         }
 
-        // GET pay/ImgUpload/qrcode/{name}  ->  the uploaded picture; a placeholder for the seeded ones.
+        // GET pay/ImgUpload/qrcode/{name}  ->  the uploaded picture.
         private static object QrCode(Req req)
         {
             var upload = req.Store.Find("uploads", "Name", req["name"] ?? "");
             if (upload == null)
             {
-                return Reply.Png(Images.Placeholder("qrcode/" + req["name"]));
+                return null;
             }
             var bytes = Convert.FromBase64String(Store.Text(upload, "Content"));
             return Results.Bytes(bytes, Store.Text(upload, "Name").EndsWith(".png") ? "image/png" : "image/jpeg");
