@@ -78,6 +78,9 @@ namespace MallTests
             return text.ToString();
         }
 
+        /// <summary> Stops the server stand-in, as when the phone loses its connection: the app's requests fail. </summary>
+        public void StopServer() => server.Dispose();
+
         /// <summary> Closes the app as Android ends its process; its data folder stays for the next start. </summary>
         public void StopPhone()
         {

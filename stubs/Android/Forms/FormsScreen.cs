@@ -67,6 +67,7 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Sends Disappearing to pages that left the screen and Appearing to those that came on it.</summary>
         public static void Update()
         {
+            if (CurrentPage != null) StreamImages.Load(CurrentPage);
             for (int round = 0; round < 10; round++)
             {
                 var now = VisiblePages().ToList();

@@ -1,0 +1,272 @@
+using System.IO.Compression;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace MallTests
+{
+    /// <summary>
+    /// The personal centre (issue 8): profile, favourites, vouchers, agent pages and withdrawals, free-take, scan
+    /// and the debug log, through the app as a person uses it.
+    /// </summary>
+    public class PersonalTests
+    {
+        /// <summary>Starts the app and logs in from the footer's "我的"; the personal centre is then on screen.</summary>
+        static Mall LogIn(string account, string password)
+        {
+            var mall = new Mall();
+            mall.Do("tap btn_Footer_center");
+            mall.Do("type ety_Account " + account);
+            mall.Do("type ety_Password " + password);
+            string screen = mall.Screen("tap btn_Submit");
+            Assert.Contains("page PersonalPage", screen);
+            return mall;
+        }
+
+        [Fact]
+        public void E1_CentreShowsTheProfileAndOrderBadgesAndOpensItsEntries()
+        {
+            using var mall = LogIn("13800138000", "abc123456");
+            string screen = mall.Screen();
+            Assert.Contains("Label lbl_username \"张伟\"", screen);
+            Assert.Contains("Label lbl_Predeposit \"268.50\"", screen);
+            Assert.Contains("Label lbl_CollectProductCount \"2\"", screen);
+            Assert.Contains("Label lbl_CollectShopCount \"1\"", screen);
+            Assert.Contains("Label lbl_Dfk \"", screen);
+            Assert.DoesNotContain("img_vip", screen);
+            Assert.DoesNotContain("lbl_Open", screen);
+
+            Assert.Contains("page MyVoucherPage", mall.Screen("tap stack_Voucher"));
+            Assert.Contains("page PersonalPage", mall.Screen("tap img_Close"));
+            Assert.Contains("page VersionPage", mall.Screen("tap Stack_GYWM"));
+            Assert.Contains("Label lbl_Version \"版本号：", mall.Screen());
+            mall.Do("tap img_Close");
+            Assert.Contains("page NoAgentPage", mall.Screen("tap stack_Agent"));
+            mall.Do("tap img_Close");
+            Assert.Contains("alert: 提示", mall.Screen("tap stack_Shouyi"));
+            mall.Do("alert 取消");
+            Assert.Contains("page MySpreadPage", mall.Screen("tap stack_TuiGuang"));
+            Assert.Contains("Label lbl_Code \"13800138000\"", mall.Screen());
+        }
+
+        [Fact]
+        public void E2_FavouriteShopsAndProductsAndVouchers()
+        {
+            using var mall = LogIn("13800138000", "abc123456");
+            string shops = mall.Screen("tap stack_Collect");
+            Assert.Contains("Label lbl_Title \"收藏的店铺\"", shops);
+            Assert.Contains("list_Shop (1 rows)", shops);
+            Assert.Contains("海淘优选旗舰店", shops);
+            mall.Do("row list_Shop 0");
+            Assert.Contains("page ShopDetailsPage", mall.Screen());
+            mall.Do("back");
+            mall.Do("tap img_Close");
+
+            string products = mall.Screen("tap stack_ShopCollect");
+            Assert.Contains("Label lbl_Title \"收藏的商品\"", products);
+            Assert.Contains("list_Product (2 rows)", products);
+            Assert.Contains("意大利进口深度烘焙咖啡豆 500g", products);
+            mall.Do("tap img_Close");
+
+            new HttpClient().GetStringAsync(mall.Url + "api/addmembervoucher/?memloginid=13800138000&VoucherGuid=d1a2b3c4-0001-4e5f-8a9b-0c1d2e3f4a01").Wait();
+            string vouchers = mall.Screen("tap stack_Voucher");
+            Assert.Contains("list_Voucher (1 rows)", vouchers);
+            Assert.Contains("满99减10元", vouchers);
+            Assert.Contains("满99可用", vouchers);
+        }
+
+        [Fact]
+        public void E3_AgentWithdrawsToAlipayAndSeesTheRecord()
+        {
+            using var mall = LogIn("ceshi-wang", "ceshi123");
+            Assert.Contains("Label lbl_Money \"255.50\"", mall.Screen("tap stack_Agent"));
+            Assert.Contains("Label lbl_Total \"355.50\"", mall.Screen("tap stack_Shouyi"));
+            mall.Do("tap img_Close");
+            string form = mall.Screen("tap stack_Tixian");
+            Assert.Contains("Label lbl_sum \"255.50\"", form);
+            mall.Do("type ety_Number 20");
+            mall.Do("type ety_AlipayName 王芳");
+            mall.Do("type ety_AlipayNumber wangfang@mail.example");
+            string after = mall.Screen("tap Grid_Submit");
+            Assert.Contains("toast: 提交成功，请等待提现成功", after);
+            Assert.Contains("Label lbl_Money \"235.50\"", after);
+            string records = mall.Screen("tap stack_Record");
+            Assert.Contains("list_Record (2 rows)", records);
+            Assert.Matches("\\[0\\] \"支付宝\", \"wangfang@mail.example\", \"[-0-9: ]+\", \"¥20\", \"审核中\"", records);
+        }
+
+        [Fact]
+        public void E3_WithdrawalAmountRules()
+        {
+            using var mall = LogIn("ceshi-wang", "ceshi123");
+            mall.Do("tap stack_Agent");
+            mall.Do("tap stack_Tixian");
+            mall.Do("type ety_AlipayName 王芳");
+            mall.Do("type ety_AlipayNumber wangfang@mail.example");
+            foreach (var (amount, toast) in new[]
+            {
+                ("abc", "请输入正确的金额"),
+                ("12.5", "请输入正确的金额"),
+                ("", "请输入正确的金额"),
+                ("300", "对不起，您输入的金额超出可提现金额"),
+                ("5", "对不起，提现金额不能低于10元"),
+                ("25", "对不起你的提现金额只能是10的整数倍"),
+            })
+            {
+                mall.Do("type ety_Number " + amount);
+                Assert.Contains("toast: " + toast, mall.Screen("tap Grid_Submit"));
+            }
+            mall.Do("type ety_Number 30");
+            Assert.Contains("toast: 提交成功，请等待提现成功", mall.Screen("tap Grid_Submit"));
+        }
+
+        [Fact]
+        public void E3_WeChatWithdrawalUploadsTheResizedQrPhoto()
+        {
+            using var mall = LogIn("ceshi-wang", "ceshi123");
+            mall.Do("tap stack_Agent");
+            mall.Do("tap stack_Tixian");
+            mall.Do("tap Stack_WeChat");
+            Assert.Contains("toast: 请上传图片", mall.Screen("type ety_Number 10", "tap Grid_Submit"));
+
+            string photo = Path.Combine(mall.DataDir, "qr.png");
+            File.WriteAllBytes(photo, Png(1200, 900));
+            mall.Do("photo " + photo);
+            Assert.Contains("Image img_Camera (image)", mall.Screen("tap lbl_postimg"));
+            Assert.Contains("toast: 提交成功，请等待提现成功", mall.Screen("tap Grid_Submit"));
+
+            string url = Regex.Match(mall.Screen("tap stack_Record"), "\\[0\\] \"微信\", \"(http://[^\"]*/qrcode/[^\"]*)\"").Groups[1].Value;
+            byte[] uploaded = new HttpClient().GetByteArrayAsync(url).Result;
+            Assert.Equal((400, 300), JpegSize(uploaded));
+        }
+
+        [Fact]
+        public void E4_FreeTakeShowsHelpersAndProductsAndClaimsOne()
+        {
+            using var mall = LogIn("ceshi-wang", "ceshi123");
+            string page = mall.Screen("tap Stack_MFN", "wait 2");
+            Assert.Contains("Label lbl_FreeNumber \"助力人数(3/10)\"", page);
+            Assert.Contains("list_Data (3 rows)", page);
+            Assert.Matches("\\[0\\] [^\n]*\"手工黑糖姜茶 12块装\", \"¥39.9\", \"3人助力可拿\", \"剩余\", \"\\d{4}\", \"天\"[^\n]*\"立即领取\"", page);
+            Assert.Matches("\\[1\\] [^\n]*\"5人助力可拿\"[^\n]*\"免费拿\"", page);
+
+            string poster = mall.Screen("tap 免费拿 1");
+            Assert.Contains("Label lbl_Name \"新疆阿克苏薄皮核桃 1kg\"", poster);
+            Assert.Contains("Spread/register.html?code=ceshi-wang", poster);
+            mall.Do("tap img_Close");
+            mall.Do("tap 立即领取");
+            mall.Do("type ety_Name 王芳");
+            mall.Do("type ety_Phone 13900139000");
+            mall.Do("type ety_Address 科苑路15号");
+            mall.Do("tap Stack_Area");
+            for (int level = 0; level < 3; level++) mall.Do("row listView 0");
+            string done = mall.Screen("tap btn_Submit");
+            Assert.Contains("Label lbl_Title \"领取成功\"", done);
+            Assert.Contains("Label lbl_Name \"手工黑糖姜茶 12块装\"", done);
+            string prizes = mall.Screen("tap img_Close", "tap lbl_jiang");
+            Assert.Contains("list_Data (1 rows)", prizes);
+            Assert.Contains("手工黑糖姜茶 12块装", prizes);
+        }
+
+        [Fact]
+        public void E4_HelpersAreListedOnceAndAProductIsTakenOnce()
+        {
+            using var mall = LogIn("ceshi-wang", "ceshi123");
+            mall.Do("tap Stack_MFN");
+            mall.Do("tap lbl_FreeNumber");
+            mall.Do("tap lbl_jiang");
+            Assert.Contains("您还没有领取免费商品哦", mall.Screen());
+            string again = mall.Screen("tap img_Close", "tap lbl_FreeNumber");
+            Assert.Contains("listView_Vip (4 rows)", again);
+            Assert.Contains("[0] \"13612345678\", \"2025/06/01\", \"等待助力\"", again);
+
+            new HttpClient().GetStringAsync(mall.Url + "api/FreenaProduct/ReceiveFreeNaProduct20171101/?MemLoginID=ceshi-wang&productguid=0becd7b0-3898-4190-b9eb-dacc0cb1e29c&recivename=王芳&mobile=13900139000&address=x").Wait();
+            mall.Do("tap lbl_shoplist");
+            mall.Do("tap 立即领取");
+            mall.Do("type ety_Name 王芳");
+            mall.Do("type ety_Phone 13900139000");
+            mall.Do("type ety_Address 科苑路15号");
+            mall.Do("tap Stack_Area");
+            for (int level = 0; level < 3; level++) mall.Do("row listView 0");
+            Assert.Contains("toast: 对不起，领取商品失败", mall.Screen("tap btn_Submit"));
+        }
+
+        [Fact]
+        public void E5_ScanOpensTheResult()
+        {
+            using var mall = LogIn("13800138000", "abc123456");
+            mall.Do("tap ico_Scan");
+            Assert.Contains("page PersonalPage", mall.Screen());
+            string text = mall.Screen("scan 优惠码 MALL-2017", "tap ico_Scan");
+            Assert.Contains("page ScanResultPage", text);
+            Assert.Contains("Label lbl_ScannResult \"已扫描的内容是：优惠码 MALL-2017\"", text);
+            mall.Do("tap img_Close");
+            string web = mall.Screen("scan https://mall.example/wfx/index.html?code=ceshi-wang", "tap ico_Scan");
+            Assert.Contains("WebView Web_ScanUrl https://mall.example/wfx/index.html?code=ceshi-wang", web);
+            Assert.DoesNotContain("lbl_ScannResult", web);
+        }
+
+        [Fact]
+        public void A6_DebugLogForTestAccounts()
+        {
+            using var mall = LogIn("ceshi-wang", "ceshi123");
+            Assert.Contains("Label lbl_Open \"开启日志\"", mall.Screen());
+            Assert.Contains("toast: 日志为空", mall.Screen("tap lbl_look"));
+            Assert.Contains("Label lbl_Open \"关闭日志\"", mall.Screen("tap lbl_Open"));
+            mall.StopServer();
+            mall.Do("tap stack_TuiGuang");
+            mall.Do("tap img_Close");
+            string log = mall.Screen("tap lbl_look");
+            Assert.Contains("page Page1", log);
+            Assert.Contains("获取数据失败", log);
+            mall.Do("tap img_Close");
+            Assert.Contains("toast: 日志为空", mall.Screen("tap lbl_clear", "tap lbl_look"));
+        }
+
+        /// <summary>A PNG of one colour.</summary>
+        static byte[] Png(int width, int height)
+        {
+            var raw = new byte[height * (1 + width * 3)];
+            for (int i = 0; i < raw.Length; i++) raw[i] = i % (1 + width * 3) == 0 ? (byte)0 : (byte)200;
+            var packed = new MemoryStream();
+            using (var z = new ZLibStream(packed, CompressionLevel.Fastest, true)) z.Write(raw);
+            var png = new MemoryStream();
+            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
+            Chunk(png, "IHDR", new byte[] { 0, 0, (byte)(width >> 8), (byte)width, 0, 0, (byte)(height >> 8), (byte)height, 8, 2, 0, 0, 0 });
+            Chunk(png, "IDAT", packed.ToArray());
+            Chunk(png, "IEND", Array.Empty<byte>());
+            return png.ToArray();
+        }
+
+        static void Chunk(Stream png, string type, byte[] data)
+        {
+            byte[] typed = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in typed)
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            png.Write(BigEndian((uint)data.Length));
+            png.Write(typed);
+            png.Write(BigEndian(~crc));
+        }
+
+        static byte[] BigEndian(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
+
+        /// <summary>Width and height from a JPEG's start-of-frame marker.</summary>
+        static (int, int) JpegSize(byte[] jpeg)
+        {
+            Assert.True(jpeg[0] == 0xFF && jpeg[1] == 0xD8, "not a JPEG");
+            for (int at = 2; at + 9 < jpeg.Length;)
+            {
+                byte marker = jpeg[at + 1];
+                int length = (jpeg[at + 2] << 8) | jpeg[at + 3];
+                if (marker >= 0xC0 && marker <= 0xC3)
+                    return ((jpeg[at + 7] << 8) | jpeg[at + 8], (jpeg[at + 5] << 8) | jpeg[at + 6]);
+                at += 2 + length;
+            }
+            throw new Xunit.Sdk.XunitException("no frame in the JPEG");
+        }
+    }
+}
