@@ -32,7 +32,7 @@ namespace MallTests
             Assert.Contains("Label lbl_Predeposit \"268.50\"", screen);
             Assert.Contains("Label lbl_CollectProductCount \"2\"", screen);
             Assert.Contains("Label lbl_CollectShopCount \"1\"", screen);
-            Assert.Contains("Label lbl_Dfk \"", screen);
+            Assert.Contains("Label lbl_Dfk \"1\"", screen);
             Assert.DoesNotContain("img_vip", screen);
             Assert.DoesNotContain("lbl_Open", screen);
 
@@ -221,6 +221,28 @@ namespace MallTests
             Assert.Contains("获取数据失败", log);
             mall.Do("tap img_Close");
             Assert.Contains("toast: 日志为空", mall.Screen("tap lbl_clear", "tap lbl_look"));
+        }
+
+        [Fact]
+        public void A3_FootersAndBackReachTheSharedPagesWithoutPushingThemTwice()
+        {
+            using var mall = new Mall();
+            Assert.Contains("page CategoryPage", mall.Screen("tap btn_Footer_cate"));
+            Assert.Contains("page LoginPage", mall.Screen("tap btn_Footer_cart"));
+            Assert.Contains("page MainPage", mall.Screen("back"));
+            Assert.Contains("page AgentListPage", mall.Screen("tap btn_Footer_tip"));
+            Assert.Contains("page MainPage", mall.Screen("back"));
+            Assert.Contains("page PersonalPage", mall.Screen("tap btn_Footer_center", "type ety_Account 13800138000", "type ety_Password abc123456", "tap btn_Submit"));
+            foreach (var (button, page) in new[]
+            {
+                ("cate", "CategoryPage"), ("center", "PersonalPage"), ("cart", "CartPage"), ("cate", "CategoryPage"), ("center", "PersonalPage"), ("tip", "AgentListPage"),
+            })
+            {
+                Assert.Contains("page " + page, mall.Screen("tap btn_Footer_" + button));
+            }
+            // Each shared page was moved to the top, so the page under the agent list is the centre opened last.
+            Assert.Contains("page PersonalPage", mall.Screen("back"));
+            Assert.Contains("page MainPage", mall.Screen("tap btn_Footer_cate", "back"));
         }
 
         /// <summary>A PNG of one colour.</summary>
