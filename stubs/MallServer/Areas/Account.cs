@@ -25,6 +25,7 @@ namespace MallServer.Areas
             r.Map("api/updatepaypwdnew", req => SetPassword(req, "PayPwd"));
             r.Map("api/account/BindingMobile", BindMobile);
             r.Map("api/account/BindingEmail", BindEmail);
+            r.Map("api/membertixianaccount", CashAccount);
             r.Map("api/membertixianaccount/save", SaveCashAccount);
             r.Map("weixin/sns/oauth2/authorize", WxAuthorize);
             r.Map("weixin/sns/oauth2/access_token", WxAccessToken);
@@ -274,8 +275,28 @@ namespace MallServer.Areas
             return new { @return = "200" };
         }
 
-        // POST membertixianaccount/save  MemloginId, RealName, AliPayAccount  ->  return "200" after setting the
-        // member's withdrawal account (table "tixianAccounts", which membertixianaccount/ reads); "400" when a value
+        // GET membertixianaccount/?memloginid=  ->  Data: the member's withdrawable commission KeTIxianMoney (area Personal) and the
+        // withdrawal account (RealName, AliPayAccount, WeiXinQcrd); "404" for an unknown member.
+        private static object CashAccount(Req req)
+        {
+            var member = FindMember(req.Store, req["memloginid"]);
+            if (member == null)
+            {
+                return new { @return = "404" };
+            }
+            return new
+            {
+                Data = new
+                {
+                    KeTIxianMoney = Personal.Withdrawable(req.Store, Store.Text(member, "MemLoginID")).ToString("0.00"),
+                    RealName = Store.Text(member, "AliPayName"),
+                    AliPayAccount = Store.Text(member, "AliPayAccount"),
+                    WeiXinQcrd = Store.Text(member, "WeiXinQcrd"),
+                },
+            };
+        }
+
+        // POST membertixianaccount/save  MemloginId, RealName, AliPayAccount  ->  return "200"; "400" when a value
         // is blank or the member unknown.
         private static object SaveCashAccount(Req req)
         {
@@ -284,15 +305,8 @@ namespace MallServer.Areas
             {
                 return new { @return = "400" };
             }
-            var id = Store.Text(member, "MemLoginID");
-            var account = req.Store.Find("tixianAccounts", "MemLoginID", id);
-            if (account == null)
-            {
-                account = new JObject { ["MemLoginID"] = id, ["WeiXinQcrd"] = "" };
-                req.Store.Table("tixianAccounts").Add(account);
-            }
-            account["RealName"] = req["RealName"];
-            account["AliPayAccount"] = req["AliPayAccount"];
+            member["AliPayName"] = req["RealName"];
+            member["AliPayAccount"] = req["AliPayAccount"];
             return new { @return = "200" };
         }
 
