@@ -66,6 +66,23 @@ namespace MallTests
             Assert.Contains("page CartPage", screen);
         }
 
+        [Fact]
+        public void LogIn_FromTheFreeTakePage_ByPasswordOrQQ_ReturnsThere()
+        {
+            using var mall = new Mall();
+            mall.Screen("tap btn_Footer_center", "tap Stack_QQ");
+            Bind(mall, "13866667777");
+            mall.Screen("tap stack_AccountManage", "tap btn_SignOut");
+            Assert.Contains("page LoginPage", mall.Screen("push free", "tap 免费拿 1"));
+            string screen = mall.Screen("tap Stack_QQ");
+            Assert.Contains("page CenterFreeNaPage", screen);
+            Assert.DoesNotContain("activity: QQActivity", screen);
+            Assert.Contains("page CenterFreeNaPage", mall.Screen("back"));
+            mall.Screen("back", "tap btn_Footer_center", "tap stack_AccountManage", "tap btn_SignOut");
+            mall.Screen("push free", "tap 免费拿 1", "type ety_Account 13800138000", "type ety_Password abc123456");
+            Assert.Contains("page CenterFreeNaPage", mall.Screen("tap btn_Submit"));
+        }
+
         [Fact] // D2
         public void Register_WithTheSmsCode_LogsInAndGivesTheNewMemberVoucher()
         {
