@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -96,13 +97,21 @@ namespace Device
             {
                 long nowCompleted = ThreadPool.CompletedWorkItemCount;
                 bool busy = !Host.MainLooper.IsIdle || HttpWatch.InFlight > 0 || LooperTicker.Running
-                    || ThreadPool.PendingWorkItemCount > 0 || nowCompleted != completed;
+                    || ThreadPool.PendingWorkItemCount > 0 || nowCompleted != completed || BusyWorkers() > 0;
                 completed = nowCompleted;
                 if (busy) quiet = false;
                 else if (!quiet) { quiet = true; quietSince = clock.Elapsed; }
                 else if (clock.Elapsed - quietSince >= QuietTime) return;
                 Thread.Sleep(10);
             }
+        }
+
+        /// <summary>Thread-pool workers running app work now (a long completion handler counts as busy).</summary>
+        static int BusyWorkers()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available;
         }
 
         /// <summary>Powers the phone off: the app's process ends; its data folder stays.</summary>
@@ -115,36 +124,25 @@ namespace Device
         public CommandException(string message) : base(message) { }
     }
 
-    /// <summary>Counts HttpClient requests in flight, from the HTTP handler's diagnostic events.</summary>
-    static class HttpWatch
+    /// <summary>Counts HTTP requests in flight, from the events of .NET's "System.Net.Http" event source.</summary>
+    sealed class HttpWatch : EventListener
     {
         static int inFlight;
-        static bool started;
+        static HttpWatch watch;
 
         public static int InFlight => Volatile.Read(ref inFlight);
 
-        public static void Start()
+        public static void Start() => watch ??= new HttpWatch();
+
+        protected override void OnEventSourceCreated(EventSource source)
         {
-            if (started) return;
-            started = true;
-            DiagnosticListener.AllListeners.Subscribe(new Observer<DiagnosticListener>(listener =>
-            {
-                if (listener.Name != "HttpHandlerDiagnosticListener") return;
-                listener.Subscribe(new Observer<KeyValuePair<string, object>>(e =>
-                {
-                    if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref inFlight);
-                    else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref inFlight);
-                }), (name, a, b) => true);
-            }));
+            if (source.Name == "System.Net.Http") EnableEvents(source, EventLevel.Informational);
         }
 
-        sealed class Observer<T> : IObserver<T>
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            readonly Action<T> next;
-            public Observer(Action<T> next) { this.next = next; }
-            public void OnCompleted() { }
-            public void OnError(Exception error) { }
-            public void OnNext(T value) => next(value);
+            if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
+            else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
         }
     }
 }
