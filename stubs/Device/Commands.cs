@@ -217,6 +217,7 @@ namespace Device
             Label l => LabelText(l),
             Button b => b.Text,
             TextCell c => c.Text,
+            Image i => Source(i.Source),
             _ => null,
         };
 

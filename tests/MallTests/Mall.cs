@@ -27,11 +27,11 @@ namespace MallTests
             StartPhone();
         }
 
-        /// <summary> Starts the phone (again, after Restart): Android starts the app from its launcher. </summary>
-        public string StartPhone()
+        /// <summary> Starts the phone (again, after StopPhone): Android starts the app from its launcher; "--off" leaves it closed. </summary>
+        public string StartPhone(string options = "")
         {
             string dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "MallTests"), Path.Combine("stubs", "Device")), "Device.dll");
-            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{DataDir}\"")
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{DataDir}\" {options}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
