@@ -3,8 +3,7 @@
 // while the joined one has not registered yet); "earnings": an agent's commissions; "withdrawals" and
 // "tixianAccounts": withdrawals of those earnings and the payout account they went to; "freeNaProducts": the
 // free-take campaign's products (rows of "products" taken free for Number helpers until EndTime), "freeNaClaims"
-// the products members took. It also reads the tables of other areas: "orders" (MemLoginID, State: one of
-// daifukuan/daifahuo/daishouhuo/daituikuan/daipingjia/yipingjia), "collectProducts" (MemLoginID, ProductGuid),
+// the products members took. It also reads the tables of other areas: "collectProducts" (MemLoginID, ProductGuid),
 // "collectShops" and "memberVouchers" (area Shop). Web pages under B/wfx/: the campaign's rules, banner and product
 // page, the withdrawal help page and the promotion page.
 using System.Globalization;
@@ -15,12 +14,9 @@ namespace MallServer.Areas
 {
     public static class Personal
     {
-        private static readonly string[] OrderStates = { "daifukuan", "daifahuo", "daishouhuo", "daituikuan", "daipingjia", "yipingjia" };
-
         public static void Map(Routes r)
         {
             r.Map("api/account/AddMember", AddMember);
-            r.Map("api/order/member/OrderListCount", OrderListCount);
             r.Map("api/account/YiYingLi/{id}", Earned);
             r.Map("api/account/MySpread/{id}", MySpread);
             r.Map("api/account/MemberVoucher/{id}", MemberVouchers);
@@ -80,13 +76,6 @@ namespace MallServer.Areas
                 joined["IsUser"] = "1";
             }
             return new { @return = "200" };
-        }
-
-        // GET order/member/OrderListCount/?memLoginID=  ->  the member's orders counted by State, each as text.
-        private static object OrderListCount(Req req)
-        {
-            var orders = req.Store.Where("orders", "MemLoginID", req["memLoginID"] ?? "").ToList();
-            return OrderStates.ToDictionary(s => s, s => orders.Count(o => Store.Text(o, "State") == s).ToString());
         }
 
         // GET account/YiYingLi/{id}  ->  return: the member's earnings in all, Today: those of today.
