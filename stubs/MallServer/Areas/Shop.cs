@@ -1,8 +1,9 @@
 // Mall server stand-in (see Server.cs), area Shop: the shops of table "shops" (Data/shop.json), keyed by their
 // MemLoginID (the app's StoreID), whose products are the rows of "products" (Data/catalogue.json) with that
-// MemLoginID; "NewProducts" lists a shop's new products. "shopCategories" are a shop's own categories, each with
-// the Guids of its "Products"; "shopVouchers" the vouchers a shop issues, claimed into "memberVouchers";
-// "collectShops" the shops members collect (MemLoginID, ShopID); "service" the customer-service page's details.
+// MemLoginID; "NewProducts" lists a shop's new products. "shopCategories" are a shop's own categories, each
+// holding the shop's products in the catalogue categories "CatalogueCodes"; "shopVouchers" the vouchers a shop
+// issues, claimed into "memberVouchers"; "collectShops" the shops members collect (MemLoginID, ShopID);
+// "service" the customer-service page's details.
 using Newtonsoft.Json.Linq;
 
 namespace MallServer.Areas
@@ -69,14 +70,16 @@ namespace MallServer.Areas
         }
 
         // GET shopproductbycategory/?shopmemloginid=&code=&sorts=&isASC=&pageIndex=&pageCount=  ->  Data: one page of
-        // the products of the shop's categories whose Code starts with code.
+        // the shop's products in its categories whose Code starts with code.
         private static object ByCategory(Req req)
         {
             var code = req["code"] ?? "";
-            var guids = req.Store.Where("shopCategories", "MemLoginID", req["shopmemloginid"] ?? "")
+            var shop = req["shopmemloginid"] ?? "";
+            var codes = req.Store.Where("shopCategories", "MemLoginID", shop)
                 .Where(c => Store.Text(c, "Code").StartsWith(code, StringComparison.Ordinal))
-                .SelectMany(c => c["Products"]?.Values<string>() ?? Enumerable.Empty<string>()).ToHashSet();
-            var products = req.Store.Table("products").Where(p => guids.Contains(Store.Text(p, "Guid")));
+                .SelectMany(c => c["CatalogueCodes"]?.Values<string>() ?? Enumerable.Empty<string>()).ToList();
+            var products = req.Store.Where("products", "MemLoginID", shop)
+                .Where(p => codes.Any(c => Store.Text(p, "ProductCategoryCode").StartsWith(c, StringComparison.Ordinal)));
             return new { Data = Catalogue.Page(Catalogue.Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
         }
 
