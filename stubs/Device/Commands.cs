@@ -18,7 +18,7 @@ namespace Device
     static class Commands
     {
         public static readonly string Help =
-            "show | tap <x:Name or text> [n] | type <x:Name> <text> | enter <x:Name> | row <x:Name> <index> | scroll <x:Name> <index> | alert <button>"
+            "show | tap <x:Name or text> [n] | type <x:Name> <text> | enter <x:Name> | row <x:Name> <index> | scroll <x:Name> <index or y> | alert <button>"
             + " | back | wait [seconds] | boot | launch | link <url> | photo <file> | scan <text> | push <MsgType> [MsgValue]";
 
         public static string Run(string verb, string rest)
@@ -308,6 +308,12 @@ namespace Device
             CheckTouchable();
             int space = rest.LastIndexOf(' ');
             if (space < 0 || !int.TryParse(rest.Substring(space + 1), out int index)) throw new CommandException("scroll <x:Name of list> <index>");
+            // A scroll view is moved to the position index (its content is not laid out here, so no end is known).
+            if (Find(rest.Substring(0, space)).Element is ScrollView scrollView)
+            {
+                ((IScrollViewController)scrollView).SetScrolledPosition(scrollView.ScrollX, index);
+                return "";
+            }
             var list = Find(rest.Substring(0, space)).Element as ListView ?? throw new CommandException(rest.Substring(0, space) + " is not a list view");
             var rows = Rows(list).ToList();
             if (index < 0 || index >= rows.Count) throw new CommandException("the list has " + rows.Count + " rows");

@@ -212,7 +212,7 @@ namespace Com.Tencent.MM.Sdk.Openapi
         static void Answer(int type, int errCode, string code)
         {
             Type entry = Host.AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == Host.PackageName + ".wxapi.WXEntryActivity");
-            var intent = new Intent(Host.Application, entry).PutExtra(ExtraType, type).PutExtra(ExtraErrCode, errCode);
+            var intent = new Intent(Host.Application, entry).AddFlags(ActivityFlags.NewTask).PutExtra(ExtraType, type).PutExtra(ExtraErrCode, errCode);
             if (code != null) intent.PutExtra(ExtraCode, code);
             Host.StartActivity(Host.Application, intent);
         }
