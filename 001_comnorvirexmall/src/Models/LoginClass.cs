@@ -1,3 +1,5 @@
+using Newtonsoft.Json.Linq;
+using System;
 using Xamarin.Forms;
 
 namespace com.norvirex.mall.Models
@@ -57,6 +59,33 @@ namespace com.norvirex.mall.Models
         public static string Product_Name = "";
         public static string Product_img = "";
         public static string StoreID = "";
+
+        /// <summary>
+        /// 保存账号信息（account/{id} 的 AccoutInfo），Guid 最后写入，之后即为已登录
+        /// </summary>
+        public static void SetAccount(JToken info)
+        {
+            Login_MemLoginID = info["MemLoginID"].ToString();
+            Login_Pwd = info["Pwd"].ToString();
+            Login_PayPwd = info["PayPwd"].ToString();
+            Login_Email = info["Email"].ToString();
+            Login_AdvancePayment = info["AdvancePayment"].ToString();
+            Login_Mobile = info["Mobile"].ToString();
+            Login_Score = info["Score"].ToString();
+            Login_MemberRank = info["MemberRank"].ToString();
+            Login_RememberMe = info["RememberMe"].ToString();
+            Login_Url = info["Url"].ToString();
+            Login_RealName = info["RealName"].ToString();
+            Login_Name = info["Name"].ToString();
+            Login_QQ = info["QQ"].ToString();
+            Login_Photo = info["Photo"].ToString();
+            Login_MemberType = info["MemberType"].ToString();
+            Login_CartCount = info["CartCount"].ToString();
+            Login_CollectProductCount = info["CollectProductCount"].ToString();
+            Login_CollectShopCount = info["CollectShopCount"].ToString();
+            Login_isWDStore = String.IsNullOrEmpty(info["isWDStore"].ToString()) ? 0 : Convert.ToInt32(info["isWDStore"].ToString());
+            Login_Guid = info["Guid"].ToString();
+        }
 
         /// <summary> 微信支付中的订单 </summary>
         public static string payOrderNo = "";

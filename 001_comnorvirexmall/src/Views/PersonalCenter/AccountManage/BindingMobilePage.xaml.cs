@@ -121,26 +121,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AccountManage
             NetHelper.GetStringByUrl(Common.appDomain + "account/" + id).ContinueWith(t =>
             {
                 JToken info = NetHelper.LoadTryTwo(t.Result)["AccoutInfo"];
-                LoginClass.Login_MemLoginID = info["MemLoginID"].ToString();
-                LoginClass.Login_Pwd = info["Pwd"].ToString();
-                LoginClass.Login_PayPwd = info["PayPwd"].ToString();
-                LoginClass.Login_Email = info["Email"].ToString();
-                LoginClass.Login_AdvancePayment = info["AdvancePayment"].ToString();
-                LoginClass.Login_Mobile = info["Mobile"].ToString();
-                LoginClass.Login_Score = info["Score"].ToString();
-                LoginClass.Login_MemberRank = info["MemberRank"].ToString();
-                LoginClass.Login_RememberMe = info["RememberMe"].ToString();
-                LoginClass.Login_Url = info["Url"].ToString();
-                LoginClass.Login_RealName = info["RealName"].ToString();
-                LoginClass.Login_Name = info["Name"].ToString();
-                LoginClass.Login_QQ = info["QQ"].ToString();
-                LoginClass.Login_Photo = info["Photo"].ToString();
-                LoginClass.Login_MemberType = info["MemberType"].ToString();
-                LoginClass.Login_CartCount = info["CartCount"].ToString();
-                LoginClass.Login_CollectProductCount = info["CollectProductCount"].ToString();
-                LoginClass.Login_CollectShopCount = info["CollectShopCount"].ToString();
-                LoginClass.Login_isWDStore = string.IsNullOrEmpty(info["isWDStore"].ToString()) ? 0 : Convert.ToInt32(info["isWDStore"].ToString());
-                LoginClass.Login_Guid = info["Guid"].ToString();
+                LoginClass.SetAccount(info);
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     Settings.loginAccount = LoginClass.Login_MemLoginID;
