@@ -36,7 +36,7 @@ namespace Com.Tencent.MM.Sdk.Modelpay
             int errCode = state == "SUCCESS" ? BaseResp.ErrCode.ErrOk : state == null ? BaseResp.ErrCode.ErrComm : BaseResp.ErrCode.ErrUserCancel;
             Type entry = Host.AppAssembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == Host.PackageName + ".wxapi.WXPayEntryActivity");
             if (entry == null) return;
-            var intent = new Intent(Host.Application, entry).PutExtra(WXApi.ExtraType, ConstantsAPI.CommandPayByWx)
+            var intent = new Intent(Host.Application, entry).AddFlags(ActivityFlags.NewTask).PutExtra(WXApi.ExtraType, ConstantsAPI.CommandPayByWx)
                 .PutExtra(WXApi.ExtraErrCode, errCode).PutExtra(WXApi.ExtraCode, req.PrepayId ?? "");
             Host.StartActivity(Host.Application, intent);
         }
