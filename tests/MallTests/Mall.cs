@@ -16,6 +16,8 @@ namespace MallTests
         Process phone;
         public string DataDir { get; } = Directory.CreateTempSubdirectory("mall-device-").FullName;
         public string Url => server.BaseAddress;
+        /// <summary> The server's data, for a test's own calls (lock Store.Sync around direct changes). </summary>
+        public MallServer.Store Store => server.Store;
 
         public Mall(bool serverUp = true)
         {

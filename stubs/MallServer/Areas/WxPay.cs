@@ -1,7 +1,8 @@
 // Stand-in for WeChat Pay (billing) under B/wxpay/, in place of the WeChat Pay API host: the unified order
-// creates a prepay order (table "wxpayOrders": prepay_id, out_trade_no, total_fee, body, trade_state), and the
-// WeChat app stand-in asks here how the payment of a prepay order went. Payment never happens here: every prepay
-// order stays NOTPAY, unless a test marks it paid with MarkPaid (no route does).
+// creates the prepay order of a trade (table "wxpayOrders": prepay_id, out_trade_no, total_fee, body, trade_state;
+// a trade ordered again keeps its prepay_id), and the WeChat app stand-in asks here how the payment of a prepay
+// order went. Payment never happens here: every trade stays NOTPAY, unless a test marks it paid with MarkPaid (no
+// route does).
 using System.Security.Cryptography;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
@@ -16,15 +17,18 @@ namespace MallServer.Areas
             r.Map("wxpay/pay/apppay", AppPay);
         }
 
-        /// <summary>For tests only: the prepay orders of out_trade_no answer paid from now on.</summary>
+        /// <summary>For tests only: the trade out_trade_no answers paid from now on (also when it is ordered later).</summary>
         public static void MarkPaid(Store store, string outTradeNo)
         {
             lock (store.Sync)
             {
-                foreach (var row in store.Where("wxpayOrders", "out_trade_no", outTradeNo))
+                var row = store.Find("wxpayOrders", "out_trade_no", outTradeNo);
+                if (row == null)
                 {
-                    row["trade_state"] = "SUCCESS";
+                    row = new JObject { ["out_trade_no"] = outTradeNo };
+                    store.Table("wxpayOrders").Add(row);
                 }
+                row["trade_state"] = "SUCCESS";
             }
         }
 
@@ -34,7 +38,7 @@ namespace MallServer.Areas
         private static string Nonce() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
 
         // POST pay/unifiedorder  <xml> appid, mch_id, nonce_str, sign, body, out_trade_no, total_fee, trade_type
-        // </xml>  ->  <xml> return_code SUCCESS, result_code SUCCESS, prepay_id, nonce_str, trade_type </xml>; FAIL
+        // </xml>  ->  <xml> return_code SUCCESS, result_code SUCCESS, prepay_id (the trade's), nonce_str, trade_type </xml>; FAIL
         // with return_msg when the XML or a field is missing or total_fee is not a positive whole number of fen.
         private static object UnifiedOrder(Req req)
         {
@@ -53,17 +57,20 @@ namespace MallServer.Areas
             {
                 return Xml(("return_code", "FAIL"), ("return_msg", "参数错误"));
             }
-            var prepayId = "wx" + DateTime.Now.ToString("yyyyMMddHHmmss") + Nonce().Substring(0, 18);
-            req.Store.Table("wxpayOrders").Add(new JObject
+            var row = req.Store.Find("wxpayOrders", "out_trade_no", F("out_trade_no"));
+            if (row == null)
             {
-                ["prepay_id"] = prepayId,
-                ["out_trade_no"] = F("out_trade_no"),
-                ["total_fee"] = fee,
-                ["body"] = F("body"),
-                ["trade_state"] = "NOTPAY",
-            });
+                row = new JObject { ["out_trade_no"] = F("out_trade_no"), ["trade_state"] = "NOTPAY" };
+                req.Store.Table("wxpayOrders").Add(row);
+            }
+            if (Store.Text(row, "prepay_id") == "")
+            {
+                row["prepay_id"] = "wx" + DateTime.Now.ToString("yyyyMMddHHmmss") + Nonce().Substring(0, 18);
+            }
+            row["total_fee"] = fee;
+            row["body"] = F("body");
             return Xml(("return_code", "SUCCESS"), ("return_msg", "OK"), ("appid", F("appid")), ("mch_id", F("mch_id")),
-                ("nonce_str", Nonce()), ("result_code", "SUCCESS"), ("prepay_id", prepayId), ("trade_type", F("trade_type")));
+                ("nonce_str", Nonce()), ("result_code", "SUCCESS"), ("prepay_id", Store.Text(row, "prepay_id")), ("trade_type", F("trade_type")));
         }
 
         // GET pay/apppay?prepayid=  (the WeChat app stand-in paying a prepay order)  ->  <xml> return_code SUCCESS,
