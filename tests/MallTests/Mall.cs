@@ -16,7 +16,7 @@ namespace MallTests
         Process phone;
         public string DataDir { get; } = Directory.CreateTempSubdirectory("mall-device-").FullName;
         public string Url => server.BaseAddress;
-        /// <summary> The server's data, for a test's own calls (lock Store.Sync around direct changes). </summary>
+        /// <summary> The server's data (lock Store.Sync), e.g. to read the SMS code it "sent". </summary>
         public MallServer.Store Store => server.Store;
 
         public Mall(bool serverUp = true)
@@ -29,11 +29,11 @@ namespace MallTests
             StartPhone();
         }
 
-        /// <summary> Starts the phone (again, after Restart): Android starts the app from its launcher. </summary>
-        public string StartPhone()
+        /// <summary> Starts the phone (again, after StopPhone): Android starts the app from its launcher; "--off" leaves it closed. </summary>
+        public string StartPhone(string options = "")
         {
             string dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "MallTests"), Path.Combine("stubs", "Device")), "Device.dll");
-            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{DataDir}\"")
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{DataDir}\" {options}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
