@@ -2,8 +2,7 @@
 // A product belongs to the category whose Code is its ProductCategoryCode; codes nest by prefix
 // (level 1 "001", level 2 "001001", level 3 "001001001"). Also "brands" (by Group; "pinpai" is the logo grid),
 // "activities" (oid, detail, ProductGuids), "jianhuo" (top picks), "specifications" (ProductGuid, SpecValueName,
-// Values), "productcomments", the activity web pages "activepages", and the member's cart rows in "cart" added from the
-// product page.
+// Values), the reviews in "comments" and the activity web pages "activepages".
 using Newtonsoft.Json.Linq;
 
 namespace MallServer.Areas
@@ -26,7 +25,6 @@ namespace MallServer.Areas
             r.Map("api/product/{guid}", Details);
             r.Map("api/SpecificationList/{guid}", Specifications);
             r.Map("api/ProductComment/{guid}", Comments);
-            r.Map("api/shoppingcart/add", AddToCart);
             r.Map("wfx/Active/{name}", ActivePage);
         }
 
@@ -145,59 +143,19 @@ namespace MallServer.Areas
             return new { SpecificationProudct = rows.ToList() };
         }
 
-        // GET ProductComment/{guid}  ->  Data: the product's reviews, newest first.
+        // GET ProductComment/{guid}  ->  Data: the product's reviews (table "comments", where reviewing an order adds
+        // them), newest first.
         private static object Comments(Req req)
         {
-            return new { Data = req.Store.Where("productcomments", "ProductGuid", req["guid"]).OrderByDescending(c => Store.Text(c, "CommentTime")).ToList() };
-        }
-
-        // POST shoppingcart/add/  MemLoginID, ProductGuid, BuyNumber, SpecificationValue  ->  "200" when the product is
-        // in the member's cart (the same product and specification add up), "400" for an unknown member or product,
-        // a number below 1, or more than the stock.
-        private static object AddToCart(Req req)
-        {
-            var member = Account.FindMember(req.Store, req["MemLoginID"]);
-            var product = req.Store.Find("products", "Guid", req["ProductGuid"] ?? "");
-            var number = req.Int("BuyNumber", 0);
-            var spec = req["SpecificationValue"] ?? "";
-            if (member == null || product == null || number < 1)
+            var rows = req.Store.Where("comments", "ProductGuid", req["guid"]).OrderByDescending(c => Store.Text(c, "CreateTime")).Select(c => new
             {
-                return "400";
-            }
-            var id = Store.Text(member, "MemLoginID");
-            var row = req.Store.Table("cart").FirstOrDefault(c => Store.Text(c, "MemLoginID") == id && Store.Text(c, "ProductGuid") == Store.Text(product, "Guid") && Store.Text(c, "SpecificationValue") == spec);
-            var total = number + (row?.Value<int?>("BuyNumber") ?? 0);
-            if (total > (product.Value<int?>("RepertoryCount") ?? 0))
-            {
-                return "400";
-            }
-            if (row == null)
-            {
-                req.Store.Table("cart").Add(new JObject
-                {
-                    ["Guid"] = Guid.NewGuid().ToString(),
-                    ["MemLoginID"] = id,
-                    ["ProductGuid"] = product["Guid"],
-                    ["Name"] = product["Name"],
-                    ["OriginalImge"] = product["OriginalImage"],
-                    ["ShopID"] = product["MemLoginID"],
-                    ["ShopName"] = product["ShopName"],
-                    ["BuyPrice"] = product["ShopPrice"],
-                    ["MarketPrice"] = product["MarketPrice"],
-                    ["RepertoryCount"] = product["RepertoryCount"],
-                    ["SpecificationName"] = spec,
-                    ["SpecificationValue"] = spec,
-                    ["SuiFei"] = Store.Text(product, "SuiFei"),
-                    ["BuyNumber"] = total,
-                    ["CheckBoxFlag"] = false,
-                    ["CheckBoxImg"] = "icon_CarNoCheck.png",
-                });
-            }
-            else
-            {
-                row["BuyNumber"] = total;
-            }
-            return "200";
+                ProductGuid = Store.Text(c, "ProductGuid"),
+                MemLoginID = Store.Text(c, "MemLoginID"),
+                CommentType = c.Value<int?>("CommentType") ?? 0,
+                Comment = Store.Text(c, "CommentCenxt"),
+                CommentTime = Store.Text(c, "CreateTime"),
+            });
+            return new { Data = rows.ToList() };
         }
 
         // GET product/list/{code}?sorts=&isASC=&pageIndex=&pageCount=  ->  ImgPath (the category's banner, "" when

@@ -141,6 +141,7 @@ namespace com.norvirex.mall.Views.Category
                         }
                         Stack_Spec.Children.Add(row);
                     }
+                    lbl_Spec.Text = specValues.Count > 0 ? "已选：" + Spec() : "";
                 });
             };
             NetHelper.GetStringByUrl(Common.appDomain + "SpecificationList/" + ProductGuid, msg);
@@ -163,6 +164,7 @@ namespace com.norvirex.mall.Views.Category
                 }
             }
             Select(lbl);
+            lbl_Spec.Text = "已选：" + Spec();
         }
 
         private void Select(Label lbl)
