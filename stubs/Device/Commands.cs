@@ -217,10 +217,11 @@ namespace Device
             Label l => LabelText(l),
             Button b => b.Text,
             TextCell c => c.Text,
+            Image i => Source(i.Source),
             _ => null,
         };
 
-        /// <summary>The n-th visible element named target (x:Name), else the n-th whose text is target.</summary>
+        /// <summary>The n-th visible element named target (x:Name), else the n-th whose text (or picture) is target.</summary>
         static Item Find(string target, int n = 0)
         {
             var all = Walk(CurrentPage).ToList();
@@ -260,6 +261,18 @@ namespace Device
             {
                 if (at is View view)
                 {
+                    // A view added after it into the same grid cell lies over it and takes the touch.
+                    if (view.Parent is Grid grid)
+                    {
+                        var over = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible
+                            && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view)
+                            && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+                        if (over != null)
+                        {
+                            foreach (var tap in over.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(over);
+                            return "";
+                        }
+                    }
                     var recognizers = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                     if (recognizers.Count > 0)
                     {

@@ -95,8 +95,11 @@ namespace Device
             while (clock.Elapsed < Timeout)
             {
                 long nowCompleted = ThreadPool.CompletedWorkItemCount;
+                // A callback still running on a worker thread (e.g. handling a reply) holds a pool thread.
+                ThreadPool.GetMaxThreads(out int maxWorkers, out _);
+                ThreadPool.GetAvailableThreads(out int freeWorkers, out _);
                 bool busy = !Host.MainLooper.IsIdle || HttpWatch.InFlight > 0 || LooperTicker.Running
-                    || ThreadPool.PendingWorkItemCount > 0 || nowCompleted != completed;
+                    || ThreadPool.PendingWorkItemCount > 0 || nowCompleted != completed || freeWorkers < maxWorkers;
                 completed = nowCompleted;
                 if (busy) quiet = false;
                 else if (!quiet) { quiet = true; quietSince = clock.Elapsed; }
