@@ -27,11 +27,11 @@ namespace MallTests
             StartPhone();
         }
 
-        /// <summary> Starts the phone (again, after Restart): Android starts the app from its launcher. </summary>
-        public string StartPhone()
+        /// <summary> Starts the phone (again, after StopPhone): Android starts the app from its launcher; "--off" leaves it closed. </summary>
+        public string StartPhone(string options = "")
         {
             string dll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "MallTests"), Path.Combine("stubs", "Device")), "Device.dll");
-            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{DataDir}\"")
+            var info = new ProcessStartInfo("dotnet", $"\"{dll}\" --data \"{DataDir}\" {options}")
             {
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
@@ -77,6 +77,9 @@ namespace MallTests
             }
             return text.ToString();
         }
+
+        /// <summary> Stops the server stand-in, as when the phone loses its connection: the app's requests fail. </summary>
+        public void StopServer() => server.Dispose();
 
         /// <summary> Closes the app as Android ends its process; its data folder stays for the next start. </summary>
         public void StopPhone()
