@@ -2,7 +2,8 @@
 // A product belongs to the category whose Code is its ProductCategoryCode; codes nest by prefix
 // (level 1 "001", level 2 "001001", level 3 "001001001"). Also "brands" (by Group; "pinpai" is the logo grid),
 // "activities" (oid, detail, ProductGuids), "jianhuo" (top picks), "specifications" (ProductGuid, SpecValueName,
-// Values), the reviews in "comments" and the activity web pages "activepages".
+// Values), the reviews in "comments", the activity web pages "activepages", and adding to the members' carts (table
+// "cart", which the cart area shows).
 using Newtonsoft.Json.Linq;
 
 namespace MallServer.Areas
@@ -25,7 +26,46 @@ namespace MallServer.Areas
             r.Map("api/product/{guid}", Details);
             r.Map("api/SpecificationList/{guid}", Specifications);
             r.Map("api/ProductComment/{guid}", Comments);
+            r.Map("api/shoppingcart/add", AddToCart);
             r.Map("wfx/Active/{name}", ActivePage);
+        }
+
+        // POST shoppingcart/add/  MemLoginID, ProductGuid, BuyNumber, SpecificationValue  ->  "200" when the product is
+        // in the member's cart (table "cart" of the cart area; the same product and specification add up), "400" for
+        // an unknown member or product, a number below 1, or more than the stock.
+        private static object AddToCart(Req req)
+        {
+            var member = Account.FindMember(req.Store, req["MemLoginID"]);
+            var product = req.Store.Find("products", "Guid", req["ProductGuid"] ?? "");
+            var number = req.Int("BuyNumber", 0);
+            var spec = req["SpecificationValue"] ?? "";
+            if (member == null || product == null || number < 1)
+            {
+                return "400";
+            }
+            var id = Store.Text(member, "MemLoginID");
+            var row = req.Store.Where("cart", "MemLoginID", id).FirstOrDefault(c => Store.Text(c, "ProductGuid") == Store.Text(product, "Guid") && Store.Text(c, "SpecificationValue") == spec);
+            var total = number + (row?.Value<int?>("BuyNumber") ?? 0);
+            if (total > (product.Value<int?>("RepertoryCount") ?? 0))
+            {
+                return "400";
+            }
+            if (row == null)
+            {
+                req.Store.Table("cart").Add(new JObject
+                {
+                    ["Guid"] = Guid.NewGuid().ToString(),
+                    ["MemLoginID"] = id,
+                    ["ProductGuid"] = Store.Text(product, "Guid"),
+                    ["BuyNumber"] = total,
+                    ["SpecificationValue"] = spec,
+                });
+            }
+            else
+            {
+                row["BuyNumber"] = total;
+            }
+            return "200";
         }
 
         // GET wfx/Active/{name}  ->  the activity's web page (table "activepages"): its title and one link a line,
