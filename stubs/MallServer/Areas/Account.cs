@@ -235,12 +235,16 @@ namespace MallServer.Areas
 
         // POST account/BindingMobile  MemLoginID, Mobile  ->  binds the mobile: return "200" with Fatherid. A member
         // without a mobile who binds the mobile of another (main) account is unified with it: Fatherid becomes that
-        // account. "409" when a member who has a mobile asks for another's; "400" for no member or no mobile.
+        // account. "409" when a member who has a mobile asks for another's; "404" for no member, "400" for no mobile.
         private static object BindMobile(Req req)
         {
             var member = FindMember(req.Store, req["MemLoginID"]);
             var mobile = req["Mobile"];
-            if (member == null || !IsMobile(mobile))
+            if (member == null)
+            {
+                return new { @return = "404", detail = "账号不存在" };
+            }
+            if (!IsMobile(mobile))
             {
                 return new { @return = "400", detail = "手机号码格式不正确" };
             }
