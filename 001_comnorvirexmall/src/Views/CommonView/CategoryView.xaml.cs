@@ -76,7 +76,7 @@ namespace com.norvirex.mall.Views.CommonView
                         VerticalOptions = LayoutOptions.FillAndExpand,
                         VerticalTextAlignment = TextAlignment.Center,
                         HorizontalTextAlignment = TextAlignment.Center,
-                        FontSize = Style.TitleFontSize
+                        FontSize = Controls.Style.TitleFontSize
                     };
                     Grid grid = new Grid
                     {
@@ -106,7 +106,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
-                                FontSize = Style.ThreeFontSize,
+                                FontSize = Controls.Style.ThreeFontSize,
                             };
                             grid.Children.Add(lbl_1, column, row);
                             TapGestureRecognizer opgl = new TapGestureRecognizer();
@@ -134,7 +134,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
-                                FontSize = Style.FontSize,
+                                FontSize = Controls.Style.FontSize,
                                 IsVisible=false
                             };
                             grid.Children.Add(lbl_1, column, row);
@@ -153,7 +153,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
-                                FontSize = Style.ThreeFontSize
+                                FontSize = Controls.Style.ThreeFontSize
                             };
                             grid.Children.Add(lbl_2, column + 1, row);
                             TapGestureRecognizer opgl = new TapGestureRecognizer();
@@ -177,7 +177,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
-                                FontSize = Style.FontSize,
+                                FontSize = Controls.Style.FontSize,
                                 IsVisible=false
                             };
                             grid.Children.Add(lbl_2, column + 1, row);
@@ -196,7 +196,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
-                                FontSize = Style.ThreeFontSize
+                                FontSize = Controls.Style.ThreeFontSize
                             };
                             grid.Children.Add(lbl_3, column + 2, row);
                             TapGestureRecognizer opgl = new TapGestureRecognizer();
@@ -220,7 +220,7 @@ namespace com.norvirex.mall.Views.CommonView
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
-                                FontSize = Style.ThreeFontSize,
+                                FontSize = Controls.Style.ThreeFontSize,
                                 IsVisible=false
                             };
                             grid.Children.Add(lbl_3, column + 2, row);
