@@ -141,8 +141,13 @@ namespace Device
 
         protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            if (e.EventName == "RequestStart") Interlocked.Increment(ref inFlight);
-            else if (e.EventName == "RequestStop") Interlocked.Decrement(ref inFlight);
+            // The first request creates the event source, so its start may come before the events are on: a stop
+            // without a start is not counted, or the count would stay one short from then on.
+            lock (typeof(HttpWatch))
+            {
+                if (e.EventName == "RequestStart") inFlight++;
+                else if (e.EventName == "RequestStop" && inFlight > 0) inFlight--;
+            }
         }
     }
 }

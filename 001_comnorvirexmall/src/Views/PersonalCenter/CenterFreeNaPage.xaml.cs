@@ -103,6 +103,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
             base.OnAppearing();
             pageIndex = 1;
             freeNumberd = 1;
+            // Setting this to null makes the next ShopData read create a fresh empty collection.
+            ShopData = null;
             // FreeNumber calls LoadFreeData only after the helper count has arrived, because
             // progress width and button text are both computed from number.
             FreeNumber();
@@ -113,8 +115,6 @@ namespace com.norvirex.mall.Views.PersonalCenter
             // earlier visit stopped them.
             State = true;
             
-            // Setting this to null makes the next ShopData read create a fresh empty collection.
-            ShopData = null;
             img_TopImg.HeightRequest = App.ScreenWidth * 0.47;
             LoadFreeNumber();
         }
