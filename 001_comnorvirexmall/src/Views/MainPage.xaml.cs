@@ -1,6 +1,5 @@
 using com.norvirex.mall.Helpers;
 using com.norvirex.mall.Models;
-using com.norvirex.mall.Services;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
@@ -17,7 +16,6 @@ namespace com.norvirex.mall.Views
         /// 只在第一次显示时加载
         /// </summary>
         private bool loadLocker = true;
-        iHUD ihud = DependencyService.Get<iHUD>();
 
         public MainPage()
         {
