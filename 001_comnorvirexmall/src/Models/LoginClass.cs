@@ -58,7 +58,6 @@ namespace com.norvirex.mall.Models
         public static string Product_Spec = "";
         public static string Product_Name = "";
         public static string Product_img = "";
-        public static string StoreID = "";
 
         /// <summary>
         /// 保存账号信息（account/{id} 的 AccoutInfo），Guid 最后写入，之后即为已登录

@@ -236,7 +236,6 @@ namespace com.norvirex.mall.Views.Category
             }
             if (sender.Equals(lbl_Shop) && info != null)
             {
-                LoginClass.StoreID = info.MemLoginID;
                 ViewHelper.OpenPage(new ShopDetailsPage { StoreID = info.MemLoginID });
             }
         }
