@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,8 +8,6 @@ namespace com.norvirex.mall.Models
     /// </summary>
     public class OrderInfo
     {
-        public Guid Guid { get; set; }
-
         public string OrderNumber { get; set; }
 
         public decimal ShouldPayPrice { get; set; }
@@ -24,11 +21,6 @@ namespace com.norvirex.mall.Models
         /// 0 未申请退款，1 退款中，2 已退款
         /// </summary>
         public int RefundStatus { get; set; }
-
-        /// <summary>
-        /// 物流方式
-        /// </summary>
-        public string ShipmentType { get; set; }
 
         /// <summary>
         /// 物流编号，未发货为空

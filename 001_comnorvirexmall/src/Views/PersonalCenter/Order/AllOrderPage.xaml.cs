@@ -76,7 +76,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             order = (OrderInfo)e.Item;
             if (orderType.Equals("daipingjia"))
             {
-                review = new OrderProduct { ProductName = order.Products, Number = order.OrderNumber, OrderInfoGuid = order.Guid.ToString(), GoodState = true, CommentType = 1 };
+                review = new OrderProduct { ProductName = order.Products, Number = order.OrderNumber, GoodState = true, CommentType = 1 };
                 st_Comment.BindingContext = review;
                 ety_Comment.Text = "";
                 st_top.IsVisible = true;
@@ -89,7 +89,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.Order
             }
             else if (!string.IsNullOrEmpty(order.ShipmentNumber))
             {
-                ViewHelper.OpenPage(new EmsDatePage() { ShipmentNumber = order.ShipmentNumber, LogisticsCompanyCode = order.ShipmentType }, false);
+                ViewHelper.OpenPage(new EmsDatePage() { ShipmentNumber = order.ShipmentNumber }, false);
             }
         }
 
