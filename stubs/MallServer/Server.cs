@@ -257,8 +257,6 @@ namespace MallServer
 
         public static IResult Png(byte[] png) => Results.Bytes(png, "image/png");
 
-        public static IResult Status(int code) => Results.StatusCode(code);
-
         internal static async Task WriteAsync(HttpContext ctx, Req req, object result)
         {
             switch (result)

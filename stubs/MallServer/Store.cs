@@ -59,10 +59,6 @@ namespace MallServer
         /// <summary>The first such row, or null.</summary>
         public JObject Find(string table, string field, string value) => Where(table, field, value).FirstOrDefault();
 
-        /// <summary>One more than the largest integer in a field of a table (1 for an empty table).</summary>
-        public int NextId(string table, string field = "ID") =>
-            Table(table).Select(r => r.Value<int?>(field) ?? 0).DefaultIfEmpty(0).Max() + 1;
-
         /// <summary>A field of a row as text: "" when absent or null.</summary>
         public static string Text(JObject row, string field)
         {
