@@ -185,14 +185,7 @@ namespace MallServer.Areas
             {
                 return new { @return = "received" };
             }
-            var row = new JObject { ["Guid"] = Guid.NewGuid().ToString(), ["MemLoginID"] = id, ["VoucherGuid"] = voucher["Guid"] };
-            foreach (var f in new[] { "ShopMemLoginID", "Name", "ParValue", "IsCondition", "ConditionsMoney", "Validity" })
-            {
-                row[f] = voucher[f];
-            }
-            row["IsUsed"] = 0;
-            row["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-            req.Store.Table("memberVouchers").Add(row);
+            Shop.GiveVoucher(req.Store, id, voucher);
             return new { @return = "success" };
         }
 

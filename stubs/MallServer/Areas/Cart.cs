@@ -326,6 +326,24 @@ namespace MallServer.Areas
             return new { @return = "200", ShouldPayPrice = Money(orders.Sum(o => Due(o))).ToString() };
         }
 
+        /// <summary>
+        /// Takes amount from the member's balance (AdvancePayment) when payPwd is the member's pay password and the
+        /// balance covers it: null; else the refusal, "-1" wrong pay password, "-2" balance too low.
+        /// </summary>
+        private static string PayFromBalance(JObject member, string payPwd, decimal amount)
+        {
+            if (Store.Text(member, "PayPwd") == "" || Store.Text(member, "PayPwd") != (payPwd ?? ""))
+            {
+                return "-1";
+            }
+            if (D(member["AdvancePayment"]) < amount)
+            {
+                return "-2";
+            }
+            member["AdvancePayment"] = D(member["AdvancePayment"]) - amount;
+            return null;
+        }
+
         // POST order/balancepay/  memloginid, mempwd (login password), paypwd, tradeid  ->  pays the member's unpaid
         // orders of the trade from the balance (AdvancePayment): return "200" paid, "-1" wrong pay password, "-2"
         // balance too low, "400" unknown member, wrong login password or nothing to pay.
@@ -337,16 +355,11 @@ namespace MallServer.Areas
             {
                 return new { @return = "400" };
             }
-            if (Store.Text(member, "PayPwd") == "" || Store.Text(member, "PayPwd") != (req["paypwd"] ?? ""))
+            var refused = PayFromBalance(member, req["paypwd"], orders.Sum(o => Due(o)));
+            if (refused != null)
             {
-                return new { @return = "-1" };
+                return new { @return = refused };
             }
-            var amount = orders.Sum(o => Due(o));
-            if (D(member["AdvancePayment"]) < amount)
-            {
-                return new { @return = "-2" };
-            }
-            member["AdvancePayment"] = D(member["AdvancePayment"]) - amount;
             foreach (var o in orders)
             {
                 o["PaymentStatus"] = 1;
@@ -401,16 +414,12 @@ namespace MallServer.Areas
             {
                 return new { @return = "400" };
             }
-            if (Store.Text(member, "PayPwd") == "" || Store.Text(member, "PayPwd") != (req["pwd"] ?? ""))
-            {
-                return new { @return = "-1" };
-            }
             var price = D(req["ProductPrice"]);
-            if (D(member["AdvancePayment"]) < price)
+            var refused = PayFromBalance(member, req["pwd"], price);
+            if (refused != null)
             {
-                return new { @return = "-2" };
+                return new { @return = refused };
             }
-            member["AdvancePayment"] = D(member["AdvancePayment"]) - price;
             member["isWDStore"] = 1;
             req.Store.Table("agentOrders").Add(new JObject
             {

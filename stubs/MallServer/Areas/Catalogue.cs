@@ -122,7 +122,7 @@ namespace MallServer.Areas
             var words = (req["name"] ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
             var products = req.Store.Table("products").Where(p => words.Length > 0 && words.All(w =>
                 (Store.Text(p, "Name") + " " + Store.Text(req.Store.Find("categories", "Code", Store.Text(p, "ProductCategoryCode")), "Name")).Contains(w, StringComparison.OrdinalIgnoreCase)));
-            return new { ImgPath = "", Data = Page(Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
+            return new { ImgPath = "", Data = SortedPage(products, req) };
         }
 
         // GET product/ActiveProduct1/?oid=&detail=&pageIndex=&pageCount=  ->  the activity's banner and products
@@ -140,14 +140,14 @@ namespace MallServer.Areas
         private static object Daili(Req req)
         {
             var products = req.Store.Table("products").Where(p => (p.Value<decimal?>("WdgradeCashbackP1") ?? 0m) > 0m);
-            return new { ImgPath = Store.Text(req.Store.Values, "DailiImgPath"), Data = Page(Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
+            return new { ImgPath = Store.Text(req.Store.Values, "DailiImgPath"), Data = SortedPage(products, req) };
         }
 
         // GET shop/productlist/?shopid=&sorts=&isASC=&pageIndex=&pageCount=  ->  the products of one shop.
         private static object ShopList(Req req)
         {
             var products = req.Store.Where("products", "MemLoginID", req["shopid"] ?? "");
-            return new { ImgPath = "", Data = Page(Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
+            return new { ImgPath = "", Data = SortedPage(products, req) };
         }
 
         // GET product/JianHuoProduct  ->  Data: the top picks by OrderID; Oimg is host and path without the scheme,
@@ -207,28 +207,28 @@ namespace MallServer.Areas
             return new
             {
                 ImgPath = Store.Text(req.Store.Find("categories", "Code", code), "ImgPath"),
-                Data = Page(Sort(products, req["sorts"], req.Bool("isASC", false)), req),
+                Data = SortedPage(products, req),
             };
         }
 
         /// <summary>
-        /// Orders products by sorts: "SaleNumber", "shopprice" or "modifytime" (any case), ascending when asc;
-        /// any other sorts keeps the data's order.
+        /// The page (see Page) of products ordered by the request's sorts: "SaleNumber", "shopprice" or "modifytime"
+        /// (any case), ascending when isASC is true; any other sorts keeps the data's order.
         /// </summary>
-        public static IEnumerable<JObject> Sort(IEnumerable<JObject> products, string sorts, bool asc)
+        public static List<JObject> SortedPage(IEnumerable<JObject> products, Req req)
         {
-            Func<JObject, IComparable> key = (sorts ?? "").ToLowerInvariant() switch
+            Func<JObject, IComparable> key = (req["sorts"] ?? "").ToLowerInvariant() switch
             {
                 "salenumber" => p => p.Value<int?>("SaleNumber") ?? 0,
                 "shopprice" => p => p.Value<decimal?>("ShopPrice") ?? 0m,
                 "modifytime" => p => Store.Text(p, "ModifyTime"),
                 _ => null,
             };
-            if (key == null)
+            if (key != null)
             {
-                return products;
+                products = req.Bool("isASC", false) ? products.OrderBy(key) : products.OrderByDescending(key);
             }
-            return asc ? products.OrderBy(key) : products.OrderByDescending(key);
+            return Page(products, req);
         }
 
         /// <summary>Page pageIndex (from 1) of pageCount rows (20 when not given).</summary>

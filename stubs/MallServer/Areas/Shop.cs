@@ -66,7 +66,7 @@ namespace MallServer.Areas
                     .SelectMany(s => s["NewProducts"]?.Values<string>() ?? Enumerable.Empty<string>()).ToHashSet();
                 products = products.Where(p => news.Contains(Store.Text(p, "Guid")));
             }
-            return new { Data = Catalogue.Page(Catalogue.Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
+            return new { Data = Catalogue.SortedPage(products, req) };
         }
 
         // GET shopproductbycategory/?shopmemloginid=&code=&sorts=&isASC=&pageIndex=&pageCount=  ->  Data: one page of
@@ -80,7 +80,7 @@ namespace MallServer.Areas
                 .SelectMany(c => c["CatalogueCodes"]?.Values<string>() ?? Enumerable.Empty<string>()).ToList();
             var products = req.Store.Where("products", "MemLoginID", shop)
                 .Where(p => codes.Any(c => Store.Text(p, "ProductCategoryCode").StartsWith(c, StringComparison.Ordinal)));
-            return new { Data = Catalogue.Page(Catalogue.Sort(products, req["sorts"], req.Bool("isASC", false)), req) };
+            return new { Data = Catalogue.SortedPage(products, req) };
         }
 
         // GET shopproductcategory/{ShopName}  ->  shopproductcategory: the shown categories of that shop by OrderID.
@@ -132,10 +132,17 @@ namespace MallServer.Areas
             {
                 return new { result = "3" };
             }
-            req.Store.Table("memberVouchers").Add(new JObject
+            GiveVoucher(req.Store, Store.Text(member, "MemLoginID"), voucher);
+            return new { result = "4" };
+        }
+
+        /// <summary>Gives the member a voucher (a row of "shopVouchers" or "mallVouchers") as an unused row of "memberVouchers".</summary>
+        public static void GiveVoucher(Store store, string memberId, JObject voucher)
+        {
+            store.Table("memberVouchers").Add(new JObject
             {
                 ["Guid"] = Guid.NewGuid().ToString(),
-                ["MemLoginID"] = Store.Text(member, "MemLoginID"),
+                ["MemLoginID"] = memberId,
                 ["VoucherGuid"] = Store.Text(voucher, "Guid"),
                 ["ShopMemLoginID"] = voucher["ShopMemLoginID"],
                 ["Name"] = voucher["Name"],
@@ -146,7 +153,6 @@ namespace MallServer.Areas
                 ["IsUsed"] = 0,
                 ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
             });
-            return new { result = "4" };
         }
 
         private static JObject Collected(Req req) =>
