@@ -15,8 +15,11 @@ namespace MallTests
             }
         }
 
-        static string LogIn(Mall mall, string account, string password) =>
-            mall.Screen("tap btn_Footer_center", "type ety_Account " + account, "type ety_Password " + password, "tap btn_Submit");
+        static string LogIn(Mall mall, string account, string password)
+        {
+            mall.Do("tap btn_Footer_center");
+            return mall.LogIn(account, password);
+        }
 
         /// <summary> Binds the mobile on the BindingMobilePage on screen. </summary>
         static string Bind(Mall mall, string mobile)
@@ -41,7 +44,7 @@ namespace MallTests
         {
             using var mall = new Mall();
             Assert.Contains("toast: 请输入账户名和密码！", mall.Screen("tap btn_Footer_center", "tap btn_Submit"));
-            string screen = mall.Screen("type ety_Account 13800138000", "type ety_Password abc12345", "tap btn_Submit");
+            string screen = mall.LogIn("13800138000", "abc12345");
             Assert.Contains("page LoginPage", screen);
             Assert.Contains("toast: 账号密码不正确！", screen);
         }
@@ -62,7 +65,7 @@ namespace MallTests
         {
             using var mall = new Mall();
             Assert.Contains("page LoginPage", mall.Screen("tap btn_Footer_cate", "tap btn_Footer_cart"));
-            string screen = mall.Screen("type ety_Account 13800138000", "type ety_Password abc123456", "tap btn_Submit");
+            string screen = mall.LogIn("13800138000", "abc123456");
             Assert.Contains("page CartPage", screen);
         }
 
@@ -79,8 +82,8 @@ namespace MallTests
             Assert.DoesNotContain("activity: QQActivity", screen);
             Assert.Contains("page CenterFreeNaPage", mall.Screen("back"));
             mall.Screen("back", "tap btn_Footer_center", "tap stack_AccountManage", "tap btn_SignOut");
-            mall.Screen("push free", "tap 免费拿 1", "type ety_Account 13800138000", "type ety_Password abc123456");
-            Assert.Contains("page CenterFreeNaPage", mall.Screen("tap btn_Submit"));
+            mall.Screen("push free", "tap 免费拿 1");
+            Assert.Contains("page CenterFreeNaPage", mall.LogIn("13800138000", "abc123456"));
         }
 
         [Fact] // D2
@@ -117,7 +120,7 @@ namespace MallTests
             screen = mall.Screen("type ety_VerifyCode " + Sms(mall, "13900139000"), "type ety_PassWord newpass1", "type ety_PassWords newpass1", "tap btnSubmit");
             Assert.Contains("toast: 修改密码成功！", screen);
             Assert.Contains("page LoginPage", screen);
-            Assert.Contains("lbl_username \"王芳\"", mall.Screen("type ety_Account ceshi-wang", "type ety_Password newpass1", "tap btn_Submit"));
+            Assert.Contains("lbl_username \"王芳\"", mall.LogIn("ceshi-wang", "newpass1"));
         }
 
         [Fact]
@@ -156,17 +159,6 @@ namespace MallTests
             Assert.Contains("page PersonalPage", screen);
             Assert.Contains("lbl_username \"张伟\"", screen);
             Assert.DoesNotContain("activity: QQActivity", screen);
-        }
-
-        [Fact] // D4, D5: shares
-        public void ShareAShop_ToWeChatAndQQ_IsAnsweredWithAToast()
-        {
-            using var mall = new Mall();
-            mall.Screen("tap lbl_Selling", "tap 丹麦风味黄油曲奇饼干 908g铁盒装", "tap lbl_Shop", "tap img_ShopLogo");
-            string screen = mall.Screen("tap Stack_WXQ", "tap Stack_KJ");
-            Assert.Contains("opened: WeChat share (moments)", screen);
-            Assert.Contains("opened: QQ share (Qzone)", screen);
-            Assert.Equal(2, screen.Split('\n').Count(l => l == "toast: 分享成功"));
         }
 
         [Fact] // D6

@@ -19,9 +19,7 @@ namespace MallTests
         {
             var mall = new Mall();
             mall.Do("tap btn_Footer_cart");
-            mall.Do("type ety_Account " + account);
-            mall.Do("type ety_Password " + password);
-            Assert.Contains("page CartPage", mall.Screen("tap btn_Submit"));
+            Assert.Contains("page CartPage", mall.LogIn(account, password));
             return mall;
         }
 

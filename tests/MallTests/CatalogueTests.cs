@@ -11,9 +11,6 @@ namespace MallTests
 
         static string Activity(Mall mall, string command) => mall.Url + "wfx/Active/jianguojie.html?norvirex=" + command;
 
-        static string LogIn(Mall mall, string account, string password) =>
-            mall.Screen("type ety_Account " + account, "type ety_Password " + password, "tap btn_Submit");
-
         static int Count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
 
         static string Nuts(Mall mall) => mall.Screen("tap btn_Footer_cate", "tap 食品饮料", "tap 坚果炒货");
@@ -91,7 +88,7 @@ namespace MallTests
             Assert.Contains("lbl_Spec \"已选：豆绿,1.8m床\"", screen);
             Assert.Contains("lbl_Qty \"2\"", screen);
             Assert.Contains("page LoginPage", mall.Screen("tap btn_Buy"));
-            screen = LogIn(mall, "13800138000", "abc123456");
+            screen = mall.LogIn("13800138000", "abc123456");
             Assert.Contains("page OrderDetailPage", screen);
             Assert.Contains("Label \"天丝冰丝夏凉四件套 1.5m床\"", screen);
             Assert.Contains("lbl_sum \"518.0\"", screen);
@@ -103,7 +100,7 @@ namespace MallTests
             using var mall = new Mall();
             mall.Do("push productguid " + Sheets);
             Assert.Contains("page LoginPage", mall.Screen("tap btn_Cart"));
-            string screen = LogIn(mall, "13800138000", "abc123456");
+            string screen = mall.LogIn("13800138000", "abc123456");
             Assert.Contains("page CartPage", screen);
             Assert.Contains("toast: 加入购物车成功", screen);
             Assert.Contains("\"天丝冰丝夏凉四件套 1.5m床\"", screen);
@@ -115,7 +112,7 @@ namespace MallTests
             using var mall = new Mall();
             mall.Do("push productguid " + Sheets);
             mall.Do("tap btn_Collect");
-            Assert.Contains("page ProductDetailsPage", LogIn(mall, "13800138000", "abc123456"));
+            Assert.Contains("page ProductDetailsPage", mall.LogIn("13800138000", "abc123456"));
             Assert.Contains("toast: 收藏成功", mall.Screen("tap btn_Collect"));
             Assert.Contains("toast: 您已收藏过该商品", mall.Screen("tap btn_Collect"));
             string screen = mall.Screen("tap 进店逛逛");
@@ -148,7 +145,7 @@ namespace MallTests
             Assert.Contains("lbl_Title \"代理专区\"", screen);
             Assert.Contains("\"每日坚果礼盒 750g\", \"¥79.7\", \"买后赚23.91\"", screen);
             Assert.Contains("page LoginPage", mall.Screen("tap 每日坚果礼盒 750g"));
-            Assert.Contains("page AgentListPage", LogIn(mall, "13800138000", "abc123456"));
+            Assert.Contains("page AgentListPage", mall.LogIn("13800138000", "abc123456"));
             screen = mall.Screen("tap 每日坚果礼盒 750g");
             Assert.Contains("Label \"该商品为代理专享商品，开通代理后即可购买\"", screen);
             screen = mall.Screen("tap 立即开通代理");
@@ -162,7 +159,7 @@ namespace MallTests
             using var mall = new Mall();
             mall.Do("tap btn_Footer_tip");
             mall.Do("tap 每日坚果礼盒 750g");
-            LogIn(mall, "ceshi-wang", "ceshi123");
+            mall.LogIn("ceshi-wang", "ceshi123");
             Assert.Contains("page AgentListPage", mall.Screen("tap 坚果燕麦脆 400g"));
             Assert.Contains("lbl_Name \"每日坚果礼盒 750g\"", mall.Screen("tap 每日坚果礼盒 750g"));
         }

@@ -62,6 +62,22 @@ namespace MallTests
             return Do("show");
         }
 
+        /// <summary> Logs in on the login page on screen: types the account and password, taps 登录; returns the screen. </summary>
+        public string LogIn(string account, string password) =>
+            Screen("type ety_Account " + account, "type ety_Password " + password, "tap btn_Submit");
+
+        /// <summary> Fills the address form on screen and picks its region, one list row a level; returns the screen. </summary>
+        public string FillAddress(string name, string mobile, string street, int city, int district)
+        {
+            Do("type ety_Name " + name);
+            Do("type ety_Phone " + mobile);
+            Do("type ety_Address " + street);
+            Do("tap Stack_Area");
+            Do("row listView 0");
+            Do("row listView " + city);
+            return Screen("row listView " + district);
+        }
+
         string ReadToPrompt()
         {
             var text = new StringBuilder();

@@ -9,20 +9,9 @@ namespace MallTests
         static Mall LogIn(string account = "13800138000", string password = "abc123456")
         {
             var mall = new Mall();
-            mall.Screen("tap btn_Footer_center", "type ety_Account " + account, "type ety_Password " + password, "tap btn_Submit");
+            mall.Do("tap btn_Footer_center");
+            mall.LogIn(account, password);
             return mall;
-        }
-
-        /// <summary> Fills OperationPage's form and picks a region, one row a level. </summary>
-        static string Fill(Mall mall, string name, string mobile, string street, int city, int district)
-        {
-            mall.Do("type ety_Name " + name);
-            mall.Do("type ety_Phone " + mobile);
-            mall.Do("type ety_Address " + street);
-            mall.Do("tap Stack_Area");
-            mall.Do("row listView 0");
-            mall.Do("row listView " + city);
-            return mall.Screen("row listView " + district);
         }
 
         [Fact] // C6
@@ -31,7 +20,7 @@ namespace MallTests
             using var mall = LogIn();
             Assert.Contains("listView (2 rows)", mall.Screen("tap stack_Address"));
             Assert.Contains("lbl_Title \"添加收货地址\"", mall.Screen("tap btn_Add"));
-            string picked = Fill(mall, "王五", "13512345678", "车公庙泰然九路1号", 0, 1);
+            string picked = mall.FillAddress("王五", "13512345678", "车公庙泰然九路1号", 0, 1);
             Assert.Contains("lbl_Area \"广东省,深圳市,福田区\"", picked);
             Assert.DoesNotContain("st_top", picked);
             string list = mall.Screen("tap btn_Submit");
@@ -149,20 +138,6 @@ namespace MallTests
             Assert.Contains("lbl_ShopEmsCode \"YT1000420551\"", ems);
             Assert.Contains("lbl_Error \"填写的物流单号可能有误（其他问题），请直接联系卖家确认。\"", ems);
             Assert.DoesNotContain("listView", ems);
-        }
-
-        [Fact]
-        public async Task FreeClaim_SendsTheSpecificationPickedLast()
-        {
-            using var mall = LogIn("ceshi-wang", "ceshi123");
-            mall.Do("tap Stack_MFN");
-            Assert.Contains("Label \"原味\"", mall.Screen("tap 立即领取"));
-            Assert.Contains("list_spec (2 rows)", mall.Screen("tap 原味"));
-            Assert.Contains("Label \"红枣\"", mall.Screen("row list_spec 1"));
-            Fill(mall, "王芳", "13900139000", "科苑路15号", 0, 0);
-            Assert.Contains("lbl_Title \"领取成功\"", mall.Screen("tap btn_Submit"));
-            string taken = await new HttpClient().GetStringAsync(mall.Url + "api/FreenaProduct/MyFreenaProduct?memloginid=ceshi-wang");
-            Assert.Contains("\"Spec\":\"红枣\"", taken);
         }
     }
 }

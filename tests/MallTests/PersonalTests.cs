@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -16,10 +15,7 @@ namespace MallTests
         {
             var mall = new Mall();
             mall.Do("tap btn_Footer_center");
-            mall.Do("type ety_Account " + account);
-            mall.Do("type ety_Password " + password);
-            string screen = mall.Screen("tap btn_Submit");
-            Assert.Contains("page PersonalPage", screen);
+            Assert.Contains("page PersonalPage", mall.LogIn(account, password));
             return mall;
         }
 
@@ -130,7 +126,7 @@ namespace MallTests
             Assert.Contains("toast: 请上传图片", mall.Screen("type ety_Number 10", "tap Grid_Submit"));
 
             string photo = Path.Combine(mall.DataDir, "qr.png");
-            File.WriteAllBytes(photo, Png(1200, 900));
+            File.WriteAllBytes(photo, MallServer.Areas.Images.Placeholder("qr", 1200, 900));
             mall.Do("photo " + photo);
             Assert.Contains("Image img_Camera (image)", mall.Screen("tap lbl_postimg"));
             Assert.Contains("toast: 提交成功，请等待提现成功", mall.Screen("tap Grid_Submit"));
@@ -154,18 +150,17 @@ namespace MallTests
             Assert.Contains("Label lbl_Name \"新疆阿克苏薄皮核桃 1kg\"", poster);
             Assert.Contains("Spread/register.html?code=ceshi-wang", poster);
             mall.Do("tap img_Close");
-            mall.Do("tap 立即领取");
-            mall.Do("type ety_Name 王芳");
-            mall.Do("type ety_Phone 13900139000");
-            mall.Do("type ety_Address 科苑路15号");
-            mall.Do("tap Stack_Area");
-            for (int level = 0; level < 3; level++) mall.Do("row listView 0");
+            Assert.Contains("Label \"原味\"", mall.Screen("tap 立即领取"));
+            Assert.Contains("list_spec (2 rows)", mall.Screen("tap 原味"));
+            Assert.Contains("Label \"红枣\"", mall.Screen("row list_spec 1"));
+            mall.FillAddress("王芳", "13900139000", "科苑路15号", 0, 0);
             string done = mall.Screen("tap btn_Submit");
             Assert.Contains("Label lbl_Title \"领取成功\"", done);
             Assert.Contains("Label lbl_Name \"手工黑糖姜茶 12块装\"", done);
             string prizes = mall.Screen("tap img_Close", "tap lbl_jiang");
             Assert.Contains("list_Data (1 rows)", prizes);
             Assert.Contains("手工黑糖姜茶 12块装", prizes);
+            Assert.Contains("\"Spec\":\"红枣\"", new HttpClient().GetStringAsync(mall.Url + "api/FreenaProduct/MyFreenaProduct?memloginid=ceshi-wang").Result);
         }
 
         [Fact]
@@ -183,11 +178,7 @@ namespace MallTests
             new HttpClient().GetStringAsync(mall.Url + "api/FreenaProduct/ReceiveFreeNaProduct20171101/?MemLoginID=ceshi-wang&productguid=0becd7b0-3898-4190-b9eb-dacc0cb1e29c&recivename=王芳&mobile=13900139000&address=x").Wait();
             mall.Do("tap lbl_shoplist");
             mall.Do("tap 立即领取");
-            mall.Do("type ety_Name 王芳");
-            mall.Do("type ety_Phone 13900139000");
-            mall.Do("type ety_Address 科苑路15号");
-            mall.Do("tap Stack_Area");
-            for (int level = 0; level < 3; level++) mall.Do("row listView 0");
+            mall.FillAddress("王芳", "13900139000", "科苑路15号", 0, 0);
             Assert.Contains("toast: 对不起，领取商品失败", mall.Screen("tap btn_Submit"));
         }
 
@@ -232,7 +223,8 @@ namespace MallTests
             Assert.Contains("page MainPage", mall.Screen("back"));
             Assert.Contains("page AgentListPage", mall.Screen("tap btn_Footer_tip"));
             Assert.Contains("page MainPage", mall.Screen("back"));
-            Assert.Contains("page PersonalPage", mall.Screen("tap btn_Footer_center", "type ety_Account 13800138000", "type ety_Password abc123456", "tap btn_Submit"));
+            mall.Do("tap btn_Footer_center");
+            Assert.Contains("page PersonalPage", mall.LogIn("13800138000", "abc123456"));
             foreach (var (button, page) in new[]
             {
                 ("cate", "CategoryPage"), ("center", "PersonalPage"), ("cart", "CartPage"), ("cate", "CategoryPage"), ("center", "PersonalPage"), ("tip", "AgentListPage"),
@@ -244,37 +236,6 @@ namespace MallTests
             Assert.Contains("page PersonalPage", mall.Screen("back"));
             Assert.Contains("page MainPage", mall.Screen("tap btn_Footer_cate", "back"));
         }
-
-        /// <summary>A PNG of one colour.</summary>
-        static byte[] Png(int width, int height)
-        {
-            var raw = new byte[height * (1 + width * 3)];
-            for (int i = 0; i < raw.Length; i++) raw[i] = i % (1 + width * 3) == 0 ? (byte)0 : (byte)200;
-            var packed = new MemoryStream();
-            using (var z = new ZLibStream(packed, CompressionLevel.Fastest, true)) z.Write(raw);
-            var png = new MemoryStream();
-            png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            Chunk(png, "IHDR", new byte[] { 0, 0, (byte)(width >> 8), (byte)width, 0, 0, (byte)(height >> 8), (byte)height, 8, 2, 0, 0, 0 });
-            Chunk(png, "IDAT", packed.ToArray());
-            Chunk(png, "IEND", Array.Empty<byte>());
-            return png.ToArray();
-        }
-
-        static void Chunk(Stream png, string type, byte[] data)
-        {
-            byte[] typed = System.Text.Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in typed)
-            {
-                crc ^= b;
-                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-            }
-            png.Write(BigEndian((uint)data.Length));
-            png.Write(typed);
-            png.Write(BigEndian(~crc));
-        }
-
-        static byte[] BigEndian(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
 
         /// <summary>Width and height from a JPEG's start-of-frame marker.</summary>
         static (int, int) JpegSize(byte[] jpeg)

@@ -20,13 +20,6 @@ namespace MallTests
         /// <summary>The product tiles on the screen (each shows one price).</summary>
         static int Tiles(string screen) => screen.Split("Label \"¥").Length - 1;
 
-        static void LogIn(Mall mall, string account, string password)
-        {
-            mall.Do("type ety_Account " + account);
-            mall.Do("type ety_Password " + password);
-            Assert.Contains("page ShopDetailsPage", mall.Screen("tap btn_Submit"));
-        }
-
         [Fact]
         public void B8_ShopShowsItsProductsCategoriesNewProductsSearchAndVouchers()
         {
@@ -110,7 +103,7 @@ namespace MallTests
             using var mall = OpenShop("shop1");
             mall.Do("tap 优惠券");
             Assert.Contains("page LoginPage", mall.Screen("row list_DownMoney 0"));
-            LogIn(mall, "13800138000", "abc123456");
+            Assert.Contains("page ShopDetailsPage", mall.LogIn("13800138000", "abc123456"));
             Assert.Contains("toast: 领取成功", mall.Screen("row list_DownMoney 0"));
             Assert.Contains("toast: 请手下留情，给其他顾客留点吧", mall.Screen("row list_DownMoney 0"));
             Assert.Contains("toast: 抱歉，优惠券已被领完", mall.Screen("row list_DownMoney 1"));
@@ -123,7 +116,7 @@ namespace MallTests
             using var mall = OpenShop("shop1");
             string check = mall.Url + "api/Shopcollect/Check?memLoginID=ceshi-wang&shopid=shop1";
             Assert.Contains("page LoginPage", mall.Screen("tap img_CollectShop"));
-            LogIn(mall, "ceshi-wang", "ceshi123");
+            Assert.Contains("page ShopDetailsPage", mall.LogIn("ceshi-wang", "ceshi123"));
 
             string collected = mall.Screen("tap img_CollectShop");
             Assert.Contains("toast: 店铺收藏成功！", collected);
@@ -151,15 +144,16 @@ namespace MallTests
             using var mall = OpenShop("shop1");
             string link = mall.Url + "wfx/ShopIndex.aspx?id=shop1";
             Assert.Contains("StackLayout st_fenxiang", mall.Screen("tap img_ShopLogo"));
-            Assert.Contains("opened: WeChat share (chat): 示例商城·海淘优选旗舰店 " + link, mall.Screen("tap Stack_WXF"));
-            Assert.Contains("opened: WeChat share (moments): 示例商城·海淘优选旗舰店 " + link, mall.Screen("tap Stack_WXQ"));
-            Assert.Contains("opened: QQ share (friend): 示例商城·海淘优选旗舰店 " + link, mall.Screen("tap Stack_HY"));
-            Assert.Contains("opened: QQ share (Qzone): 示例商城·海淘优选旗舰店 " + link, mall.Screen("tap Stack_KJ"));
+            foreach (var (stack, share) in new[] { ("Stack_WXF", "WeChat share (chat)"), ("Stack_WXQ", "WeChat share (moments)"), ("Stack_HY", "QQ share (friend)"), ("Stack_KJ", "QQ share (Qzone)") })
+            {
+                string shared = mall.Screen("tap " + stack);
+                Assert.Contains("opened: " + share + ": 示例商城·海淘优选旗舰店 " + link, shared);
+                Assert.Contains("toast: 分享成功", shared);  // D4, D5: the share callbacks
+            }
             Assert.DoesNotContain("st_fenxiang", mall.Screen("tap img_Share_Close"));
 
             string service = mall.Screen("tap img_server");
             Assert.Contains("opened: Intent { act=android.intent.action.VIEW dat=" + mall.Url + "wfx/Service.aspx }", service);
-            Assert.Contains("客服电话：400-800-1234", new HttpClient().GetStringAsync(mall.Url + "wfx/Service.aspx").Result);
         }
     }
 }

@@ -24,9 +24,7 @@ namespace MallTests
         {
             using var mall = new Mall();
             mall.Do("tap btn_Footer_center");
-            mall.Do("type ety_Account 13800138000");
-            mall.Do("type ety_Password abc123456");
-            Assert.Contains("page PersonalPage", mall.Screen("tap btn_Submit"));
+            Assert.Contains("page PersonalPage", mall.LogIn("13800138000", "abc123456"));
             mall.StopPhone();
 
             mall.StartPhone();

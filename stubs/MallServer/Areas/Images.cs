@@ -12,8 +12,8 @@ namespace MallServer.Areas
             r.Map("pay/ImgUpload/{**path}", req => Reply.Png(Placeholder(req["path"] ?? "")));
         }
 
-        /// <summary>A 40x30 PNG of one colour taken from the text's hash.</summary>
-        public static byte[] Placeholder(string text)
+        /// <summary>A PNG (40x30 unless told) of one colour taken from the text's hash.</summary>
+        public static byte[] Placeholder(string text, int width = 40, int height = 30)
         {
             uint hash = 2166136261;
             foreach (var b in Encoding.UTF8.GetBytes(text))
@@ -21,7 +21,6 @@ namespace MallServer.Areas
                 hash = (hash ^ b) * 16777619;
             }
             byte red = (byte)(128 + (hash & 0x7F)), green = (byte)(128 + ((hash >> 8) & 0x7F)), blue = (byte)(128 + ((hash >> 16) & 0x7F));
-            const int width = 40, height = 30;
             var raw = new byte[height * (1 + width * 3)];
             for (int y = 0; y < height; y++)
             {
@@ -40,7 +39,7 @@ namespace MallServer.Areas
             }
             var png = new MemoryStream();
             png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-            Chunk(png, "IHDR", new byte[] { 0, 0, 0, width, 0, 0, 0, height, 8, 2, 0, 0, 0 });
+            Chunk(png, "IHDR", BigEndian((uint)width).Concat(BigEndian((uint)height)).Concat(new byte[] { 8, 2, 0, 0, 0 }).ToArray());
             Chunk(png, "IDAT", packed.ToArray());
             Chunk(png, "IEND", Array.Empty<byte>());
             return png.ToArray();
@@ -49,13 +48,12 @@ namespace MallServer.Areas
         private static void Chunk(Stream png, string type, byte[] data)
         {
             var typed = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-            WriteBigEndian(png, (uint)data.Length);
+            png.Write(BigEndian((uint)data.Length));
             png.Write(typed);
-            WriteBigEndian(png, Crc32(typed));
+            png.Write(BigEndian(Crc32(typed)));
         }
 
-        private static void WriteBigEndian(Stream s, uint v) =>
-            s.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
+        private static byte[] BigEndian(uint v) => new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v };
 
         private static uint Crc32(byte[] data)
         {
