@@ -133,7 +133,7 @@ namespace MallServer
         /// Maps GET, HEAD and POST of an ASP.NET route template under B, e.g. "api/account/{id}" or
         /// "pay/ImgUpload/{**path}". Matching is case-insensitive and a trailing slash is tolerated; literal
         /// segments win over parameters. The handler runs under the store lock; what it returns is the reply:
-        /// a string is sent as text, an IResult (Reply.Html, Reply.Png, ...) as it is, anything else as JSON in
+        /// a string is sent as text, an IResult (Reply.Page, Reply.Png, ...) as it is, anything else as JSON in
         /// which every string that starts with "~/" is rewritten to the base address B (so seed data can hold
         /// "~/pay/ImgUpload/x.jpg").
         /// </summary>
@@ -253,7 +253,12 @@ namespace MallServer
     {
         private static readonly JsonSerializer Serializer = JsonSerializer.CreateDefault();
 
-        public static IResult Html(string html) => Results.Content(html, "text/html; charset=utf-8");
+        private static IResult Html(string html) => Results.Content(html, "text/html; charset=utf-8");
+
+        /// <summary>A web page: the title (encoded here) as its title and heading, then body (HTML).</summary>
+        public static IResult Page(string title, string body) => Html(
+            "<html><head><meta charset=\"utf-8\"><title>" + System.Net.WebUtility.HtmlEncode(title) + "</title></head><body><h3>"
+            + System.Net.WebUtility.HtmlEncode(title) + "</h3>" + body + "</body></html>");
 
         public static IResult Png(byte[] png) => Results.Bytes(png, "image/png");
 

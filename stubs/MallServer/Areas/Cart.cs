@@ -370,11 +370,10 @@ namespace MallServer.Areas
 
         // GET pay/alipay/Appdefault.aspx?subject=&out_trade_no=&total_fee=  ->  the Alipay web payment page of the
         // order; payment itself is Alipay's, which is not here, so the page only shows what is to be paid.
-        private static object Alipay(Req req) => Reply.Html(
-            "<html><head><meta charset=\"utf-8\"><title>支付宝支付</title></head><body><h3>支付宝支付</h3>"
-            + "<p>订单：" + System.Net.WebUtility.HtmlEncode(req["out_trade_no"] ?? "") + "</p>"
+        private static object Alipay(Req req) => Reply.Page("支付宝支付",
+            "<p>订单：" + System.Net.WebUtility.HtmlEncode(req["out_trade_no"] ?? "") + "</p>"
             + "<p>金额：" + System.Net.WebUtility.HtmlEncode(req["total_fee"] ?? "") + " 元</p>"
-            + "<p>请在支付宝中完成支付</p></body></html>");
+            + "<p>请在支付宝中完成支付</p>");
 
         // ---- agent package ---------------------------------------------------------------------------------
 

@@ -79,7 +79,7 @@ namespace MallServer.Areas
             }
             var self = req.Base + "wfx/Active/" + Store.Text(page, "Name");
             var links = page["Links"].OfType<JObject>().Select(l => "<p><a href=\"" + self + "?norvirex=" + Store.Text(l, "Link") + "\">" + Store.Text(l, "Text") + "</a></p>");
-            return Reply.Html("<html><head><meta charset=\"utf-8\"><title>" + Store.Text(page, "Title") + "</title></head><body><h3>" + Store.Text(page, "Title") + "</h3>" + string.Concat(links) + "</body></html>");
+            return Reply.Page(Store.Text(page, "Title"), string.Concat(links));
         }
 
         // GET productcatagory/{id}  ->  productcatagory: the categories whose FatherID is id (0: the first level).

@@ -35,7 +35,7 @@ namespace MallServer.Areas
             r.Map("wfx/Active/freeTake/appFreeTakeRule.html", Rules);
             r.Map("wfx/Active/freeTake/images/freeTakeBanner.png", req => Reply.Png(Images.Placeholder("freeTakeBanner")));
             r.Map("wfx/Active/freeTake/detail.html", Detail);
-            r.Map("wfx/uploadIntroduction.html", req => Reply.Html(Page("如何获取微信收款码", "打开微信，点击“我” → “服务” → “收付款” → “二维码收款”，保存收款码图片后在提现页上传。")));
+            r.Map("wfx/uploadIntroduction.html", req => Reply.Page("如何获取微信收款码", "打开微信，点击“我” → “服务” → “收付款” → “二维码收款”，保存收款码图片后在提现页上传。"));
             r.Map("wfx/Spread/register.html", Spread);
         }
 
@@ -45,10 +45,6 @@ namespace MallServer.Areas
             DateTime.Parse(Store.Text(row, field), CultureInfo.InvariantCulture);
 
         private static string Now() => DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-
-        private static string Page(string title, string body) =>
-            "<html><head><meta charset=\"utf-8\"><title>" + WebUtility.HtmlEncode(title) + "</title></head><body><h3>"
-            + WebUtility.HtmlEncode(title) + "</h3>" + body + "</body></html>";
 
         // POST account/AddMember  MemLoginID, PromotionMemLoginID  ->  return "200": the member joins the promoter's
         // team (once: a member already in a team stays there); "404" unknown member or promoter, "400" own id.
@@ -314,10 +310,10 @@ namespace MallServer.Areas
         {
             var items = Running(req.Store).Select(f => FreeProduct(req.Store, f))
                 .Select(p => "<li>" + WebUtility.HtmlEncode(Store.Text(p, "ProductName")) + "：" + Store.Text(p, "Number") + "人助力可免费拿</li>");
-            return Reply.Html(Page("免费拿活动规则",
+            return Reply.Page("免费拿活动规则",
                 "<p>1. 分享商品海报给好友，好友下载并注册商城APP即为您助力成功。</p>"
                 + "<p>2. 助力人数达到商品要求后，填写收货地址即可免费领取，每件商品每人限领一次。</p>"
-                + "<p>3. 活动商品在倒计时结束后下架。</p><ul>" + string.Concat(items) + "</ul>"));
+                + "<p>3. 活动商品在倒计时结束后下架。</p><ul>" + string.Concat(items) + "</ul>");
         }
 
         // GET wfx/Active/freeTake/detail.html?productguid=  ->  the product's campaign page; its link opens the product
@@ -330,9 +326,9 @@ namespace MallServer.Areas
                 return null;
             }
             var p = FreeProduct(req.Store, free);
-            return Reply.Html(Page(Store.Text(p, "ProductName"),
+            return Reply.Page(Store.Text(p, "ProductName"),
                 "<p>" + Store.Text(p, "Number") + "人助力可免费拿，截止 " + WebUtility.HtmlEncode(Store.Text(p, "EndTime")) + "</p>"
-                + "<a href=\"detail.html?norvirex=SingleProductId=" + Store.Text(p, "ProductGuid") + "\">查看商品详情</a>"));
+                + "<a href=\"detail.html?norvirex=SingleProductId=" + Store.Text(p, "ProductGuid") + "\">查看商品详情</a>");
         }
 
         // GET wfx/Spread/register.html?code=[&productguid=]  ->  the promotion page a member shares: whose code it is.
@@ -344,8 +340,8 @@ namespace MallServer.Areas
                 return null;
             }
             var name = Store.Text(member, "RealName") is var n && n != "" ? n : Store.Text(member, "MemLoginID");
-            return Reply.Html(Page("邀请您加入商城",
-                "<p>" + WebUtility.HtmlEncode(name) + " 邀请您下载商城APP，注册时填写推广码 " + WebUtility.HtmlEncode(Store.Text(member, "MemLoginID")) + "，即可为TA助力。</p>"));
+            return Reply.Page("邀请您加入商城",
+                "<p>" + WebUtility.HtmlEncode(name) + " 邀请您下载商城APP，注册时填写推广码 " + WebUtility.HtmlEncode(Store.Text(member, "MemLoginID")) + "，即可为TA助力。</p>");
         }
     }
 }

@@ -30,9 +30,8 @@ namespace MallServer.Areas
         private static object Service(Req req)
         {
             var s = req.Store.Values["service"] as JObject ?? new JObject();
-            return Reply.Html("<html><head><meta charset=\"utf-8\"><title>" + Store.Text(s, "Title") + "</title></head><body><h3>"
-                + Store.Text(s, "Title") + "</h3><p>客服电话：" + Store.Text(s, "Phone") + "</p><p>服务时间：" + Store.Text(s, "Hours")
-                + "</p><p>客服QQ：" + Store.Text(s, "QQ") + "</p></body></html>");
+            return Reply.Page(Store.Text(s, "Title"), "<p>客服电话：" + Store.Text(s, "Phone") + "</p><p>服务时间：" + Store.Text(s, "Hours")
+                + "</p><p>客服QQ：" + Store.Text(s, "QQ") + "</p>");
         }
 
         // GET shopsinfo/{id}  ->  Shop: the shop's fields; {} for an unknown shop.
