@@ -15,7 +15,6 @@ namespace Android.App
     {
         Canceled = 0,
         Ok = -1,
-        FirstUser = 1,
     }
 
     public class Activity : Context
@@ -111,14 +110,11 @@ namespace Android.App
         public bool NoHistory { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
         public LaunchMode LaunchMode { get; set; }
-        public ScreenOrientation ScreenOrientation { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Label { get; set; }
-        public string Icon { get; set; }
     }
 
     /// <summary>Declares the actions a receiver or activity answers (a manifest intent-filter).</summary>
@@ -128,40 +124,22 @@ namespace Android.App
         public IntentFilterAttribute(string[] actions) { Actions = actions; }
         public string[] Actions { get; }
         public string[] Categories { get; set; }
-        public int Priority { get; set; }
     }
 
     /// <summary>A modal spinner with a message; the host keeps those showing for the screen.</summary>
     public class ProgressDialog : Java.Lang.Object
     {
-        public ProgressDialog(Context context) { }
+        ProgressDialog(string message) { Message = message; }
 
-        public string Title { get; private set; }
-        public string Message { get; private set; }
-        public bool IsShowing { get; private set; }
-
-        public void SetTitle(string title) => Title = title;
-        public void SetMessage(string message) => Message = message;
+        public string Message { get; }
 
         public static ProgressDialog Show(Context context, string title, string message)
         {
-            var dialog = new ProgressDialog(context);
-            dialog.SetTitle(title);
-            dialog.SetMessage(message);
-            dialog.Show();
+            var dialog = new ProgressDialog(message);
+            Host.Screen.ShowDialog(dialog);
             return dialog;
         }
 
-        public void Show()
-        {
-            IsShowing = true;
-            Host.Screen.ShowDialog(this);
-        }
-
-        public void Dismiss()
-        {
-            IsShowing = false;
-            Host.Screen.DismissDialog(this);
-        }
+        public void Dismiss() => Host.Screen.DismissDialog(this);
     }
 }

@@ -11,14 +11,8 @@ namespace Android.Content
     {
         public virtual string PackageName => Host.PackageName;
         public virtual PackageManager PackageManager => Host.PackageManager;
-        public virtual Context ApplicationContext => Host.Application;
 
         public virtual void StartActivity(Intent intent) => Host.StartActivity(this, intent);
-
-        /// <summary>The app has no services: nothing is started, as Android does for an intent that names no service.</summary>
-        public virtual ComponentName StartService(Intent service) => null;
-
-        public virtual void SendBroadcast(Intent intent) => Host.SendBroadcast(intent);
     }
 
     public class ComponentName : Java.Lang.Object
@@ -31,10 +25,7 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        ClearTop = 0x04000000,
         NewTask = 0x10000000,
-        ClearTask = 0x00008000,
-        SingleTop = 0x20000000,
     }
 
     public class Intent : Java.Lang.Object
@@ -47,7 +38,6 @@ namespace Android.Content
         readonly List<string> categories = new List<string>();
         Bundle extras;
 
-        public Intent() { }
         public Intent(string action) { Action = action; }
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
         public Intent(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); }
@@ -67,7 +57,6 @@ namespace Android.Content
 
         public Intent PutExtra(string name, string value) { Own.PutString(name, value); return this; }
         public Intent PutExtra(string name, int value) { Own.PutInt(name, value); return this; }
-        public Intent PutExtra(string name, bool value) { Own.PutBoolean(name, value); return this; }
         public Intent PutExtras(Bundle bundle) { if (bundle != null) Own.PutAll(bundle); return this; }
 
         public string GetStringExtra(string name) => extras?.GetString(name);
@@ -88,10 +77,6 @@ namespace Android.Content
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class BroadcastReceiverAttribute : Attribute
     {
-        public bool Enabled { get; set; } = true;
-        public bool Exported { get; set; }
-        public string Name { get; set; }
-        public string Permission { get; set; }
     }
 }
 

@@ -17,7 +17,6 @@ namespace Android.Graphics
         public enum CompressFormat
         {
             Jpeg,
-            Png,
         }
 
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
@@ -27,7 +26,7 @@ namespace Android.Graphics
 
         public bool Compress(CompressFormat format, int quality, Stream stream)
         {
-            using (SKData data = pixels.Encode(format == CompressFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, quality))
+            using (SKData data = pixels.Encode(SKEncodedImageFormat.Jpeg, quality))
             {
                 if (data == null) return false;
                 data.SaveTo(stream);

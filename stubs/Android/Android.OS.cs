@@ -1,4 +1,4 @@
-// Stand-in for android.os: Bundle, and the main thread (Looper with its message queue, Handler to post to it).
+// Stand-in for android.os: Bundle, and the main thread (Looper with its message queue).
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -16,7 +16,6 @@ namespace Android.OS
             if (other != null) PutAll(other);
         }
 
-        public ICollection<string> KeySet() => values.Keys;
         public bool ContainsKey(string key) => values.ContainsKey(key);
         public object Get(string key) => values.TryGetValue(key, out var v) ? v : null;
 
@@ -27,11 +26,9 @@ namespace Android.OS
 
         public void PutString(string key, string value) => values[key] = value;
         public void PutInt(string key, int value) => values[key] = value;
-        public void PutBoolean(string key, bool value) => values[key] = value;
 
         public string GetString(string key) => Get(key) as string;
         public int GetInt(string key) => Get(key) is int i ? i : 0;
-        public bool GetBoolean(string key, bool defaultValue = false) => Get(key) is bool b ? b : defaultValue;
     }
 
     /// <summary>A thread with a message queue. The main looper runs the app's UI work, one message at a time.</summary>
@@ -43,10 +40,7 @@ namespace Android.OS
             public Action Action;
         }
 
-        [ThreadStatic] static Looper current;
-
         public static Looper MainLooper { get; private set; }
-        public static Looper MyLooper() => current;
 
         public Thread Thread { get; }
 
@@ -113,7 +107,6 @@ namespace Android.OS
 
         void Loop()
         {
-            current = this;
             SynchronizationContext.SetSynchronizationContext(new LooperSynchronizationContext(this));
             while (true)
             {
@@ -166,28 +159,6 @@ namespace Android.OS
             }
 
             public override SynchronizationContext CreateCopy() => this;
-        }
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        readonly Looper looper;
-
-        public Handler() : this(Looper.MyLooper() ?? Looper.MainLooper) { }
-        public Handler(Looper looper) { this.looper = looper; }
-
-        public Looper Looper => looper;
-
-        public bool Post(Action action)
-        {
-            looper.Post(action);
-            return true;
-        }
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            looper.Post(action, delayMillis);
-            return true;
         }
     }
 }

@@ -14,8 +14,6 @@ namespace Org.Json
 
         public JSONObject() { data = new JObject(); }
 
-        public JSONObject(string json) { data = JObject.Parse(json); }
-
         public string GetString(string name)
         {
             JToken value = data[name];

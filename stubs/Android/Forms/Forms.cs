@@ -13,8 +13,6 @@ namespace Xamarin.Forms
         /// <summary>The activity that last called Init.</summary>
         public static global::Android.Content.Context Context { get; private set; }
 
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(global::Android.Content.Context activity, Bundle bundle)
         {
             Context = activity;
@@ -25,7 +23,6 @@ namespace Xamarin.Forms
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             DependencyService.Register<IDeserializer, PropertiesDeserializer>();
             FormsScreen.Attach(Host.MainLooper);
-            IsInitialized = true;
         }
     }
 }
