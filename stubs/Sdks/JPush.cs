@@ -19,14 +19,13 @@ namespace CN.Jpush.Android.Api
         public const string ExtraNotificationTitle = "jpush.extra.NOTIFICATION_TITLE";
         public const string ExtraConnectionChange = "jpush.extra.CONNECTION_CHANGE";
 
-        public static bool DebugMode { get; private set; }
-        public static bool Initialized { get; private set; }
+        static bool initialized;
 
-        public static void SetDebugMode(bool enable) => DebugMode = enable;
+        public static void SetDebugMode(bool enable) { }
 
-        public static void Init(global::Android.Content.Context context) => Initialized = true;
+        public static void Init(global::Android.Content.Context context) => initialized = true;
 
         /// <summary>This phone's id with the push service.</summary>
-        public static string GetRegistrationID(global::Android.Content.Context context) => Initialized ? "device-standin-0001" : "";
+        public static string GetRegistrationID(global::Android.Content.Context context) => initialized ? "device-standin-0001" : "";
     }
 }

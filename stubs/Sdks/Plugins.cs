@@ -15,12 +15,10 @@ namespace ZXing.Mobile
 {
     public class MobileBarcodeScanner
     {
-        public static bool Initialized { get; private set; }
-
         /// <summary>What the camera sees at the next scan (the device stand-in sets it); none: the user backs out.</summary>
         public static string NextCode { get; set; }
 
-        public static void Initialize(global::Android.App.Application app) => Initialized = true;
+        public static void Initialize(global::Android.App.Application app) { }
 
         /// <summary>Opens the camera and answers the code it reads, or null if the scan is cancelled.</summary>
         public Task<Result> Scan()
@@ -50,18 +48,13 @@ namespace CarouselView.FormsPlugin.Android
 
 namespace Plugin.CurrentActivity
 {
-    public interface ICurrentActivity
-    {
-        global::Android.App.Activity Activity { get; set; }
-    }
-
     public static class CrossCurrentActivity
     {
-        public static ICurrentActivity Current { get; } = new CurrentActivity();
+        public static CurrentActivity Current { get; } = new CurrentActivity();
+    }
 
-        sealed class CurrentActivity : ICurrentActivity
-        {
-            public global::Android.App.Activity Activity { get; set; }
-        }
+    public sealed class CurrentActivity
+    {
+        public global::Android.App.Activity Activity { get; set; }
     }
 }

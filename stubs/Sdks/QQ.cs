@@ -1,8 +1,7 @@
 // Stand-in for the QQ open SDK (com.tencent.tauth, com.tencent.connect): sign-in, user info and share calls.
 // QQ itself is not on this phone: the stand-in plays it. The phone's QQ user (Tencent.PhoneUser) allows every
 // sign-in (openid derived from the nickname, a new access token each time) and sends every share; the answer
-// reaches the request's listener on the main thread, as QQ's activity result would. Tencent.Pending keeps the
-// last request until it is answered.
+// reaches the request's listener on the main thread, as QQ's activity result would.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -22,56 +21,35 @@ namespace Com.Tencent.Tauth
         void OnError(UiError p0);
     }
 
+    /// <summary>A failed request's error; the phone's QQ user never lets a request fail.</summary>
     public class UiError : Java.Lang.Object
     {
-        public UiError(int errorCode, string errorMessage, string errorDetail)
-        {
-            ErrorCode = errorCode;
-            ErrorMessage = errorMessage;
-            ErrorDetail = errorDetail;
-        }
-
-        public int ErrorCode { get; }
-        public string ErrorMessage { get; }
-        public string ErrorDetail { get; }
     }
 
     public class Tencent : Java.Lang.Object
     {
-        Tencent(string appId) { AppId = appId; }
+        Tencent() { }
 
-        public static Tencent CreateInstance(string appId, Context context) => new Tencent(appId);
+        public static Tencent CreateInstance(string appId, Context context) => new Tencent();
 
-        /// <summary>The last request sent to QQ (login, user info or share) and its listener, until answered.</summary>
-        public static (string Request, IUiListener Listener)? Pending { get; set; }
-
-        public string AppId { get; }
         public string OpenId { get; set; }
         public string AccessToken { get; private set; }
         public bool IsSessionValid => AccessToken != null;
-        public QQToken QQToken => new QQToken(AppId, OpenId, AccessToken);
+        public QQToken QQToken => new QQToken();
 
         /// <summary>The QQ user signed in to QQ on this phone (a nickname).</summary>
-        public static string PhoneUser { get; set; } = "QQ用户";
+        public static string PhoneUser { get; } = "QQ用户";
 
         /// <summary>The openid of the phone's QQ user for this app.</summary>
         public static string PhoneOpenId =>
             Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("qq:" + PhoneUser)));
 
         /// <summary>QQ answers the request: its listener gets the reply on the main thread.</summary>
-        internal static void Answer(string request, IUiListener listener, JSONObject reply)
-        {
-            Pending = (request, listener);
-            Host.Post(() =>
-            {
-                Pending = null;
-                listener.OnComplete(reply);
-            });
-        }
+        internal static void Answer(IUiListener listener, JSONObject reply) => Host.Post(() => listener.OnComplete(reply));
 
         public int Login(Activity activity, string scope, IUiListener listener)
         {
-            Answer("login " + scope, listener, new JSONObject().Put("openid", PhoneOpenId)
+            Answer(listener, new JSONObject().Put("openid", PhoneOpenId)
                 .Put("access_token", Guid.NewGuid().ToString("N").ToUpperInvariant()).Put("expires_in", "7776000"));
             return 0;
         }
@@ -88,7 +66,7 @@ namespace Com.Tencent.Tauth
         {
             Host.Screen.AddExternal("QQ share (" + (@params.GetInt("req_type") == 1 ? "friend" : "Qzone") + "): "
                 + @params.GetString("title") + " " + @params.GetString("targetUrl"));
-            Answer("share " + @params.GetString("targetUrl"), listener, new JSONObject().Put("ret", "0"));
+            Answer(listener, new JSONObject().Put("ret", "0"));
         }
 
         /// <summary>Passes an activity result from QQ to the listener; false if it is not QQ's.</summary>
@@ -98,18 +76,9 @@ namespace Com.Tencent.Tauth
 
 namespace Com.Tencent.Connect.Auth
 {
+    /// <summary>The signed-in session that a user-info request is made with.</summary>
     public class QQToken : Java.Lang.Object
     {
-        public QQToken(string appId, string openId, string accessToken)
-        {
-            AppId = appId;
-            OpenId = openId;
-            AccessToken = accessToken;
-        }
-
-        public string AppId { get; }
-        public string OpenId { get; }
-        public string AccessToken { get; }
     }
 }
 
@@ -117,12 +86,11 @@ namespace Com.Tencent.Connect
 {
     public class UserInfo : Java.Lang.Object
     {
-        readonly Auth.QQToken token;
+        public UserInfo(Context context, Auth.QQToken token) { }
 
-        public UserInfo(Context context, Auth.QQToken token) { this.token = token; }
-
+        /// <summary>QQ answers with the phone's QQ user.</summary>
         public void GetUserInfo(Tauth.IUiListener listener) =>
-            Tauth.Tencent.Answer("userinfo " + token.OpenId, listener, new Org.Json.JSONObject().Put("ret", "0")
+            Tauth.Tencent.Answer(listener, new Org.Json.JSONObject().Put("ret", "0")
                 .Put("nickname", Tauth.Tencent.PhoneUser).Put("gender", "男").Put("figureurl_qq_2", ""));
     }
 }

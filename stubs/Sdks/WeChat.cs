@@ -3,7 +3,7 @@
 // intent to WXEntryActivity carrying the extras below, which HandleIntent turns into a response.
 // SendReq plays the WeChat app: a sign-in request is allowed by the phone's WeChat user (PhoneUser), whose code
 // comes from the WeChat web sign-in stand-in (B/weixin/, B = env MALL_SERVER or http://127.0.0.1:5080/); a share
-// is sent; a pay request goes to PayHandler, which the WeChat Pay (billing) stand-in sets.
+// is sent; a pay request goes to the WeChat Pay (billing) stand-in (WeChatPay.cs).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,13 +30,10 @@ namespace Com.Tencent.MM.Sdk.Modelbase
             public const int ErrOk = 0;
             public const int ErrComm = -1;
             public const int ErrUserCancel = -2;
-            public const int ErrSentFailed = -3;
             public const int ErrAuthDenied = -4;
         }
 
         public int MyErrCode { get; set; }
-        public string ErrStr { get; set; }
-        public string Transaction { get; set; }
         public abstract int Type { get; }
     }
 }
@@ -55,7 +52,6 @@ namespace Com.Tencent.MM.Sdk.Modelmsg
         public class Resp : BaseResp
         {
             public string Code { get; set; }
-            public string State { get; set; }
             public override int Type => Openapi.ConstantsAPI.CommandSendauth;
         }
     }
@@ -153,23 +149,15 @@ namespace Com.Tencent.MM.Sdk.Openapi
         public WXApi(string appId) { AppId = appId; }
 
         public string AppId { get; }
-        public bool Registered { get; private set; }
 
-        public bool RegisterApp(string appId)
-        {
-            Registered = appId == AppId;
-            return Registered;
-        }
+        public bool RegisterApp(string appId) => appId == AppId;
 
         /// <summary>The WeChat user signed in to WeChat on this phone (a nickname).</summary>
-        public static string PhoneUser { get; set; } = "微信用户";
-
-        /// <summary>WeChat Pay: gets every pay request the app sends (the billing stand-in sets it); none set, no answer.</summary>
-        public static Action<Modelpay.PayReq> PayHandler { get; set; }
+        public static string PhoneUser { get; } = "微信用户";
 
         public bool IsWXAppInstalled => true;
 
-        /// <summary>WeChat takes the request and answers through WXEntryActivity (a pay request: PayHandler).</summary>
+        /// <summary>WeChat takes the request and answers through WXEntryActivity (a pay request: WeChat Pay, through WXPayEntryActivity).</summary>
         public bool SendReq(BaseReq req)
         {
             switch (req)
@@ -184,7 +172,7 @@ namespace Com.Tencent.MM.Sdk.Openapi
                     Answer(ConstantsAPI.CommandSendmessageToWx, BaseResp.ErrCode.ErrOk, null);
                     return true;
                 case Modelpay.PayReq pay:
-                    PayHandler?.Invoke(pay);
+                    Modelpay.WeChatPay.Pay(pay);
                     return true;
             }
             return false;
@@ -193,13 +181,12 @@ namespace Com.Tencent.MM.Sdk.Openapi
         /// <summary>The phone's WeChat user allows the sign-in: WeChat's server issues a one-time code (null: no answer).</summary>
         string Authorize()
         {
-            string server = Environment.GetEnvironmentVariable("MALL_SERVER") ?? "http://127.0.0.1:5080/";
             try
             {
                 using var client = new HttpClient();
                 var body = new FormUrlEncodedContent(new[] { KeyValuePair.Create("appid", AppId), KeyValuePair.Create("user", PhoneUser) });
                 string reply = System.Threading.Tasks.Task.Run(async () =>
-                    await (await client.PostAsync(server + "weixin/sns/oauth2/authorize", body)).Content.ReadAsStringAsync()).Result;
+                    await (await client.PostAsync(Server + "weixin/sns/oauth2/authorize", body)).Content.ReadAsStringAsync()).Result;
                 return (string)Newtonsoft.Json.Linq.JObject.Parse(reply)["code"];
             }
             catch (Exception)
@@ -208,11 +195,14 @@ namespace Com.Tencent.MM.Sdk.Openapi
             }
         }
 
-        /// <summary>WeChat opens the app's WXEntryActivity (package + ".wxapi.WXEntryActivity") with its answer.</summary>
-        static void Answer(int type, int errCode, string code)
+        /// <summary>Where the WeChat web sign-in and WeChat Pay stand-ins answer: env MALL_SERVER, else this machine.</summary>
+        internal static string Server => Environment.GetEnvironmentVariable("MALL_SERVER") ?? "http://127.0.0.1:5080/";
+
+        /// <summary>WeChat opens the app's activity (package + ".wxapi." + entry) with its answer.</summary>
+        internal static void Answer(int type, int errCode, string code, string entry = "WXEntryActivity")
         {
-            Type entry = Host.AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == Host.PackageName + ".wxapi.WXEntryActivity");
-            var intent = new Intent(Host.Application, entry).AddFlags(ActivityFlags.NewTask).PutExtra(ExtraType, type).PutExtra(ExtraErrCode, errCode);
+            Type activity = Host.AppAssembly.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == Host.PackageName + ".wxapi." + entry);
+            var intent = new Intent(Host.Application, activity).AddFlags(ActivityFlags.NewTask).PutExtra(ExtraType, type).PutExtra(ExtraErrCode, errCode);
             if (code != null) intent.PutExtra(ExtraCode, code);
             Host.StartActivity(Host.Application, intent);
         }
@@ -223,7 +213,7 @@ namespace Com.Tencent.MM.Sdk.Openapi
             if (intent?.Extras?.ContainsKey(ExtraType) != true) return false;
             int errCode = intent.GetIntExtra(ExtraErrCode, BaseResp.ErrCode.ErrOk);
             BaseResp resp = intent.GetIntExtra(ExtraType, 0) == ConstantsAPI.CommandPayByWx
-                ? new Modelpay.PayResp { MyErrCode = errCode, PrepayId = intent.GetStringExtra(ExtraCode) }
+                ? new Modelpay.PayResp { MyErrCode = errCode }
                 : intent.GetIntExtra(ExtraType, 0) == ConstantsAPI.CommandSendmessageToWx
                 ? new SendMessageToWX.Resp { MyErrCode = errCode }
                 : new SendAuth.Resp { MyErrCode = errCode, Code = intent.GetStringExtra(ExtraCode) };

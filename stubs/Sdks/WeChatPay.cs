@@ -1,17 +1,11 @@
 // Stand-in for the WeChat app paying a WeChat Pay order (billing): the pay request the app sends (PayReq, through
-// WXApi.PayHandler) is put to the WeChat Pay stand-in (B/wxpay/pay/apppay, B = env MALL_SERVER or
+// WXApi.SendReq) is put to the WeChat Pay stand-in (B/wxpay/pay/apppay, B = env MALL_SERVER or
 // http://127.0.0.1:5080/), which says whether the prepay order is paid; it always stays unpaid unless a test marked
 // it paid. WeChat then opens the app's WXPayEntryActivity (package + ".wxapi.WXPayEntryActivity") with a PayResp:
 // ErrOk when paid, ErrUserCancel when not, ErrComm when the pay stand-in gave no answer.
 using System;
-using System.Linq;
 using System.Net.Http;
-using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
-using Android.App;
-using Android.Content;
-using Android.StandIn;
 using Com.Tencent.MM.Sdk.Modelbase;
 using Com.Tencent.MM.Sdk.Openapi;
 
@@ -19,37 +13,26 @@ namespace Com.Tencent.MM.Sdk.Modelpay
 {
     public class PayResp : BaseResp
     {
-        public string PrepayId { get; set; }
         public override int Type => ConstantsAPI.CommandPayByWx;
     }
 
     static class WeChatPay
     {
-#pragma warning disable CA2255 // the stand-in answers pay requests as soon as the SDK is loaded
-        [ModuleInitializer]
-        internal static void Install() => WXApi.PayHandler = Pay;
-#pragma warning restore CA2255
-
-        static void Pay(PayReq req)
+        internal static void Pay(PayReq req)
         {
             string state = TradeState(req.PrepayId);
             int errCode = state == "SUCCESS" ? BaseResp.ErrCode.ErrOk : state == null ? BaseResp.ErrCode.ErrComm : BaseResp.ErrCode.ErrUserCancel;
-            Type entry = Host.AppAssembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.Name == Host.PackageName + ".wxapi.WXPayEntryActivity");
-            if (entry == null) return;
-            var intent = new Intent(Host.Application, entry).AddFlags(ActivityFlags.NewTask).PutExtra(WXApi.ExtraType, ConstantsAPI.CommandPayByWx)
-                .PutExtra(WXApi.ExtraErrCode, errCode).PutExtra(WXApi.ExtraCode, req.PrepayId ?? "");
-            Host.StartActivity(Host.Application, intent);
+            WXApi.Answer(ConstantsAPI.CommandPayByWx, errCode, null, "WXPayEntryActivity");
         }
 
         /// <summary>The prepay order's trade_state at the WeChat Pay stand-in (NOTPAY, SUCCESS), null without an answer.</summary>
         static string TradeState(string prepayId)
         {
-            string server = Environment.GetEnvironmentVariable("MALL_SERVER") ?? "http://127.0.0.1:5080/";
             try
             {
                 using var client = new HttpClient();
                 string reply = System.Threading.Tasks.Task.Run(async () =>
-                    await client.GetStringAsync(server + "wxpay/pay/apppay?prepayid=" + Uri.EscapeDataString(prepayId ?? ""))).Result;
+                    await client.GetStringAsync(WXApi.Server + "wxpay/pay/apppay?prepayid=" + Uri.EscapeDataString(prepayId ?? ""))).Result;
                 XElement xml = XDocument.Parse(reply).Element("xml");
                 return xml?.Element("return_code")?.Value == "SUCCESS" ? xml.Element("trade_state")?.Value : null;
             }
