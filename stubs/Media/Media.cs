@@ -1,4 +1,4 @@
-// Stand-in for Plugin.Media (CrossMedia, IMedia, MediaFile, PickMediaOptions): picking a photo from the
+// Stand-in for Plugin.Media (CrossMedia, MediaFile, PickMediaOptions): picking a photo from the
 // phone's gallery. The device stand-in names the file the next pick returns; with none named, the user backs
 // out and the pick answers null.
 using System;
@@ -10,39 +10,24 @@ namespace Plugin.Media.Abstractions
 {
     public enum PhotoSize
     {
-        Small,
         Medium,
-        Large,
-        Full,
-        Custom,
     }
 
+    /// <summary>How the picked photo is sized; the gallery gives the file as it is.</summary>
     public class PickMediaOptions
     {
-        public PhotoSize PhotoSize { get; set; } = PhotoSize.Full;
+        public PhotoSize PhotoSize { get; set; }
     }
 
     public sealed class MediaFile : IDisposable
     {
-        readonly Func<Stream> open;
+        readonly string path;
 
-        public MediaFile(string path, Func<Stream> open)
-        {
-            Path = path;
-            this.open = open;
-        }
+        public MediaFile(string path) { this.path = path; }
 
-        public string Path { get; }
-
-        public Stream GetStream() => open();
+        public Stream GetStream() => File.OpenRead(path);
 
         public void Dispose() { }
-    }
-
-    public interface IMedia
-    {
-        bool IsPickPhotoSupported { get; }
-        Task<MediaFile> PickPhotoAsync(PickMediaOptions options = null);
     }
 }
 
@@ -50,11 +35,11 @@ namespace Plugin.Media
 {
     public static class CrossMedia
     {
-        public static IMedia Current { get; } = new Gallery();
+        public static Gallery Current { get; } = new Gallery();
     }
 
     /// <summary>The phone's gallery.</summary>
-    public sealed class Gallery : IMedia
+    public sealed class Gallery
     {
         /// <summary>The picture file the user picks next (set by the device stand-in); null: the user backs out.</summary>
         public static string NextPick { get; set; }
@@ -66,7 +51,7 @@ namespace Plugin.Media
             string path = NextPick;
             NextPick = null;
             if (path == null) return Task.FromResult<MediaFile>(null);
-            return Task.FromResult(new MediaFile(path, () => File.OpenRead(path)));
+            return Task.FromResult(new MediaFile(path));
         }
     }
 }
