@@ -321,13 +321,14 @@ namespace Device
             CheckTouchable();
             int space = rest.LastIndexOf(' ');
             if (space < 0 || !int.TryParse(rest.Substring(space + 1), out int index)) throw new CommandException("scroll <x:Name of list> <index>");
+            Element target = Find(rest.Substring(0, space)).Element;
             // A scroll view is moved to the position index (its content is not laid out here, so no end is known).
-            if (Find(rest.Substring(0, space)).Element is ScrollView scrollView)
+            if (target is ScrollView scrollView)
             {
                 ((IScrollViewController)scrollView).SetScrolledPosition(scrollView.ScrollX, index);
                 return "";
             }
-            var list = Find(rest.Substring(0, space)).Element as ListView ?? throw new CommandException(rest.Substring(0, space) + " is not a list view");
+            var list = target as ListView ?? throw new CommandException(rest.Substring(0, space) + " is not a list view");
             var rows = Rows(list).ToList();
             if (index < 0 || index >= rows.Count) throw new CommandException("the list has " + rows.Count + " rows");
             for (int i = 0; i <= index; i++) list.SendCellAppearing((Cell)rows[i]);

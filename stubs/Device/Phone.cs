@@ -18,10 +18,10 @@ namespace Device
     public sealed class Phone : IDisposable
     {
         /// <summary>How long a command may keep the app busy before the phone answers anyway.</summary>
-        public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
+        static readonly TimeSpan Timeout = TimeSpan.FromSeconds(30);
 
         /// <summary>How long the app must stay quiet to count as idle.</summary>
-        public TimeSpan QuietTime { get; set; } = TimeSpan.FromMilliseconds(150);
+        static readonly TimeSpan QuietTime = TimeSpan.FromMilliseconds(150);
 
         Phone() { }
 
@@ -87,7 +87,7 @@ namespace Device
         }
 
         /// <summary>Waits until the main queue is empty, no HTTP request is in flight and no animation runs, for QuietTime on end.</summary>
-        public void WaitIdle()
+        static void WaitIdle()
         {
             var clock = Stopwatch.StartNew();
             TimeSpan quietSince = TimeSpan.Zero;
