@@ -11,12 +11,10 @@ namespace com.norvirex.mall.Droid.Services
     {
         public static Activity PA;
 
-        /// <summary> 客服地址，默认商城服务的客服页 </summary>
-        public static string ServiceUrl = Helpers.Common.wfxDomain + "Service.aspx";
-
+        //客服页面：商城服务的客服页
         public void OpenLocalUrl()
         {
-            OpenLocal(ServiceUrl);
+            OpenLocal(Helpers.Common.wfxDomain + "Service.aspx");
         }
 
         public void OpenLocal(string url)
