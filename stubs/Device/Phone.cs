@@ -26,7 +26,8 @@ namespace Device
 
         /// <summary>
         /// Powers the phone on with the app's data in dataDir (kept across starts). With launch, the user taps the
-        /// app's icon; without, the app is not running (until e.g. the boot broadcast).
+        /// app's icon; without, the app is not running (until e.g. the boot broadcast). One phone at a time: a
+        /// second start in the same process keeps the app's static state, where Android would start a new process.
         /// </summary>
         public static Phone Start(string dataDir, bool launch = true)
         {
