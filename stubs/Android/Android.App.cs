@@ -25,6 +25,8 @@ namespace Android.App
         public Application Application => Host.Application;
         public virtual ScreenOrientation RequestedOrientation { get; set; } = ScreenOrientation.Unspecified;
         public bool IsFinishing { get; internal set; }
+        /// <summary>Whether this activity is the first of its task (no activity of the app under it).</summary>
+        public bool IsTaskRoot => Host.Activities.IndexOf(this) == 0;
         internal bool Destroyed { get; set; }
         internal bool Stopped { get; set; }
 

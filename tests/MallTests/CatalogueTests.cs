@@ -199,13 +199,20 @@ namespace MallTests
         }
 
         [Fact] // A4
-        public void Push_AProductNotification_OpensTheProductOverTheHomePage()
+        public void Push_AProductNotification_OpensTheProductOverTheHomePage_OrOverThePageOfTheRunningApp()
         {
             using var mall = new Mall();
+            mall.StopPhone();
+            mall.StartPhone("--off");
             string screen = mall.Screen("push productguid " + Sheets);
             Assert.Contains("page ProductDetailsPage", screen);
             Assert.Contains("lbl_Name \"天丝冰丝夏凉四件套 1.5m床\"", screen);
             Assert.Contains("page MainPage", mall.Screen("tap img_Close"));
+            Assert.Contains("page ProductDetailsPage", mall.Screen("tap btn_Footer_cate", "push productguid " + Sheets));
+            Assert.Contains("page CategoryPage", mall.Screen("tap img_Close"));
+            screen = mall.Screen("tap btn_Footer_center");
+            Assert.Contains("page LoginPage", screen);
+            Assert.DoesNotContain("crash", screen);
         }
 
         [Fact]

@@ -221,6 +221,12 @@ namespace MallTests
             Assert.Contains("page CategoryPage", mall.Screen("tap btn_Footer_cate"));
             Assert.Contains("page LoginPage", mall.Screen("tap btn_Footer_cart"));
             Assert.Contains("page MainPage", mall.Screen("back"));
+            mall.Do("tap " + mall.Url + "pay/ImgUpload/ad/home5.jpg");
+            mall.Do("link " + mall.Url + "wfx/Active/jianguojie.html?norvirex=WHH=2");
+            Assert.Contains("page LoginPage", mall.Screen("tap btn_Footer_cart"));
+            Assert.Contains("page CartPage", mall.LogIn("13800138000", "abc123456"));
+            mall.Do("tap btn_Footer_center");
+            Assert.Contains("page MainPage", mall.Screen("tap stack_AccountManage", "tap btn_SignOut"));
             Assert.Contains("page AgentListPage", mall.Screen("tap btn_Footer_tip"));
             Assert.Contains("page MainPage", mall.Screen("back"));
             mall.Do("tap btn_Footer_center");

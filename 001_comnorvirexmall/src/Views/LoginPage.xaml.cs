@@ -315,6 +315,14 @@ namespace com.norvirex.mall.Views
                             ((Category.CategoryPage)this.JumpPage).OpenCartPage();
                         });
                     }
+                    if (this.JumpPage.GetType().FullName == typeof(ImagePage.ImagePage).FullName)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ViewHelper.RemovePage(this);
+                            ((ImagePage.ImagePage)this.JumpPage).OpenCartPage();
+                        });
+                    }
                     if (this.JumpPage.GetType().FullName == typeof(MainView.NoAgentPage).FullName)
                     {
                         Device.BeginInvokeOnMainThread(() =>

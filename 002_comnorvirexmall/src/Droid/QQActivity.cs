@@ -332,6 +332,16 @@ namespace com.norvirex.mall.Droid
                             });
                         }
 
+                        if (LoginClass.JumpPage.GetType().FullName == (typeof(com.norvirex.mall.Views.ImagePage.ImagePage).FullName))
+                        {
+                            Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ((com.norvirex.mall.Views.ImagePage.ImagePage)LoginClass.JumpPage).OpenCartPage();
+                                ViewHelper.RemovePage(LoginClass.JumpRemvPage);
+                                thisActivity.Finish();
+                            });
+                        }
+
                         if (LoginClass.JumpPage.GetType().FullName == (typeof(com.norvirex.mall.Views.Category.AgentListPage).FullName))
                         {
                             Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>

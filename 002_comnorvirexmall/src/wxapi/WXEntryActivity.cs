@@ -312,6 +312,14 @@ namespace com.norvirex.mall.wxapi
                         Finish();
                     });
                 }
+                if (Models.LoginClass.JumpPage.GetType().FullName == typeof(Views.ImagePage.ImagePage).FullName)
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ((Views.ImagePage.ImagePage)Models.LoginClass.JumpPage).OpenCartPage();
+                        Finish();
+                    });
+                }
                 if (Models.LoginClass.JumpPage.GetType().FullName == typeof(Views.Category.AgentListPage).FullName)
                 {
                     Device.BeginInvokeOnMainThread(() =>

@@ -9,12 +9,19 @@ using ZXing.Mobile;
 
 namespace com.norvirex.mall.Droid.PageActivity
 {
-    //推送打开的页面：像 MainActivity 一样初始化，以首页为根载入 App，再打开推送所指的页面（App.Release / App.Odetail）
+    //推送打开的页面：APP 已在运行时，在它的导航中打开推送所指的页面（App.Release / App.Odetail）并结束本活动；
+    //否则像 MainActivity 一样初始化，以首页为根载入 App，再打开该页面
     public abstract class PushPageActivity : FormsApplicationActivity
     {
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);
+            if (!IsTaskRoot)
+            {
+                ViewHelper.OpenPage(PushPage());
+                Finish();
+                return;
+            }
 
             Forms.Init(this, bundle);
             ImageCircleRenderer.Init();
