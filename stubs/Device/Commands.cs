@@ -18,7 +18,7 @@ namespace Device
     static class Commands
     {
         public static readonly string Help =
-            "show | tap <x:Name or text> [n] | type <x:Name> <text> | enter <x:Name> | row <x:Name> <index> | scroll <x:Name> <index or y> | alert <button>"
+            "show | tap <x:Name or text> [n] | type <x:Name or placeholder> <text> | enter <x:Name> | row <x:Name> <index> | scroll <x:Name> <index or y> | alert <button>"
             + " | back | wait [seconds] | boot | launch | link <url> | photo <file> | scan <text> | push <MsgType> [MsgValue]";
 
         public static string Run(string verb, string rest)
@@ -218,10 +218,11 @@ namespace Device
             Button b => b.Text,
             TextCell c => c.Text,
             Image i => Source(i.Source),
+            InputView v => v.Placeholder,
             _ => null,
         };
 
-        /// <summary>The n-th visible element named target (x:Name), else the n-th whose text (or picture) is target.</summary>
+        /// <summary>The n-th visible element named target (x:Name), else the n-th whose text (picture, or a text field's placeholder) is target.</summary>
         static Item Find(string target, int n = 0)
         {
             var all = Walk(CurrentPage).ToList();
@@ -372,7 +373,8 @@ namespace Device
             {
                 case Entry entry: entry.SendCompleted(); break;
                 case Editor editor: editor.SendCompleted(); break;
-                case SearchBar bar: bar.OnSearchButtonPressed(); break;
+                // A phone's search view submits no blank query.
+                case SearchBar bar: if (!string.IsNullOrWhiteSpace(bar.Text)) bar.OnSearchButtonPressed(); break;
             }
             return "";
         }

@@ -255,7 +255,7 @@ namespace MallTests
         [Fact]
         public void C5_AgentPackageFromTheBalanceMakesAnAgent()
         {
-            using var mall = Cart("13800138000", "abc123456");
+            using var mall = Cart("zhaomin88", "zm123456");
             mall.Do("tap btn_Footer_center");
             mall.Do("tap stack_Agent");
             string screen = mall.Screen("tap 立即开通代理");
@@ -265,21 +265,16 @@ namespace MallTests
 
             mall.Do("tap Stack_Ycalipy");
             mall.Do("tap Grid_Submit");
-            mall.Do("type ety_Pwd 123456");
-            Assert.Contains("toast: 账户余额不足", mall.Screen("tap 确定"));
-            lock (mall.Store.Sync)
-            {
-                mall.Store.Find("members", "MemLoginID", "13800138000")["AdvancePayment"] = 500m;
-            }
+            mall.Do("type ety_Pwd 888888");
             screen = mall.Screen("tap 确定");
             Assert.Contains("page AgentListPage", screen);
-            var member = Member(mall, "13800138000");
-            Assert.Equal(101m, (decimal)member["AdvancePayment"]);
+            var member = Member(mall, "zhaomin88");
+            Assert.Equal(201m, (decimal)member["AdvancePayment"]);
             Assert.Equal(1, (int)member["isWDStore"]);
         }
 
         [Fact]
-        public void AgentOrder_AlipayOpensTheWebPayWeChatStaysUnpaidAndAWrongPasswordIsRefused()
+        public void AgentOrder_AlipayOpensTheWebPayWeChatStaysUnpaidAWrongPasswordAndAShortBalanceAreRefused()
         {
             using var mall = Cart("13800138000", "abc123456");
             mall.Do("tap btn_Footer_center");
@@ -296,6 +291,7 @@ namespace MallTests
             mall.Do("tap Grid_Submit");
             mall.Do("type ety_Pwd 000000");
             Assert.Contains("toast: 密码错误", mall.Screen("tap 确定"));
+            Assert.Contains("toast: 账户余额不足", mall.Screen("type ety_Pwd 123456", "tap 确定"));
             Assert.Equal(0, (int)Member(mall, "13800138000")["isWDStore"]);
         }
     }
