@@ -21,8 +21,25 @@ namespace com.norvirex.mall.Views
             Web_view.Navigated += Web_view_Navigated; ;
         }
 
-        private void Web_view_Navigating(object sender, WebNavigatingEventArgs e)
+        protected override void OnAppearing()
         {
+            base.OnAppearing();
+            // Keeps the source from being reset, and the page from reloading, each time it
+            // reappears, e.g. after a page it opened is closed.
+            if (State)
+            {
+
+
+                Web_view.Source = WebSource;
+
+                State = false;
+            }
+        }
+        bool State = true;
+
+        private void Web_view_Navigated(object sender, WebNavigatedEventArgs e)
+        {
+
             string url = e.Url.ToString();
             // Links have the form "...?norvirex=CMD=ARG". Splitting on '=' gives WQ[1] as the
             // command and WQ[2] as its argument, e.g. "x?norvirex=S=shoes" becomes ["x?norvirex", "S",
@@ -66,79 +83,7 @@ namespace com.norvirex.mall.Views
                 else if (WQ[1].Equals("S")) ViewHelper.OpenPage(new Category.CategoryListPage { PageSource = "S", SearchName = WQ[2] });
                 else if (WQ[1].Equals("H"))
                 {
-                    if (WQ[2].Contains("&"))
-                    {
-                        string[] WH = WQ[2].Split('&');
-                        ViewHelper.OpenPage(new Category.CategoryListPage { Odetail = WH[1], Ooid = WH[0] });
-                    }
-                    else
-                    {
-                        // "H" without '&' opens an unfiltered category list.
-                        ViewHelper.OpenPage(new Category.CategoryListPage());
-                    }
-                }
 
-            }
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            // Keeps the source from being reset, and the page from reloading, each time it
-            // reappears, e.g. after a page it opened is closed.
-            if (State)
-            {
-
-
-                Web_view.Source = WebSource;
-
-                State = false;
-            }
-        }
-        bool State = true;
-
-        private void Web_view_Navigated(object sender, WebNavigatedEventArgs e)
-        {
-
-            string url = e.Url.ToString();
-            if (url.Contains("?norvirex="))
-            {
-                string[] WQ = url.Split('=');
-                if (WQ[1].Equals("SingleProductId"))
-                {
-                    ViewHelper.OpenPage(new Category.ProductDetailsPage { ProductGuid = WQ[2] });
-                }
-                else if (WQ[1].Equals("ProductCategoryCode"))
-                {
-                    ViewHelper.OpenPage(new Category.CategoryListPage { PageSource = "d", LevelCode = WQ[2] });
-                }
-                else if (WQ[1].Equals("FreeTake"))
-                {
-                    ViewHelper.OpenPage(new PersonalCenter.CenterFreeNaPage());
-                }
-                else if (WQ[1].Equals("WH"))
-                {
-                    string[] WHCKID = WQ[2].Split('&');
-                    ViewHelper.OpenPage(new Category.AgentListPage { LevelCode = WHCKID[0], PageSource = "WH", bewrite = WHCKID[1] });
-                }
-                else if (WQ[1].Equals("GPS"))//开启GPS获取定位地址
-                {
-                    string[] WHCKID = WQ[2].Split('&');
-                    ViewHelper.OpenPage(new Category.AgentListPage { LevelCode = WHCKID[0], PageSource = "GPS", bewrite = WHCKID[1] });
-                }
-                else if (WQ[1].Equals("O"))
-                {
-                    string[] WH = WQ[2].Split('&');
-                    ViewHelper.OpenPage(new Category.CategoryListPage { Odetail = WH[1], Ooid = WH[0], PageSource = "O" });
-                }
-                else if (WQ[1].Equals("WHH")) ViewHelper.OpenPage(new ImagePage.ImagePage { type = WQ[2] });
-                else if (WQ[1].Equals("KEY")) ViewHelper.OpenPage(new ImagePage.ImagePageList { type = WQ[2] });
-                else if (WQ[1].Equals("S")) ViewHelper.OpenPage(new Category.CategoryListPage { PageSource = "S", SearchName = WQ[2] });
-                else if (WQ[1].Equals("H"))
-                {
-
-                    // Unlike the Navigating branch, this sets PageSource "H" when an argument pair
-                    // is present.
                     Category.CategoryListPage CLP = new Category.CategoryListPage();
                     if (WQ[2].Contains("&"))
                     {
