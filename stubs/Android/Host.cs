@@ -19,7 +19,7 @@ namespace Android.StandIn
 
         public static Assembly AppAssembly { get; private set; }
         public static string DataDir { get; private set; }
-        public static Looper MainLooper { get; private set; }
+        public static Looper MainLooper => Looper.MainLooper;
         public static Application Application { get; private set; }
         public static PackageManager PackageManager { get; } = new PackageManager();
         public static ScreenState Screen { get; private set; } = new ScreenState();
@@ -48,14 +48,13 @@ namespace Android.StandIn
             DataDir = dataDir;
             System.IO.Directory.CreateDirectory(dataDir);
             Screen = new ScreenState();
-            MainLooper = Looper.StartMainLooper();
+            Looper.StartMainLooper();
             MainLooper.Uncaught += e => Screen.AddCrash(e);
         }
 
         public static void PowerOff()
         {
             MainLooper?.Quit();
-            MainLooper = null;
             Application = null;
             Activities.Clear();
         }
