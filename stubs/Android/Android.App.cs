@@ -30,7 +30,7 @@ namespace Android.App
         internal bool Destroyed { get; set; }
         internal bool Stopped { get; set; }
 
-        protected virtual void OnCreate(Bundle savedInstanceState) => Application?.DispatchCreated(this, savedInstanceState);
+        protected virtual void OnCreate(Bundle savedInstanceState) => Application?.Dispatch(this, (c, a) => c.OnActivityCreated(a, savedInstanceState));
         protected virtual void OnStart() => Application?.Dispatch(this, (c, a) => c.OnActivityStarted(a));
         protected virtual void OnResume() => Application?.Dispatch(this, (c, a) => c.OnActivityResumed(a));
         protected virtual void OnPause() => Application?.Dispatch(this, (c, a) => c.OnActivityPaused(a));
@@ -77,11 +77,6 @@ namespace Android.App
 
         public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => callbacks.Add(callback);
         public void UnregisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) => callbacks.Remove(callback);
-
-        internal void DispatchCreated(Activity activity, Bundle state)
-        {
-            foreach (var c in callbacks.ToArray()) c.OnActivityCreated(activity, state);
-        }
 
         internal void Dispatch(Activity activity, Action<IActivityLifecycleCallbacks, Activity> call)
         {
