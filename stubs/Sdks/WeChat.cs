@@ -179,24 +179,29 @@ namespace Com.Tencent.MM.Sdk.Openapi
         }
 
         /// <summary>The phone's WeChat user allows the sign-in: WeChat's server issues a one-time code (null: no answer).</summary>
-        string Authorize()
+        string Authorize() => Fetch(async client =>
+        {
+            var body = new FormUrlEncodedContent(new[] { KeyValuePair.Create("appid", AppId), KeyValuePair.Create("user", PhoneUser) });
+            string reply = await (await client.PostAsync(Server + "weixin/sns/oauth2/authorize", body)).Content.ReadAsStringAsync();
+            return (string)Newtonsoft.Json.Linq.JObject.Parse(reply)["code"];
+        });
+
+        /// <summary>Where the WeChat web sign-in and WeChat Pay stand-ins answer: env MALL_SERVER, else this machine.</summary>
+        internal static string Server => Environment.GetEnvironmentVariable("MALL_SERVER") ?? "http://127.0.0.1:5080/";
+
+        /// <summary>Makes a call to those stand-ins (request and reading of the reply) and waits for it; null if any of it fails.</summary>
+        internal static string Fetch(Func<HttpClient, System.Threading.Tasks.Task<string>> call)
         {
             try
             {
                 using var client = new HttpClient();
-                var body = new FormUrlEncodedContent(new[] { KeyValuePair.Create("appid", AppId), KeyValuePair.Create("user", PhoneUser) });
-                string reply = System.Threading.Tasks.Task.Run(async () =>
-                    await (await client.PostAsync(Server + "weixin/sns/oauth2/authorize", body)).Content.ReadAsStringAsync()).Result;
-                return (string)Newtonsoft.Json.Linq.JObject.Parse(reply)["code"];
+                return System.Threading.Tasks.Task.Run(() => call(client)).Result;
             }
             catch (Exception)
             {
                 return null;
             }
         }
-
-        /// <summary>Where the WeChat web sign-in and WeChat Pay stand-ins answer: env MALL_SERVER, else this machine.</summary>
-        internal static string Server => Environment.GetEnvironmentVariable("MALL_SERVER") ?? "http://127.0.0.1:5080/";
 
         /// <summary>WeChat opens the app's activity (package + ".wxapi." + entry) with its answer.</summary>
         internal static void Answer(int type, int errCode, string code, string entry = "WXEntryActivity")

@@ -4,7 +4,6 @@
 // it paid. WeChat then opens the app's WXPayEntryActivity (package + ".wxapi.WXPayEntryActivity") with a PayResp:
 // ErrOk when paid, ErrUserCancel when not, ErrComm when the pay stand-in gave no answer.
 using System;
-using System.Net.Http;
 using System.Xml.Linq;
 using Com.Tencent.MM.Sdk.Modelbase;
 using Com.Tencent.MM.Sdk.Openapi;
@@ -26,20 +25,11 @@ namespace Com.Tencent.MM.Sdk.Modelpay
         }
 
         /// <summary>The prepay order's trade_state at the WeChat Pay stand-in (NOTPAY, SUCCESS), null without an answer.</summary>
-        static string TradeState(string prepayId)
+        static string TradeState(string prepayId) => WXApi.Fetch(async client =>
         {
-            try
-            {
-                using var client = new HttpClient();
-                string reply = System.Threading.Tasks.Task.Run(async () =>
-                    await client.GetStringAsync(WXApi.Server + "wxpay/pay/apppay?prepayid=" + Uri.EscapeDataString(prepayId ?? ""))).Result;
-                XElement xml = XDocument.Parse(reply).Element("xml");
-                return xml?.Element("return_code")?.Value == "SUCCESS" ? xml.Element("trade_state")?.Value : null;
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
+            string reply = await client.GetStringAsync(WXApi.Server + "wxpay/pay/apppay?prepayid=" + Uri.EscapeDataString(prepayId ?? ""));
+            XElement xml = XDocument.Parse(reply).Element("xml");
+            return xml?.Element("return_code")?.Value == "SUCCESS" ? xml.Element("trade_state")?.Value : null;
+        });
     }
 }
