@@ -217,11 +217,13 @@ namespace Com.Tencent.MM.Sdk.Openapi
         {
             if (intent?.Extras?.ContainsKey(ExtraType) != true) return false;
             int errCode = intent.GetIntExtra(ExtraErrCode, BaseResp.ErrCode.ErrOk);
-            BaseResp resp = intent.GetIntExtra(ExtraType, 0) == ConstantsAPI.CommandPayByWx
-                ? new Modelpay.PayResp { MyErrCode = errCode }
-                : intent.GetIntExtra(ExtraType, 0) == ConstantsAPI.CommandSendmessageToWx
-                ? new SendMessageToWX.Resp { MyErrCode = errCode }
-                : new SendAuth.Resp { MyErrCode = errCode, Code = intent.GetStringExtra(ExtraCode) };
+            int type = intent.GetIntExtra(ExtraType, 0);
+            BaseResp resp = type switch
+            {
+                ConstantsAPI.CommandPayByWx => new Modelpay.PayResp { MyErrCode = errCode },
+                ConstantsAPI.CommandSendmessageToWx => new SendMessageToWX.Resp { MyErrCode = errCode },
+                _ => new SendAuth.Resp { MyErrCode = errCode, Code = intent.GetStringExtra(ExtraCode) },
+            };
             handler.OnResp(resp);
             return true;
         }
