@@ -67,7 +67,8 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Sends Disappearing to pages that left the screen and Appearing to those that came on it.</summary>
         public static void Update()
         {
-            if (CurrentPage != null) StreamImages.Load(CurrentPage);
+            Page currentPage = CurrentPage;
+            if (currentPage != null) StreamImages.Load(currentPage);
             for (int round = 0; round < 10; round++)
             {
                 var now = VisiblePages().ToList();
