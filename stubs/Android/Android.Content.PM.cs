@@ -45,10 +45,12 @@ namespace Android.Content.PM
         /// <summary>The launcher activity's intent for the installed app, else null.</summary>
         public Intent GetLaunchIntentForPackage(string packageName)
         {
-            if (packageName != Host.PackageName || Host.LauncherType == null) return null;
+            if (packageName != Host.PackageName) return null;
+            Type launcherType = Host.LauncherType;
+            if (launcherType == null) return null;
             var intent = new Intent(Intent.ActionMain);
             intent.AddCategory(Intent.CategoryLauncher);
-            intent.Component = new ComponentName(null, Host.LauncherType);
+            intent.Component = new ComponentName(null, launcherType);
             return intent;
         }
 
