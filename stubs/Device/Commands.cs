@@ -262,18 +262,11 @@ namespace Device
             {
                 if (at is View view)
                 {
-                    // A view added after it into the same grid cell lies over it and takes the touch.
+                    // A view added after it into the same grid cell lies over it and takes the touch in its place.
                     if (view.Parent is Grid grid)
-                    {
-                        var over = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible
+                        view = grid.Children.SkipWhile(c => c != view).Skip(1).LastOrDefault(c => c.IsVisible
                             && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view)
-                            && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
-                        if (over != null)
-                        {
-                            foreach (var tap in over.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(over);
-                            return "";
-                        }
-                    }
+                            && c.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) ?? view;
                     var recognizers = view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList();
                     if (recognizers.Count > 0)
                     {
