@@ -54,8 +54,9 @@ namespace MallServer
             Areas.Home.Map(r);
             Areas.Images.Map(r);
             Areas.Orders.Map(r);
-            Areas.Shop.Map(r);
             Areas.Personal.Map(r);
+            Areas.Shop.Map(r);
+            Areas.WxPay.Map(r);
         }
 
         /// <summary>

@@ -32,7 +32,6 @@ namespace MallServer.Areas
             r.Map("api/dailiorder/three", AgentOrder);
             r.Map("api/dailiorder/yuxunkuan", AgentBalanceOrder);
             r.Map("pay/alipay/Appdefault.aspx", Alipay);
-            WxPay.Map(r);
         }
 
         public static decimal D(JToken value) =>
