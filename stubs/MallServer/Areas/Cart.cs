@@ -91,8 +91,9 @@ namespace MallServer.Areas
         private static object Delete(Req req)
         {
             var ids = (req["carId"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var id = MemberId(req, "loginId");
             var removed = req.Store.Table("cart").RemoveAll(c =>
-                Store.Text(c, "MemLoginID") == MemberId(req, "loginId") && ids.Contains(Store.Text(c, "Guid"), StringComparer.OrdinalIgnoreCase));
+                Store.Text(c, "MemLoginID") == id && ids.Contains(Store.Text(c, "Guid"), StringComparer.OrdinalIgnoreCase));
             return new { @return = removed > 0 ? "200" : "400" };
         }
 
