@@ -120,8 +120,9 @@ namespace MallServer.Areas
         private static object Search(Req req)
         {
             var words = (req["name"] ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            var products = req.Store.Table("products").Where(p => words.Length > 0 && words.All(w =>
-                (Store.Text(p, "Name") + " " + Store.Text(req.Store.Find("categories", "Code", Store.Text(p, "ProductCategoryCode")), "Name")).Contains(w, StringComparison.OrdinalIgnoreCase)));
+            var products = req.Store.Table("products").Where(p => words.Length > 0
+                && (Store.Text(p, "Name") + " " + Store.Text(req.Store.Find("categories", "Code", Store.Text(p, "ProductCategoryCode")), "Name")) is var text
+                && words.All(w => text.Contains(w, StringComparison.OrdinalIgnoreCase)));
             return new { ImgPath = "", Data = SortedPage(products, req) };
         }
 
