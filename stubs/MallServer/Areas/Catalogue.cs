@@ -167,10 +167,7 @@ namespace MallServer.Areas
         }
 
         // GET product/{guid}  ->  ProductInfo: the product, null when there is none.
-        private static object Details(Req req)
-        {
-            return new JObject { ["ProductInfo"] = req.Store.Find("products", "Guid", req["guid"])?.DeepClone() };
-        }
+        private static object Details(Req req) => new { ProductInfo = req.Store.Find("products", "Guid", req["guid"]) };
 
         // GET SpecificationList/{guid}  ->  SpecificationProudct: each specification of the product with its values
         // as Specification entries (SpecName, SpecValueName).

@@ -76,7 +76,7 @@ namespace MallServer.Areas
         private static object DefaultAddress(Req req)
         {
             var a = Addresses(req.Store, req["MemLoginID"]).FirstOrDefault(x => N(x, "IsDefault") == 1);
-            return new JObject { ["Data"] = a == null ? JValue.CreateNull() : JObject.FromObject(AddressOut(a)) };
+            return new { Data = a == null ? null : AddressOut(a) };
         }
 
         // GET addressnew/?id=-1|<guid>&NAME&Address&Mobile&MemLoginID&AddressCode&AddressValue&IsDefault  ->  return
