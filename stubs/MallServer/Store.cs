@@ -66,6 +66,9 @@ namespace MallServer
             return t == null || t.Type == JTokenType.Null ? "" : t.Type == JTokenType.String ? (string)t : t.ToString(Formatting.None);
         }
 
+        /// <summary>The local time now as the rows keep it, e.g. "2025-06-08T09:13:00".</summary>
+        public static string Now() => DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+
         /// <summary>
         /// "Sends" a new 6-digit SMS code to a mobile: logs "SMS to &lt;mobile&gt;: &lt;code&gt;" on the console and keeps
         /// it in table "sms" (Mobile, Code, Sent) for CheckSms.

@@ -166,7 +166,7 @@ namespace MallServer.Areas
             ["MemLoginID"] = id, ["Pwd"] = pwd, ["PayPwd"] = "", ["Email"] = "", ["AdvancePayment"] = 0m, ["Mobile"] = mobile,
             ["Score"] = 0, ["MemberRank"] = "普通会员", ["RememberMe"] = "", ["Url"] = "", ["RealName"] = "", ["Name"] = "",
             ["QQ"] = "", ["Photo"] = "", ["MemberType"] = "1", ["isWDStore"] = 0, ["Fatherid"] = "", ["ShopId"] = "",
-            ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
+            ["CreateTime"] = Store.Now(),
         };
 
         // GET account/AddMallVoucher/{name}?memloginid=  ->  gives the member the mall voucher of that name (table

@@ -131,7 +131,7 @@ namespace MallServer.Areas
                         ["ShopID"] = Store.Text(product, "MemLoginID"),
                         ["ShopName"] = Store.Text(product, "ShopName"),
                         ["ShopPrice"] = product["ShopPrice"],
-                        ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
+                        ["CreateTime"] = Store.Now(),
                     });
                     added++;
                 }
@@ -272,7 +272,7 @@ namespace MallServer.Areas
                 var o = orders[i];
                 o["Guid"] = Guid.NewGuid().ToString();
                 o["PaymentStatus"] = 0;
-                o["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+                o["CreateTime"] = Store.Now();
                 o["PayPrice"] = D(o["ShouldPayPrice"]) - (i == 0 && !voucherInPrice ? voucherMoney : 0m);
                 req.Store.Table("orders").Add(o);
                 foreach (var p in ((JArray)o["ProductList"]).OfType<JObject>())

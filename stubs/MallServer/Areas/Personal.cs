@@ -44,8 +44,6 @@ namespace MallServer.Areas
         private static DateTime Date(JObject row, string field) =>
             DateTime.Parse(Store.Text(row, field), CultureInfo.InvariantCulture);
 
-        private static string Now() => DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
-
         // POST account/AddMember  MemLoginID, PromotionMemLoginID  ->  return "200": the member joins the promoter's
         // team (once: a member already in a team stays there); "404" unknown member or promoter, "400" own id.
         private static object AddMember(Req req)
@@ -64,7 +62,7 @@ namespace MallServer.Areas
             var joined = req.Store.Find("spreadTeam", "Member", id);
             if (joined == null)
             {
-                req.Store.Table("spreadTeam").Add(new JObject { ["MemLoginID"] = Store.Text(promoter, "MemLoginID"), ["Member"] = id, ["DownLoadDate"] = Now(), ["IsUser"] = "1" });
+                req.Store.Table("spreadTeam").Add(new JObject { ["MemLoginID"] = Store.Text(promoter, "MemLoginID"), ["Member"] = id, ["DownLoadDate"] = Store.Now(), ["IsUser"] = "1" });
             }
             else
             {
@@ -211,7 +209,7 @@ namespace MallServer.Areas
             claim["Mobile"] = req["mobile"];
             claim["Address"] = req["address"];
             claim["Spec"] = req["spec"] ?? "";
-            claim["CreateTime"] = Now();
+            claim["CreateTime"] = Store.Now();
             req.Store.Table("freeNaClaims").Add(claim);
             return new { Data = "200" };
         }
@@ -250,7 +248,7 @@ namespace MallServer.Areas
             {
                 ["MemLoginID"] = id,
                 ["WithdrawPrice"] = price,
-                ["CreateTime"] = Now(),
+                ["CreateTime"] = Store.Now(),
                 ["BankName"] = bank,
                 ["BankNumber"] = number,
                 ["OwnerName"] = owner ?? Store.Text(member, "RealName"),

@@ -150,7 +150,7 @@ namespace MallServer.Areas
                 ["ConditionsMoney"] = voucher["ConditionsMoney"],
                 ["Validity"] = voucher["Validity"],
                 ["IsUsed"] = 0,
-                ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
+                ["CreateTime"] = Store.Now(),
             });
         }
 
@@ -175,7 +175,7 @@ namespace MallServer.Areas
                 ["MemLoginID"] = Store.Text(member, "MemLoginID"),
                 ["ShopID"] = Store.Text(shop, "MemLoginID"),
                 ["ShopName"] = shop["ShopName"],
-                ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
+                ["CreateTime"] = Store.Now(),
             });
             return new { @return = "200" };
         }
