@@ -66,6 +66,10 @@ namespace MallServer
             return t == null || t.Type == JTokenType.Null ? "" : t.Type == JTokenType.String ? (string)t : t.ToString(Formatting.None);
         }
 
+        /// <summary>A field of a row as a date, read in the invariant culture (FormatException when it is none).</summary>
+        public static DateTime Date(JObject row, string field) =>
+            DateTime.Parse(Text(row, field), System.Globalization.CultureInfo.InvariantCulture);
+
         /// <summary>The local time now as the rows keep it, e.g. "2025-06-08T09:13:00".</summary>
         public static string Now() => DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 

@@ -197,7 +197,7 @@ namespace MallServer.Areas
         {
             var money = D(req["money"]);
             var rows = req.Store.Where("memberVouchers", "MemLoginID", MemberId(req, "id"))
-                .Where(v => Store.Text(v, "IsUsed") != "1" && DateTime.Parse(Store.Text(v, "Validity"), CultureInfo.InvariantCulture) > DateTime.Now)
+                .Where(v => Store.Text(v, "IsUsed") != "1" && Store.Date(v, "Validity") > DateTime.Now)
                 .Where(v => Store.Text(v, "IsCondition") != "1" || money >= D(v["ConditionsMoney"]))
                 .OrderByDescending(v => D(v["ParValue"]))
                 .Select(v => new

@@ -41,9 +41,6 @@ namespace MallServer.Areas
 
         private static string Money(decimal d) => d.ToString("0.00", CultureInfo.InvariantCulture);
 
-        private static DateTime Date(JObject row, string field) =>
-            DateTime.Parse(Store.Text(row, field), CultureInfo.InvariantCulture);
-
         // POST account/AddMember  MemLoginID, PromotionMemLoginID  ->  return "200": the member joins the promoter's
         // team (once: a member already in a team stays there); "404" unknown member or promoter, "400" own id.
         private static object AddMember(Req req)
@@ -78,7 +75,7 @@ namespace MallServer.Areas
             return new
             {
                 @return = Money(rows.Sum(e => e.Value<decimal>("Money"))),
-                Today = Money(rows.Where(e => Date(e, "CreateTime").Date == DateTime.Today).Sum(e => e.Value<decimal>("Money"))),
+                Today = Money(rows.Where(e => Store.Date(e, "CreateTime").Date == DateTime.Today).Sum(e => e.Value<decimal>("Money"))),
             };
         }
 
@@ -155,7 +152,7 @@ namespace MallServer.Areas
         }
 
         private static IEnumerable<JObject> Running(Store store) =>
-            store.Table("freeNaProducts").Where(f => Date(f, "EndTime") > DateTime.Now);
+            store.Table("freeNaProducts").Where(f => Store.Date(f, "EndTime") > DateTime.Now);
 
         // GET FreenaProduct/FreenaProduct20171018?pageIndex=&pageCount=  ->  Data: a page of the running products.
         private static object FreeProducts(Req req) => new
@@ -180,7 +177,7 @@ namespace MallServer.Areas
         // (FreeNaProductMember), the latest first.
         private static object Team(Req req)
         {
-            var rows = req.Store.Where("spreadTeam", "MemLoginID", req["memloginid"] ?? "").OrderByDescending(t => Date(t, "DownLoadDate"))
+            var rows = req.Store.Where("spreadTeam", "MemLoginID", req["memloginid"] ?? "").OrderByDescending(t => Store.Date(t, "DownLoadDate"))
                 .Select(t => new JObject { ["MemLoginID"] = t["Member"], ["DownLoadDate"] = t["DownLoadDate"], ["IsUser"] = Store.Text(t, "IsUser") });
             return new { Data = Catalogue.Page(rows, req) };
         }
@@ -223,7 +220,7 @@ namespace MallServer.Areas
         // GET membertixianrecord/?memloginid=  ->  Data: the member's withdrawals (TiXianModel), the latest first.
         private static object Withdrawals(Req req) => new
         {
-            Data = req.Store.Where("withdrawals", "MemLoginID", req["memloginid"] ?? "").OrderByDescending(w => Date(w, "CreateTime")).ToList(),
+            Data = req.Store.Where("withdrawals", "MemLoginID", req["memloginid"] ?? "").OrderByDescending(w => Store.Date(w, "CreateTime")).ToList(),
         };
 
         // POST yongjingtixiantoalipay/ MemloginId, WithdrawPrice, AliPayAccount, OwnerName, or yongjingtixiantoweixin/

@@ -113,7 +113,7 @@ namespace MallServer.Areas
             {
                 return new { result = "0" };
             }
-            if (DateTime.Parse(Store.Text(voucher, "Validity")) < DateTime.Now)
+            if (Store.Date(voucher, "Validity") < DateTime.Now)
             {
                 return new { result = "1" };
             }
