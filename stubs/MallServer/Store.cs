@@ -20,10 +20,10 @@ namespace MallServer
         public static string SeedDirectory =>
             Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location) ?? AppContext.BaseDirectory, "Data");
 
-        public static Store Load(string directory = null)
+        public static Store Load()
         {
             var store = new Store();
-            foreach (var file in Directory.GetFiles(directory ?? SeedDirectory, "*.json").OrderBy(f => f, StringComparer.Ordinal))
+            foreach (var file in Directory.GetFiles(SeedDirectory, "*.json").OrderBy(f => f, StringComparer.Ordinal))
             {
                 using var reader = new JsonTextReader(new StreamReader(file)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal };
                 foreach (var prop in JObject.Load(reader).Properties())
