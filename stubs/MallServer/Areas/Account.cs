@@ -191,7 +191,7 @@ namespace MallServer.Areas
 
         // POST account/WXRegist  WeiXin, RealName, Photo, Sex  /  account/QQRegist  QQ, RealName, Photo, Sex  ->  the
         // member signed in with that openid, created on first sign-in (prefix + openid, a random password, no
-        // mobile): return "200", Memloginid, MemLoginID, Mobile, Fatherid; "400" without an openid.
+        // mobile): return "200", Memloginid, Mobile, Fatherid; "400" without an openid.
         private static object SignIn(Req req, string field, string prefix)
         {
             var openid = req[field];
@@ -210,7 +210,7 @@ namespace MallServer.Areas
                 req.Store.Table("members").Add(member);
             }
             var id = Store.Text(member, "MemLoginID");
-            return new { @return = "200", Memloginid = id, MemLoginID = id, Mobile = Store.Text(member, "Mobile"), Fatherid = Store.Text(member, "Fatherid") };
+            return new { @return = "200", Memloginid = id, Mobile = Store.Text(member, "Mobile"), Fatherid = Store.Text(member, "Fatherid") };
         }
 
         // GET updateloginpwdnew/ (or updatepaypwdnew/) ?MemLoginID=&newPwd=  ->  return "200" after setting the
