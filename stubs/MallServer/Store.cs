@@ -20,10 +20,10 @@ namespace MallServer
         public static string SeedDirectory =>
             Path.Combine(Path.GetDirectoryName(typeof(Store).Assembly.Location) ?? AppContext.BaseDirectory, "Data");
 
-        public static Store Load(string directory = null)
+        public static Store Load()
         {
             var store = new Store();
-            foreach (var file in Directory.GetFiles(directory ?? SeedDirectory, "*.json").OrderBy(f => f, StringComparer.Ordinal))
+            foreach (var file in Directory.GetFiles(SeedDirectory, "*.json").OrderBy(f => f, StringComparer.Ordinal))
             {
                 using var reader = new JsonTextReader(new StreamReader(file)) { DateParseHandling = DateParseHandling.None, FloatParseHandling = FloatParseHandling.Decimal };
                 foreach (var prop in JObject.Load(reader).Properties())
@@ -65,6 +65,13 @@ namespace MallServer
             var t = row?.GetValue(field, StringComparison.OrdinalIgnoreCase);
             return t == null || t.Type == JTokenType.Null ? "" : t.Type == JTokenType.String ? (string)t : t.ToString(Formatting.None);
         }
+
+        /// <summary>A field of a row as a date, read in the invariant culture (FormatException when it is none).</summary>
+        public static DateTime Date(JObject row, string field) =>
+            DateTime.Parse(Text(row, field), System.Globalization.CultureInfo.InvariantCulture);
+
+        /// <summary>The local time now as the rows keep it, e.g. "2025-06-08T09:13:00".</summary>
+        public static string Now() => DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 
         /// <summary>
         /// "Sends" a new 6-digit SMS code to a mobile: logs "SMS to &lt;mobile&gt;: &lt;code&gt;" on the console and keeps

@@ -32,7 +32,6 @@ namespace MallServer.Areas
             r.Map("api/dailiorder/three", AgentOrder);
             r.Map("api/dailiorder/yuxunkuan", AgentBalanceOrder);
             r.Map("pay/alipay/Appdefault.aspx", Alipay);
-            WxPay.Map(r);
         }
 
         public static decimal D(JToken value) =>
@@ -92,8 +91,9 @@ namespace MallServer.Areas
         private static object Delete(Req req)
         {
             var ids = (req["carId"] ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+            var id = MemberId(req, "loginId");
             var removed = req.Store.Table("cart").RemoveAll(c =>
-                Store.Text(c, "MemLoginID") == MemberId(req, "loginId") && ids.Contains(Store.Text(c, "Guid"), StringComparer.OrdinalIgnoreCase));
+                Store.Text(c, "MemLoginID") == id && ids.Contains(Store.Text(c, "Guid"), StringComparer.OrdinalIgnoreCase));
             return new { @return = removed > 0 ? "200" : "400" };
         }
 
@@ -131,7 +131,7 @@ namespace MallServer.Areas
                         ["ShopID"] = Store.Text(product, "MemLoginID"),
                         ["ShopName"] = Store.Text(product, "ShopName"),
                         ["ShopPrice"] = product["ShopPrice"],
-                        ["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss"),
+                        ["CreateTime"] = Store.Now(),
                     });
                     added++;
                 }
@@ -197,7 +197,7 @@ namespace MallServer.Areas
         {
             var money = D(req["money"]);
             var rows = req.Store.Where("memberVouchers", "MemLoginID", MemberId(req, "id"))
-                .Where(v => Store.Text(v, "IsUsed") != "1" && DateTime.Parse(Store.Text(v, "Validity"), CultureInfo.InvariantCulture) > DateTime.Now)
+                .Where(v => Store.Text(v, "IsUsed") != "1" && Store.Date(v, "Validity") > DateTime.Now)
                 .Where(v => Store.Text(v, "IsCondition") != "1" || money >= D(v["ConditionsMoney"]))
                 .OrderByDescending(v => D(v["ParValue"]))
                 .Select(v => new
@@ -272,7 +272,7 @@ namespace MallServer.Areas
                 var o = orders[i];
                 o["Guid"] = Guid.NewGuid().ToString();
                 o["PaymentStatus"] = 0;
-                o["CreateTime"] = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+                o["CreateTime"] = Store.Now();
                 o["PayPrice"] = D(o["ShouldPayPrice"]) - (i == 0 && !voucherInPrice ? voucherMoney : 0m);
                 req.Store.Table("orders").Add(o);
                 foreach (var p in ((JArray)o["ProductList"]).OfType<JObject>())

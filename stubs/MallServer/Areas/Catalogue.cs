@@ -120,8 +120,9 @@ namespace MallServer.Areas
         private static object Search(Req req)
         {
             var words = (req["name"] ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            var products = req.Store.Table("products").Where(p => words.Length > 0 && words.All(w =>
-                (Store.Text(p, "Name") + " " + Store.Text(req.Store.Find("categories", "Code", Store.Text(p, "ProductCategoryCode")), "Name")).Contains(w, StringComparison.OrdinalIgnoreCase)));
+            var products = req.Store.Table("products").Where(p => words.Length > 0
+                && (Store.Text(p, "Name") + " " + Store.Text(req.Store.Find("categories", "Code", Store.Text(p, "ProductCategoryCode")), "Name")) is var text
+                && words.All(w => text.Contains(w, StringComparison.OrdinalIgnoreCase)));
             return new { ImgPath = "", Data = SortedPage(products, req) };
         }
 
@@ -166,10 +167,7 @@ namespace MallServer.Areas
         }
 
         // GET product/{guid}  ->  ProductInfo: the product, null when there is none.
-        private static object Details(Req req)
-        {
-            return new JObject { ["ProductInfo"] = req.Store.Find("products", "Guid", req["guid"])?.DeepClone() };
-        }
+        private static object Details(Req req) => new { ProductInfo = req.Store.Find("products", "Guid", req["guid"]) };
 
         // GET SpecificationList/{guid}  ->  SpecificationProudct: each specification of the product with its values
         // as Specification entries (SpecName, SpecValueName).
