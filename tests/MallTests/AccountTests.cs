@@ -15,12 +15,6 @@ namespace MallTests
             }
         }
 
-        static string LogIn(Mall mall, string account, string password)
-        {
-            mall.Do("tap btn_Footer_center");
-            return mall.LogIn(account, password);
-        }
-
         /// <summary> Binds the mobile on the BindingMobilePage on screen. </summary>
         static string Bind(Mall mall, string mobile)
         {
@@ -33,7 +27,7 @@ namespace MallTests
         public void LogIn_OpensThePersonalCentreOfTheMember()
         {
             using var mall = new Mall();
-            string screen = LogIn(mall, "13800138000", "abc123456");
+            string screen = mall.LogInFrom("center", "13800138000", "abc123456");
             Assert.Contains("page PersonalPage", screen);
             Assert.Contains("lbl_username \"张伟\"", screen);
             Assert.Contains("toast: 登陆成功", screen);
@@ -53,7 +47,7 @@ namespace MallTests
         public void LogIn_AnAccountWithoutMobile_BindsOneThenFinishesTheLogin()
         {
             using var mall = new Mall();
-            Assert.Contains("page BindingMobilePage", LogIn(mall, "lisi2017", "lisi8888"));
+            Assert.Contains("page BindingMobilePage", mall.LogInFrom("center", "lisi2017", "lisi8888"));
             string screen = Bind(mall, "13811112222");
             Assert.Contains("page PersonalPage", screen);
             Assert.Contains("lbl_username \"李四\"", screen);
@@ -165,12 +159,12 @@ namespace MallTests
         public void AccountSecurity_ChangeTheLoginPasswordAfterAnSms_SignOutAndLogInWithIt()
         {
             using var mall = new Mall();
-            LogIn(mall, "13800138000", "abc123456");
+            mall.LogInFrom("center", "13800138000", "abc123456");
             mall.Screen("tap stack_AccountManage", "tap btn_ReLoginPass", "tap btnGetCode");
             string screen = mall.Screen("type ety_Code " + Sms(mall, "13800138000"), "type ety_PassWord newpw123", "type ety_PassWords newpw123", "tap btn_Submit");
             Assert.Contains("toast: 修改密码成功！", screen);
             Assert.Contains("page MainPage", mall.Screen("tap btn_SignOut"));
-            Assert.Contains("toast: 账号密码不正确！", LogIn(mall, "13800138000", "abc123456"));
+            Assert.Contains("toast: 账号密码不正确！", mall.LogInFrom("center", "13800138000", "abc123456"));
             Assert.Contains("page PersonalPage", mall.Screen("type ety_Password newpw123", "tap btn_Submit"));
         }
 
@@ -178,7 +172,7 @@ namespace MallTests
         public void AccountSecurity_PayPasswordEmailWithdrawalAccountAndAMobileTakenByAnother()
         {
             using var mall = new Mall();
-            LogIn(mall, "13800138000", "abc123456");
+            mall.LogInFrom("center", "13800138000", "abc123456");
             mall.Screen("tap stack_AccountManage", "tap btn_RePayPass", "tap btnGetCode");
             Assert.Contains("toast: 修改密码成功！", mall.Screen("type ety_Code " + Sms(mall, "13800138000"), "type ety_PassWord 112233", "type ety_PassWords 112233", "tap btn_Submit"));
             lock (mall.Store.Sync)

@@ -18,8 +18,7 @@ namespace MallTests
         static Mall Cart(string account, string password)
         {
             var mall = new Mall();
-            mall.Do("tap btn_Footer_cart");
-            Assert.Contains("page CartPage", mall.LogIn(account, password));
+            Assert.Contains("page CartPage", mall.LogInFrom("cart", account, password));
             return mall;
         }
 

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -65,6 +66,21 @@ namespace MallTests
         /// <summary> Logs in on the login page on screen: types the account and password, taps 登录; returns the screen. </summary>
         public string LogIn(string account, string password) =>
             Screen("type ety_Account " + account, "type ety_Password " + password, "tap btn_Submit");
+
+        /// <summary> Taps the footer's button (e.g. "center" for 我的, "cart") to open the login page and logs in there; returns the screen. </summary>
+        public string LogInFrom(string footer, string account, string password)
+        {
+            Do("tap btn_Footer_" + footer);
+            return LogIn(account, password);
+        }
+
+        /// <summary> Starts the app and logs in from the footer's "我的"; the personal centre is then on screen. </summary>
+        public static Mall SignedIn(string account, string password)
+        {
+            var mall = new Mall();
+            Assert.Contains("page PersonalPage", mall.LogInFrom("center", account, password));
+            return mall;
+        }
 
         /// <summary> Fills the address form on screen and picks its region, one list row a level; returns the screen. </summary>
         public string FillAddress(string name, string mobile, string street, int city, int district)

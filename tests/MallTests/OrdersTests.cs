@@ -5,19 +5,10 @@ namespace MallTests
     /// <summary> Jobs C6-C8: addresses, my orders, parcel tracking. </summary>
     public class OrdersTests
     {
-        /// <summary> The app started and the member logged in: the personal centre is on screen. </summary>
-        static Mall LogIn(string account = "13800138000", string password = "abc123456")
-        {
-            var mall = new Mall();
-            mall.Do("tap btn_Footer_center");
-            mall.LogIn(account, password);
-            return mall;
-        }
-
         [Fact] // C6
         public void Addresses_AddOneWithTheRegionPicker_ListsIt()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             Assert.Contains("listView (2 rows)", mall.Screen("tap stack_Address"));
             Assert.Contains("lbl_Title \"添加收货地址\"", mall.Screen("tap btn_Add"));
             string picked = mall.FillAddress("王五", "13512345678", "车公庙泰然九路1号", 0, 1);
@@ -32,7 +23,7 @@ namespace MallTests
         [Fact]
         public void Addresses_BlankFieldsABadMobileOrNoRegion_AreRefused()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             mall.Do("tap stack_Address");
             Assert.Contains("toast: 请输入收货人、手机号、详细地址！", mall.Screen("tap btn_Add", "tap btn_Submit"));
             Assert.Contains("toast: 手机格式错误，请重新输入！", mall.Screen("type ety_Name 王五", "type ety_Phone 1351234", "type ety_Address 泰然九路1号", "tap btn_Submit"));
@@ -44,7 +35,7 @@ namespace MallTests
         [Fact]
         public void Addresses_EditKeepsTheStoredDefaultFlagUntilItIsToggled()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             mall.Do("tap stack_Address");
             string edit = mall.Screen("row listView 1");
             Assert.Contains("lbl_Title \"修改收货地址\"", edit);
@@ -65,7 +56,7 @@ namespace MallTests
         [Fact] // C7
         public void Orders_EachListShowsTheOrdersOfItsStateAndTheBadgesCountThem()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             string centre = mall.Screen();
             Assert.Contains("lbl_Dfk \"1\"", centre);
             Assert.Contains("lbl_Dfh \"1\"", centre);
@@ -85,7 +76,7 @@ namespace MallTests
         [Fact]
         public void Orders_AReviewNeedsItsTextAndLeavesPendingReview()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             Assert.Contains("lbl_Title \"待评价（已评价1）\"", mall.Screen("tap btn_Dpj"));
             string panel = mall.Screen("row listView 0", "tap 差评");
             Assert.Contains("Label \"手工黑糖姜茶 12块装 ×2\"", panel);
@@ -102,7 +93,7 @@ namespace MallTests
         [Fact]
         public void Orders_ARefundIsAskedOnceWithAReason()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             string refunds = mall.Screen("tap btn_Dtk", "row listView 0");
             Assert.Contains("[0] \"订单号：201705301101386\", \"退款中\"", refunds);
             Assert.DoesNotContain("st_Refund", refunds);
@@ -120,7 +111,7 @@ namespace MallTests
         [Fact] // C8
         public void Tracking_AShippedOrderShowsItsCarrierAndTracesNewestFirst()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             string ems = mall.Screen("tap btn_Dsh", "row listView 0");
             Assert.Contains("page EmsDatePage", ems);
             Assert.Contains("lbl_ShopEmsName \"顺丰速运\"", ems);
@@ -133,7 +124,7 @@ namespace MallTests
         [Fact]
         public void Tracking_ANumberTheCourierDoesNotKnow_ShowsTheMessageOfItsCode()
         {
-            using var mall = LogIn();
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             string ems = mall.Screen("tap stack_All", "row listView 5");
             Assert.Contains("lbl_ShopEmsCode \"YT1000420551\"", ems);
             Assert.Contains("lbl_Error \"填写的物流单号可能有误（其他问题），请直接联系卖家确认。\"", ems);

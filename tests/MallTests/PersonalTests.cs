@@ -10,19 +10,10 @@ namespace MallTests
     /// </summary>
     public class PersonalTests
     {
-        /// <summary>Starts the app and logs in from the footer's "我的"; the personal centre is then on screen.</summary>
-        static Mall LogIn(string account, string password)
-        {
-            var mall = new Mall();
-            mall.Do("tap btn_Footer_center");
-            Assert.Contains("page PersonalPage", mall.LogIn(account, password));
-            return mall;
-        }
-
         [Fact]
         public void E1_CentreShowsTheProfileAndOrderBadgesAndOpensItsEntries()
         {
-            using var mall = LogIn("13800138000", "abc123456");
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             string screen = mall.Screen();
             Assert.Contains("Label lbl_username \"张伟\"", screen);
             Assert.Contains("Label lbl_Predeposit \"268.50\"", screen);
@@ -48,7 +39,7 @@ namespace MallTests
         [Fact]
         public void E2_FavouriteShopsAndProductsAndVouchers()
         {
-            using var mall = LogIn("13800138000", "abc123456");
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             string shops = mall.Screen("tap stack_Collect");
             Assert.Contains("Label lbl_Title \"收藏的店铺\"", shops);
             Assert.Contains("list_Shop (1 rows)", shops);
@@ -74,7 +65,7 @@ namespace MallTests
         [Fact]
         public void E3_AgentWithdrawsToAlipayAndSeesTheRecord()
         {
-            using var mall = LogIn("ceshi-wang", "ceshi123");
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
             Assert.Contains("Label lbl_Money \"255.50\"", mall.Screen("tap stack_Agent"));
             Assert.Contains("Label lbl_Total \"355.50\"", mall.Screen("tap stack_Shouyi"));
             mall.Do("tap img_Close");
@@ -94,7 +85,7 @@ namespace MallTests
         [Fact]
         public void E3_WithdrawalAmountRules()
         {
-            using var mall = LogIn("ceshi-wang", "ceshi123");
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
             mall.Do("tap stack_Agent");
             mall.Do("tap stack_Tixian");
             mall.Do("type ety_AlipayName 王芳");
@@ -119,7 +110,7 @@ namespace MallTests
         [Fact]
         public void E3_WeChatWithdrawalUploadsTheResizedQrPhoto()
         {
-            using var mall = LogIn("ceshi-wang", "ceshi123");
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
             mall.Do("tap stack_Agent");
             mall.Do("tap stack_Tixian");
             mall.Do("tap Stack_WeChat");
@@ -139,7 +130,7 @@ namespace MallTests
         [Fact]
         public void E4_FreeTakeShowsHelpersAndProductsAndClaimsOne()
         {
-            using var mall = LogIn("ceshi-wang", "ceshi123");
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
             string page = mall.Screen("tap Stack_MFN", "wait 2");
             Assert.Contains("Label lbl_FreeNumber \"助力人数(3/10)\"", page);
             Assert.Contains("list_Data (3 rows)", page);
@@ -166,7 +157,7 @@ namespace MallTests
         [Fact]
         public void E4_HelpersAreListedOnceAndAProductIsTakenOnce()
         {
-            using var mall = LogIn("ceshi-wang", "ceshi123");
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
             mall.Do("tap Stack_MFN");
             mall.Do("tap lbl_FreeNumber");
             mall.Do("tap lbl_jiang");
@@ -185,7 +176,7 @@ namespace MallTests
         [Fact]
         public void E5_ScanOpensTheResult()
         {
-            using var mall = LogIn("13800138000", "abc123456");
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             mall.Do("tap ico_Scan");
             Assert.Contains("page PersonalPage", mall.Screen());
             string text = mall.Screen("scan 优惠码 MALL-2017", "tap ico_Scan");
@@ -200,7 +191,7 @@ namespace MallTests
         [Fact]
         public void A6_DebugLogForTestAccounts()
         {
-            using var mall = LogIn("ceshi-wang", "ceshi123");
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
             Assert.Contains("Label lbl_Open \"开启日志\"", mall.Screen());
             Assert.Contains("toast: 日志为空", mall.Screen("tap lbl_look"));
             Assert.Contains("Label lbl_Open \"关闭日志\"", mall.Screen("tap lbl_Open"));
@@ -229,8 +220,7 @@ namespace MallTests
             Assert.Contains("page MainPage", mall.Screen("tap stack_AccountManage", "tap btn_SignOut"));
             Assert.Contains("page AgentListPage", mall.Screen("tap btn_Footer_tip"));
             Assert.Contains("page MainPage", mall.Screen("back"));
-            mall.Do("tap btn_Footer_center");
-            Assert.Contains("page PersonalPage", mall.LogIn("13800138000", "abc123456"));
+            Assert.Contains("page PersonalPage", mall.LogInFrom("center", "13800138000", "abc123456"));
             foreach (var (button, page) in new[]
             {
                 ("cate", "CategoryPage"), ("center", "PersonalPage"), ("cart", "CartPage"), ("cate", "CategoryPage"), ("center", "PersonalPage"), ("tip", "AgentListPage"),

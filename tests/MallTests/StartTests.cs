@@ -22,9 +22,7 @@ namespace MallTests
         [Fact]
         public void A1_SavedAccountLogsInAgainAtTheNextStart()
         {
-            using var mall = new Mall();
-            mall.Do("tap btn_Footer_center");
-            Assert.Contains("page PersonalPage", mall.LogIn("13800138000", "abc123456"));
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             mall.StopPhone();
 
             mall.StartPhone();
