@@ -175,10 +175,7 @@ namespace MallTests
             mall.LogInFrom("center", "13800138000", "abc123456");
             mall.Screen("tap stack_AccountManage", "tap btn_RePayPass", "tap btnGetCode");
             Assert.Contains("toast: 修改密码成功！", mall.Screen("type ety_Code " + Sms(mall, "13800138000"), "type ety_PassWord 112233", "type ety_PassWords 112233", "tap btn_Submit"));
-            lock (mall.Store.Sync)
-            {
-                Assert.Equal("112233", Store.Text(mall.Store.Find("members", "MemLoginID", "13800138000"), "PayPwd"));
-            }
+            Assert.Equal("112233", Store.Text(mall.Member("13800138000"), "PayPwd"));
             Assert.Contains("toast: 邮箱格式不正确", mall.Screen("tap btn_BindingEmail", "type ety_Email zw.example", "tap btn_Submit"));
             mall.Screen("type ety_Email zw@new.example", "tap btn_Submit");
             mall.Screen("tap btn_CashAccount", "type ety_RealName 张伟", "type ety_AliPayAccount zw@alipay.example", "tap btn_Submit");

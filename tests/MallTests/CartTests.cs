@@ -34,14 +34,6 @@ namespace MallTests
             return screen;
         }
 
-        static JObject Member(Mall mall, string id)
-        {
-            lock (mall.Store.Sync)
-            {
-                return (JObject)mall.Store.Find("members", "MemLoginID", id).DeepClone();
-            }
-        }
-
         static List<JObject> Orders(Mall mall, string tradeId)
         {
             lock (mall.Store.Sync)
@@ -157,7 +149,7 @@ namespace MallTests
             mall.Do("tap lbl_cannel");
             mall.Do("tap Stack_zfb");
             Assert.Contains("page PayPage", mall.Screen("tap btn_Submit"));
-            Assert.Equal("11010519491231002X", (string)Member(mall, "13800138000")["IDCard"]);
+            Assert.Equal("11010519491231002X", (string)mall.Member("13800138000")["IDCard"]);
 
             mall.Do("tap img_Close");
             mall.Do("tap btn_Footer_cart");
@@ -247,7 +239,7 @@ namespace MallTests
             screen = mall.Screen("tap btn_Pay");
             Assert.Contains("支付成功", screen);
             Assert.Contains("page ProductDetailsPage", screen);
-            Assert.Equal(118.6m, (decimal)Member(mall, "13800138000")["AdvancePayment"]);
+            Assert.Equal(118.6m, (decimal)mall.Member("13800138000")["AdvancePayment"]);
             Assert.Equal(1, (int)Assert.Single(Orders(mall, trade))["PaymentStatus"]);
         }
 
@@ -267,7 +259,7 @@ namespace MallTests
             mall.Do("type ety_Pwd 888888");
             screen = mall.Screen("tap 确定");
             Assert.Contains("page AgentListPage", screen);
-            var member = Member(mall, "zhaomin88");
+            var member = mall.Member("zhaomin88");
             Assert.Equal(201m, (decimal)member["AdvancePayment"]);
             Assert.Equal(1, (int)member["isWDStore"]);
         }
@@ -291,7 +283,7 @@ namespace MallTests
             mall.Do("type ety_Pwd 000000");
             Assert.Contains("toast: 密码错误", mall.Screen("tap 确定"));
             Assert.Contains("toast: 账户余额不足", mall.Screen("type ety_Pwd 123456", "tap 确定"));
-            Assert.Equal(0, (int)Member(mall, "13800138000")["isWDStore"]);
+            Assert.Equal(0, (int)mall.Member("13800138000")["isWDStore"]);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Text;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -80,6 +81,15 @@ namespace MallTests
             var mall = new Mall();
             Assert.Contains("page PersonalPage", mall.LogInFrom("center", account, password));
             return mall;
+        }
+
+        /// <summary> A copy of the member's row in the server's data, by its MemLoginID. </summary>
+        public JObject Member(string id)
+        {
+            lock (Store.Sync)
+            {
+                return (JObject)Store.Find("members", "MemLoginID", id).DeepClone();
+            }
         }
 
         /// <summary> Fills the address form on screen and picks its region, one list row a level; returns the screen. </summary>
