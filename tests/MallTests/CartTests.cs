@@ -246,8 +246,7 @@ namespace MallTests
         [Fact]
         public void C5_AgentPackageFromTheBalanceMakesAnAgent()
         {
-            using var mall = Cart("zhaomin88", "zm123456");
-            mall.Do("tap btn_Footer_center");
+            using var mall = Mall.SignedIn("zhaomin88", "zm123456");
             mall.Do("tap stack_Agent");
             string screen = mall.Screen("tap 立即开通代理");
             Assert.Contains("page AgentOrderPage", screen);
@@ -267,8 +266,7 @@ namespace MallTests
         [Fact]
         public void AgentOrder_AlipayOpensTheWebPayWeChatStaysUnpaidAWrongPasswordAndAShortBalanceAreRefused()
         {
-            using var mall = Cart("13800138000", "abc123456");
-            mall.Do("tap btn_Footer_center");
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             mall.Do("tap stack_Agent");
             mall.Do("tap 立即开通代理");
             string screen = mall.Screen("tap Grid_Submit");
