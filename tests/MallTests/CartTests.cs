@@ -18,8 +18,7 @@ namespace MallTests
         static Mall Cart(string account, string password)
         {
             var mall = new Mall();
-            mall.Do("tap btn_Footer_cart");
-            Assert.Contains("page CartPage", mall.LogIn(account, password));
+            Assert.Contains("page CartPage", mall.LogInFrom("cart", account, password));
             return mall;
         }
 
@@ -33,14 +32,6 @@ namespace MallTests
             string screen = mall.Screen("tap btn_Settlement");
             Assert.Contains("page OrderDetailPage", screen);
             return screen;
-        }
-
-        static JObject Member(Mall mall, string id)
-        {
-            lock (mall.Store.Sync)
-            {
-                return (JObject)mall.Store.Find("members", "MemLoginID", id).DeepClone();
-            }
         }
 
         static List<JObject> Orders(Mall mall, string tradeId)
@@ -158,7 +149,7 @@ namespace MallTests
             mall.Do("tap lbl_cannel");
             mall.Do("tap Stack_zfb");
             Assert.Contains("page PayPage", mall.Screen("tap btn_Submit"));
-            Assert.Equal("11010519491231002X", (string)Member(mall, "13800138000")["IDCard"]);
+            Assert.Equal("11010519491231002X", (string)mall.Member("13800138000")["IDCard"]);
 
             mall.Do("tap img_Close");
             mall.Do("tap btn_Footer_cart");
@@ -248,15 +239,14 @@ namespace MallTests
             screen = mall.Screen("tap btn_Pay");
             Assert.Contains("支付成功", screen);
             Assert.Contains("page ProductDetailsPage", screen);
-            Assert.Equal(118.6m, (decimal)Member(mall, "13800138000")["AdvancePayment"]);
+            Assert.Equal(118.6m, (decimal)mall.Member("13800138000")["AdvancePayment"]);
             Assert.Equal(1, (int)Assert.Single(Orders(mall, trade))["PaymentStatus"]);
         }
 
         [Fact]
         public void C5_AgentPackageFromTheBalanceMakesAnAgent()
         {
-            using var mall = Cart("zhaomin88", "zm123456");
-            mall.Do("tap btn_Footer_center");
+            using var mall = Mall.SignedIn("zhaomin88", "zm123456");
             mall.Do("tap stack_Agent");
             string screen = mall.Screen("tap 立即开通代理");
             Assert.Contains("page AgentOrderPage", screen);
@@ -268,7 +258,7 @@ namespace MallTests
             mall.Do("type ety_Pwd 888888");
             screen = mall.Screen("tap 确定");
             Assert.Contains("page AgentListPage", screen);
-            var member = Member(mall, "zhaomin88");
+            var member = mall.Member("zhaomin88");
             Assert.Equal(201m, (decimal)member["AdvancePayment"]);
             Assert.Equal(1, (int)member["isWDStore"]);
         }
@@ -276,8 +266,7 @@ namespace MallTests
         [Fact]
         public void AgentOrder_AlipayOpensTheWebPayWeChatStaysUnpaidAWrongPasswordAndAShortBalanceAreRefused()
         {
-            using var mall = Cart("13800138000", "abc123456");
-            mall.Do("tap btn_Footer_center");
+            using var mall = Mall.SignedIn("13800138000", "abc123456");
             mall.Do("tap stack_Agent");
             mall.Do("tap 立即开通代理");
             string screen = mall.Screen("tap Grid_Submit");
@@ -292,7 +281,7 @@ namespace MallTests
             mall.Do("type ety_Pwd 000000");
             Assert.Contains("toast: 密码错误", mall.Screen("tap 确定"));
             Assert.Contains("toast: 账户余额不足", mall.Screen("type ety_Pwd 123456", "tap 确定"));
-            Assert.Equal(0, (int)Member(mall, "13800138000")["isWDStore"]);
+            Assert.Equal(0, (int)mall.Member("13800138000")["isWDStore"]);
         }
     }
 }
