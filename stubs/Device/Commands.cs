@@ -297,29 +297,15 @@ namespace Device
             return "";
         }
 
-        /// <summary>Splits "name index" (without an index: the command's usage is the error) and finds the view named.</summary>
-        static Element FindWithRowIndex(string rest, string usage, out string name, out int index)
-        {
-            int space = rest.LastIndexOf(' ');
-            if (space < 0 || !int.TryParse(rest.Substring(space + 1), out index)) throw new CommandException(usage);
-            name = rest.Substring(0, space);
-            return Find(name).Element;
-        }
-
-        /// <summary>The rows of the list, if index is one of them (else the error says how many it has).</summary>
-        static List<Element> CheckedRows(Element list, int index)
-        {
-            var rows = Rows(list).ToList();
-            if (index < 0 || index >= rows.Count) throw new CommandException("the list has " + rows.Count + " rows");
-            return rows;
-        }
-
         static string Row(string rest)
         {
             CheckTouchable();
-            Element list = FindWithRowIndex(rest, "row <x:Name of list> <index>", out string name, out int index);
-            if (!(list is ListView || list is SelectableItemsView)) throw new CommandException(name + " is not a list");
-            CheckedRows(list, index);
+            int space = rest.LastIndexOf(' ');
+            if (space < 0 || !int.TryParse(rest.Substring(space + 1), out int index)) throw new CommandException("row <x:Name of list> <index>");
+            Element list = Find(rest.Substring(0, space)).Element;
+            if (!(list is ListView || list is SelectableItemsView)) throw new CommandException(rest.Substring(0, space) + " is not a list");
+            int count = Rows(list).Count();
+            if (index < 0 || index >= count) throw new CommandException("the list has " + count + " rows");
             return TapRow(list, index);
         }
 
@@ -327,15 +313,18 @@ namespace Device
         static string Scroll(string rest)
         {
             CheckTouchable();
-            Element target = FindWithRowIndex(rest, "scroll <x:Name of list> <index>", out string name, out int index);
+            int space = rest.LastIndexOf(' ');
+            if (space < 0 || !int.TryParse(rest.Substring(space + 1), out int index)) throw new CommandException("scroll <x:Name of list> <index>");
+            Element target = Find(rest.Substring(0, space)).Element;
             // A scroll view is moved to the position index (its content is not laid out here, so no end is known).
             if (target is ScrollView scrollView)
             {
                 ((IScrollViewController)scrollView).SetScrolledPosition(scrollView.ScrollX, index);
                 return "";
             }
-            var list = target as ListView ?? throw new CommandException(name + " is not a list view");
-            var rows = CheckedRows(list, index);
+            var list = target as ListView ?? throw new CommandException(rest.Substring(0, space) + " is not a list view");
+            var rows = Rows(list).ToList();
+            if (index < 0 || index >= rows.Count) throw new CommandException("the list has " + rows.Count + " rows");
             for (int i = 0; i <= index; i++) list.SendCellAppearing((Cell)rows[i]);
             return "";
         }
