@@ -111,10 +111,10 @@ namespace MallTests
             using var mall = new Mall();
             string screen = mall.Screen("tap btn_Footer_center", "tap lbl_Retrieve", "type ety_Account ceshi-wang", "tap btn_Confirm");
             Assert.Contains("lbl_Phone \"13900139000\"", screen);
-            screen = mall.Screen("type ety_VerifyCode " + Sms(mall, "13900139000"), "type ety_PassWord newpass1", "type ety_PassWords newpass1", "tap btnSubmit");
+            screen = mall.Screen("type ety_VerifyCode " + Sms(mall, "13900139000"), "type ety_PassWord new&pass+1", "type ety_PassWords new&pass+1", "tap btnSubmit");
             Assert.Contains("toast: 修改密码成功！", screen);
             Assert.Contains("page LoginPage", screen);
-            Assert.Contains("lbl_username \"王芳\"", mall.LogIn("ceshi-wang", "newpass1"));
+            Assert.Contains("lbl_username \"王芳\"", mall.LogIn("ceshi-wang", "new&pass+1"));
         }
 
         [Fact]

@@ -78,7 +78,7 @@ namespace com.norvirex.mall.Views
 
                 String strurl = Helpers.Common.appDomain + "account/login/";
 
-                NetHelper.Post_FormData(strurl, "MemLoginID=" + loginAccount + "&Pwd=" + loginPassword).ContinueWith(t =>
+                NetHelper.Post_FormData(strurl, "MemLoginID=" + Uri.EscapeDataString(loginAccount) + "&Pwd=" + Uri.EscapeDataString(loginPassword)).ContinueWith(t =>
                 {
                     if (t.Exception != null)
                     {
