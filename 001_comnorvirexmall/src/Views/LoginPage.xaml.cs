@@ -85,8 +85,8 @@ namespace com.norvirex.mall.Views
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             ihud.Show_Error("登录异常:" + t.Exception.Message);
+                            btn_Submit.IsEnabled = true;
                         });
-                        btn_Submit.IsEnabled = true;
                         return;
                     }
                     if (t.Status == TaskStatus.RanToCompletion)
@@ -103,8 +103,8 @@ namespace com.norvirex.mall.Views
                                     Models.LoginClass.loginpwd = loginPassword;
                                     Models.LoginClass.melogid = jModel["MemLoginID"].ToString();
                                     ViewHelper.OpenPage(BindingMobilePage);
+                                    btn_Submit.IsEnabled = true;
                                 });
-                                btn_Submit.IsEnabled = true;
                             }
                             else
                             {
@@ -129,7 +129,7 @@ namespace com.norvirex.mall.Views
                                 Models.LoginClass.loginid = jModel["MemLoginID"].ToString();
                                 Models.LoginClass.loginpwd = loginPassword;
                             }
-                            btn_Submit.IsEnabled = true;
+                            Device.BeginInvokeOnMainThread(() => btn_Submit.IsEnabled = true);
                         }
                         else if (jModel["return"].ToString() == "404")
                         {
