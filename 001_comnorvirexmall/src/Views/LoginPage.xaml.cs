@@ -195,6 +195,14 @@ namespace com.norvirex.mall.Views
             String url = Helpers.Common.appDomain + "account/" + text;
             NetHelper.GetStringByUrl(url).ContinueWith(t =>
             {
+                if (t.Exception != null)
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ihud.Show_Error("登录异常:" + t.Exception.Message);
+                    });
+                    return;
+                }
                 JObject jModel = NetHelper.LoadTryTwo(t.Result);
                 Models.LoginClass.Login_Guid = jModel["AccoutInfo"]["Guid"].ToString();
                 Models.LoginClass.Login_MemLoginID = jModel["AccoutInfo"]["MemLoginID"].ToString();
