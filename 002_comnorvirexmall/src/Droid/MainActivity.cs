@@ -135,7 +135,7 @@ namespace com.norvirex.mall.Droid
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            
+            Forms.Init(this, savedInstanceState);
             var navigationPage = new NavigationPage(new Views.MainPage());
             LoadApplication(new App(navigationPage, "jpush"));
         }
