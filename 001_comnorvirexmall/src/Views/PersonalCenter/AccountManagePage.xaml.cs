@@ -121,8 +121,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
             }
         }
         /// <summary>
-        /// Fills the phone and e-mail labels only on the first appearance; loadLocker then stays
-        /// false, so returning from a bind or change screen keeps the old values on screen.
+        /// Fills the phone and e-mail labels on each appearance, so returning from a bind or change
+        /// screen shows the new values.
         /// </summary>
         protected override void OnAppearing()
         {
@@ -149,7 +149,6 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 {
                     lbl_Email.Text = "";
                 }
-                loadLocker = false;
             }
         }
     }
