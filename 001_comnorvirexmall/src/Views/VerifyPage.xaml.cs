@@ -274,6 +274,14 @@ namespace com.norvirex.mall.Views
             var result = NetHelper.GetStringByUrl(Url);
                 result.ContinueWith(a =>
                 {
+                    if (a.Exception != null)
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ihud.Show_Error("登录异常:" + a.Exception.Message);
+                        });
+                        return;
+                    }
                     JObject obj = NetHelper.LoadTryTwo(a.Result.ToString());
                     LoginClass.Login_Guid = obj["AccoutInfo"]["Guid"].ToString();
                     LoginClass.Login_MemLoginID = obj["AccoutInfo"]["MemLoginID"].ToString();
@@ -318,9 +326,9 @@ namespace com.norvirex.mall.Views
                             {
                                 Task.Delay(20000);
                                 ihud.Show_Toast("恭喜得到优惠券哦,请到我的卷包查看吧");
-                                ViewHelper.AppNavigationPage.Navigation.PopToRootAsync();
                             });
                         }
+                        ViewHelper.AppNavigationPage.Navigation.PopToRootAsync();
                     });
                 };
                 msg.Cancel += (obj, ee) =>
