@@ -132,7 +132,7 @@ namespace com.norvirex.mall.Droid
                     string img = obj.GetString("figureurl_qq_2");
                     int sex = (obj.GetString("gender") == "男" ? 0 : 1);
 
-                    NetHelper.Post_FormData(Common.appDomain + "account/QQRegist", "QQ=" + openId + "&RealName=" + name + "&Photo=" + img + "&Sex=" + sex).ContinueWith(t =>
+                    NetHelper.Post_FormData(Common.appDomain + "account/QQRegist", "QQ=" + Uri.EscapeDataString(openId) + "&RealName=" + Uri.EscapeDataString(name) + "&Photo=" + Uri.EscapeDataString(img) + "&Sex=" + sex).ContinueWith(t =>
                     {
                         if (t.Exception != null)
                         {

@@ -68,7 +68,7 @@ namespace com.norvirex.mall.wxapi
                                 string headimgurl = jsonObj["headimgurl"].ToString();
                                 string sex = jsonObj["sex"].ToString();
 
-                                Helpers.NetHelper.Post_FormData(url1, "WeiXin=" + openid + "&RealName=" + nickname + "&Photo=" + headimgurl + "&Sex=" + sex).ContinueWith(t =>
+                                Helpers.NetHelper.Post_FormData(url1, "WeiXin=" + Uri.EscapeDataString(openid) + "&RealName=" + Uri.EscapeDataString(nickname) + "&Photo=" + Uri.EscapeDataString(headimgurl) + "&Sex=" + sex).ContinueWith(t =>
                                 {
                                     if (t.Exception != null)
                                     {
