@@ -151,7 +151,7 @@ namespace com.norvirex.mall.Droid
                             JObject Login_Obj = NetHelper.LoadTryTwo(Data);
                             if (!string.IsNullOrEmpty(Login_Obj.ToString()))
                             {
-                                if (Data.Contains("200"))
+                                if (Login_Obj["return"]?.ToString() == "200")
                                 {
                                     if (string.IsNullOrEmpty(Login_Obj["Mobile"].ToString()))
                                     {

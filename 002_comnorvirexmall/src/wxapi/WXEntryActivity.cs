@@ -85,7 +85,7 @@ namespace com.norvirex.mall.wxapi
                                         JObject Login_Obj = Helpers.NetHelper.LoadTryTwo(Result);
                                         if (!string.IsNullOrEmpty(Login_Obj.ToString()))
                                         {
-                                            if (Result.Contains("200"))
+                                            if (Login_Obj["return"]?.ToString() == "200")
                                             {
                                                 //当判断微信没有绑定过手机登录会返回绑定页面。
                                                 if(string.IsNullOrEmpty(Login_Obj["Mobile"].ToString()))
