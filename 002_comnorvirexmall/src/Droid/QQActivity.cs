@@ -216,6 +216,15 @@ namespace com.norvirex.mall.Droid
             {
                 NetHelper.GetStringByUrl(Common.appDomain + "account/" + text).ContinueWith(t =>
                 {
+                    if (t.Exception != null)
+                    {
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                        {
+                            Toast.MakeText(thisActivity, "登录错误" + t.Exception.Message, ToastLength.Long).Show();
+                        });
+                        thisActivity.Finish();
+                        return;
+                    }
                     JObject Login_Obj = NetHelper.LoadTryTwo(t.Result);
 
                     if (!string.IsNullOrEmpty(Login_Obj.ToString()))

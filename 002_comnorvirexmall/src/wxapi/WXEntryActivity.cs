@@ -204,6 +204,15 @@ namespace com.norvirex.mall.wxapi
         {
             Helpers.NetHelper.GetStringByUrl(Helpers.Common.appDomain + "account/" + text).ContinueWith(t =>
             {
+                if (t.Exception != null)
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + t.Exception.Message, Android.Widget.ToastLength.Short).Show();
+                    });
+                    Finish();
+                    return;
+                }
                 JObject jsonObj = Helpers.NetHelper.LoadTryTwo(t.Result);
 
                 Models.LoginClass.Login_Guid = jsonObj["AccoutInfo"]["Guid"].ToString();
