@@ -61,6 +61,8 @@ namespace com.norvirex.mall.Views.Category
         public string LevelName { get; set; }
 
         private bool loading = false;
+        //最近一次请求，较早请求的应答不再绑定
+        private AsyncMsg request;
         //升序 or 降序
         private bool sort = false;
 
@@ -214,15 +216,17 @@ namespace com.norvirex.mall.Views.Category
 
         private void LoadData(int pIndex, string conditions, bool sort, bool isASC)
         {
-            // Only one request may run at a time. Every exit of the completion and cancel handlers
-            // must reset this flag, or paging stops for good.
-            if (loading)
+            // Only one paging request may run at a time; a page-1 request (a new sort) replaces the
+            // one in flight. Every exit of the completion and cancel handlers must reset this
+            // flag, or paging stops for good.
+            if (loading && pIndex > 1)
             {
                 return;
             }
             loading = true;
 
             AsyncMsg msg = new AsyncMsg();
+            request = msg;
             string url = string.Empty;
             // PageSource must be set before the page appears. It selects the endpoint: "S" search,
             // "H" home, "O" activity, "GPS" category, "Daili" agent area, "WH" shop, and anything
@@ -289,6 +293,7 @@ namespace com.norvirex.mall.Views.Category
 
             msg.Completion += (obj, ee) =>
             {
+                if (msg != request) return;
                 var entries = new List<Product>();
                 // Any response text containing "error" counts as a failure. No entries are parsed,
                 // so the empty-result branch below also runs.
@@ -485,6 +490,7 @@ namespace com.norvirex.mall.Views.Category
             // page could load.
             msg.Cancel += (obj, ee) =>
             {
+                if (msg != request) return;
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     ihud.Dismiss();
