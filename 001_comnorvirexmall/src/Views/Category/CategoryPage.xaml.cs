@@ -175,8 +175,8 @@ namespace com.norvirex.mall.Views.Category
         void Search_clicked(object sender, EventArgs e)
         {
 
-            // Unlike the image-tap search, this path does not guard against null or blank text.
-            var keyWords = sear_name.Text.ToString();
+            // Unlike the image-tap search, this path does not refuse blank text.
+            var keyWords = (sear_name.Text ?? string.Empty).ToString();
             Task.Delay(2000);
             ViewHelper.OpenPage(new CategoryListPage
             {
