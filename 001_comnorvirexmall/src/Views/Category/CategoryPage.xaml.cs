@@ -288,7 +288,7 @@ namespace com.norvirex.mall.Views.Category
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     var HttpResult = NetHelper.LoadTry<DataList>(senders, "DataList");
-                    if (!(string.IsNullOrEmpty(HttpResult.ToString())))
+                    if (HttpResult.Count > 0)
                     {
                         List<DataList> D = new List<DataList>();
                         List<Brand> L = new List<Brand>();
