@@ -52,6 +52,8 @@ namespace com.norvirex.mall.Views.Category
         /// </summary>
         private bool loadLocker = true;
         iHUD ihud = DependencyService.Get<iHUD>();
+        //最近一次的子分类与品牌请求，较早请求的应答不再加入
+        AsyncMsg level2Msg, brandMsg;
 
         public CategoryPage()
 		{
@@ -107,11 +109,12 @@ namespace com.norvirex.mall.Views.Category
         }
         /// <summary>
         /// Replaces the second-level panel with the children of cateID. The old panel is cleared at
-        /// once, so it stays empty until a non-empty response arrives.
+        /// once, so it stays empty until a non-empty response arrives; only the response to the
+        /// latest selection is added.
         /// </summary>
         private void Load_Level2Data(int cateID)
         {
-            AsyncMsg msg = new AsyncMsg();
+            AsyncMsg msg = level2Msg = new AsyncMsg();
             this.vStack.Children.Clear();
             var url = Common.appDomain + "productcatagory/" + cateID;
             NetHelper.GetStringByUrl(url, msg);
@@ -128,7 +131,8 @@ namespace com.norvirex.mall.Views.Category
                     // CategoryView is built in the completion callback.
                     Device.BeginInvokeOnMainThread(() =>
                    {
-                       this.vStack.Children.Add(categoryView);
+                       if (msg == level2Msg)
+                           this.vStack.Children.Add(categoryView);
                    });
                 }
             };
@@ -274,19 +278,21 @@ namespace com.norvirex.mall.Views.Category
 
 
         /// <summary>
-        /// Rebuilds both brand sections from scratch. Clearing first stops repeated calls, such as
-        /// reselecting the brand entry, from stacking duplicate content.
+        /// Rebuilds both brand sections from scratch. Clearing first, and building only from the
+        /// latest call's response, stops repeated calls, such as reselecting the brand entry, from
+        /// stacking duplicate content.
         /// </summary>
         public void LoadBrand()
         {
             Stack_Header.Children.Clear();
             Stack_Concent.Children.Clear();
-            AsyncMsg msg = new AsyncMsg();
+            AsyncMsg msg = brandMsg = new AsyncMsg();
             var url = Common.appDomain + "product/GetPinPai";
             msg.Completion += (senders, ee) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    if (msg != brandMsg) return;
                     var HttpResult = NetHelper.LoadTry<DataList>(senders, "DataList");
                     if (HttpResult.Count > 0)
                     {
