@@ -94,9 +94,10 @@ namespace com.norvirex.mall.Views.Category
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            // This runs on every appearance, so coming back from a detail page asks for the next
-            // page (pageIndex has already moved on), not page 1.
-            LoadData();
+            // Loads only while the list is empty, so coming back from a detail page keeps the list
+            // and does not ask for the next page.
+            if (ShopData.Count == 0)
+                LoadData();
         }
         //加载代理专区数据
         private void LoadData()
