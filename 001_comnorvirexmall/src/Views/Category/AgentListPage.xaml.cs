@@ -120,8 +120,7 @@ namespace com.norvirex.mall.Views.Category
                 {
                     lbl_Title.Text = bewrite;
                 }
-                // bewrite goes into the query string as it is, without URL encoding.
-                Url = Common.appDomain + "product/newlist/" + LevelCode + "?sorts=SaleNumber&isASC=false&pageIndex=" + pageIndex + "&pageCount=20&bewrite=" + bewrite;
+                Url = Common.appDomain + "product/newlist/" + LevelCode + "?sorts=SaleNumber&isASC=false&pageIndex=" + pageIndex + "&pageCount=20&bewrite=" + Uri.EscapeDataString(bewrite ?? string.Empty);
             }
             else if (PageSource.Equals("Daili"))
             {
@@ -138,7 +137,7 @@ namespace com.norvirex.mall.Views.Category
                 {
                     lbl_Title.Text = bewrite;
                 }
-                Url = Common.appDomain + "shop/productlist/" + "?shopid=" + LevelCode + "&pageIndex=" + pageIndex + "&pageCount=20&sorts=SaleNumber&isASC=false&bewrite=" + bewrite;
+                Url = Common.appDomain + "shop/productlist/" + "?shopid=" + LevelCode + "&pageIndex=" + pageIndex + "&pageCount=20&sorts=SaleNumber&isASC=false&bewrite=" + Uri.EscapeDataString(bewrite ?? string.Empty);
             }
             Device.BeginInvokeOnMainThread(() =>
             {
