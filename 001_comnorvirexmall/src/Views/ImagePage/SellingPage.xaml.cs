@@ -82,10 +82,9 @@ namespace com.norvirex.mall.Views.ImagePage
             {
 
             }
-            // An empty or failed response yields an empty list, which leads to the "no result"
-            // branch. A non-empty body is expected to be a JSON object whose "Data" member is an
-            // array of products.
-            List<Product> datas = string.IsNullOrEmpty(strResult) ? new List<Product>() : JsonConvert.DeserializeObject<List<Product>>(JObject.Parse(strResult)["Data"].ToString());
+            // An empty or failed response, or a body without a "Data" array of products, yields an
+            // empty list, which leads to the "no result" branch.
+            List<Product> datas = NetHelper.LoadTry<Product>(strResult, "Data");
             Device.BeginInvokeOnMainThread(() =>
             {
                 // The HUD is dismissed before the results are checked, so it closes whether or not
