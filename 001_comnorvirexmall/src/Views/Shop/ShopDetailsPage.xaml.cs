@@ -355,8 +355,13 @@ namespace com.norvirex.mall.Views.Shop
                 {
                     if (obj.ToString().Contains("empty"))
                     {
-                        stack_l.Children.Clear();
-                        stack_r.Children.Clear();
+                        // Only an empty first page clears the columns; past the last page the
+                        // products already shown stay.
+                        if (pageIndex == 1)
+                        {
+                            stack_l.Children.Clear();
+                            stack_r.Children.Clear();
+                        }
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             ihud.Dismiss();
