@@ -515,8 +515,12 @@ namespace com.norvirex.mall.Views.Shop
                         }
 
                         stack_r.Children.Add(g1);
-                        searchList.Children.Add(stack_l);
-                        searchList.Children.Add(stack_r);
+                        // The two columns join the results panel once, on the first load with products.
+                        if (!searchList.Children.Contains(stack_l))
+                        {
+                            searchList.Children.Add(stack_l);
+                            searchList.Children.Add(stack_r);
+                        }
                         locked = true;
                     }
                     else
