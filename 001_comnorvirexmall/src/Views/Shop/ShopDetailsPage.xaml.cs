@@ -333,7 +333,7 @@ namespace com.norvirex.mall.Views.Shop
         {
             if (tag == "all")
             {
-                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + strSearch + "&shopid=" + StoreID + "&isnew=0";
+                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + Uri.EscapeDataString(strSearch) + "&shopid=" + StoreID + "&isnew=0";
             }
             else if (tag == "Category")
             {
@@ -341,7 +341,7 @@ namespace com.norvirex.mall.Views.Shop
             }
             else
             {
-                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + strSearch + "&shopid=" + StoreID + "&isnew=1";
+                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + Uri.EscapeDataString(strSearch) + "&shopid=" + StoreID + "&isnew=1";
             }
             searchList.IsVisible = true;
             Device.BeginInvokeOnMainThread(() =>
