@@ -30,7 +30,7 @@ namespace com.norvirex.mall.Controls
 				{
 					try
 					{
-						var response = (ar.AsyncState as HttpWebRequest).EndGetResponse(ar) as HttpWebResponse;
+						using var response = (ar.AsyncState as HttpWebRequest).EndGetResponse(ar) as HttpWebResponse;
 
 						// A HEAD request fetches headers only, so the image body is not downloaded
 						// twice.
