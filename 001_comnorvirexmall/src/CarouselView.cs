@@ -67,6 +67,9 @@ namespace com.norvirex.mall
         /// </summary>
         bool vBool = true;
 
+        // True while a slide runs; arrows and swipes are ignored until it finishes.
+        bool IsLayoutRunning;
+
         /// <summary>
         /// Container currently in view; v2 is always the other one, which receives the incoming
         /// page.
@@ -277,13 +280,17 @@ namespace com.norvirex.mall
 
         double NewX;
         /// <summary>
-        /// Running keeps the latest TotalX. On Completed, drags shorter than 40 units are ignored,
-        /// a rightward drag goes back a page and a leftward drag goes forward.
+        /// Started clears NewX and Running keeps the latest TotalX. On Completed, drags shorter
+        /// than 40 units are ignored, a rightward drag goes back a page and a leftward drag goes
+        /// forward.
         /// </summary>
         private void PanGesture_PanUpdated(object sender, PanUpdatedEventArgs e)
         {
             switch (e.StatusType)
             {
+                case GestureStatus.Started:
+                    NewX = 0;
+                    break;
                 case GestureStatus.Running:
                     NewX = e.TotalX; ;
                     break;
@@ -310,7 +317,7 @@ namespace com.norvirex.mall
         public void Carousel_Left() {
 
             // With zero or one page there is nothing to slide to.
-            if (ViewList.Count <= 1) {
+            if (ViewList.Count <= 1 || IsLayoutRunning) {
                 return;
             }
 
@@ -342,10 +349,11 @@ namespace com.norvirex.mall
 
             // Both moves run together over 250 ms. The incoming container was first placed one
             // width to the right, so it slides in while v1 slides out to the left.
+            IsLayoutRunning = true;
             v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
-            // Roles swap only after v1's move completes.
+            // Roles swap only after v1's move completes, on the main thread.
             v1.LayoutTo(new Rectangle(aa_w, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
-                vBool = !vBool;
+                Device.BeginInvokeOnMainThread(() => { vBool = !vBool; IsLayoutRunning = false; });
             });
             
         }
@@ -356,7 +364,7 @@ namespace com.norvirex.mall
         /// </summary>
         public void Carousel_Right() {
 
-            if (ViewList.Count <= 1) {
+            if (ViewList.Count <= 1 || IsLayoutRunning) {
                 return;
             }
             int aa = CarouselIndex - 1;
@@ -392,9 +400,10 @@ namespace com.norvirex.mall
             //设置初始坐标
             v2.Layout(new Rectangle(-1 * cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
 
+            IsLayoutRunning = true;
             v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
             v1.LayoutTo(new Rectangle(aa_w, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
-                vBool = !vBool;
+                Device.BeginInvokeOnMainThread(() => { vBool = !vBool; IsLayoutRunning = false; });
             });
             
         }
