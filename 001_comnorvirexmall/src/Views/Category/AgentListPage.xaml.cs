@@ -120,7 +120,8 @@ namespace com.norvirex.mall.Views.Category
                 {
                     lbl_Title.Text = bewrite;
                 }
-                Url = Common.appDomain + "product/newlist/" + LevelCode + "?sorts=SaleNumber&isASC=false&pageIndex=" + pageIndex + "&pageCount=20&bewrite=" + Uri.EscapeDataString(bewrite ?? string.Empty);
+                // bewrite goes into the query string as it is, without URL encoding.
+                Url = Common.appDomain + "product/newlist/" + LevelCode + "?sorts=SaleNumber&isASC=false&pageIndex=" + pageIndex + "&pageCount=20&bewrite=" + bewrite;
             }
             else if (PageSource.Equals("Daili"))
             {
@@ -137,7 +138,7 @@ namespace com.norvirex.mall.Views.Category
                 {
                     lbl_Title.Text = bewrite;
                 }
-                Url = Common.appDomain + "shop/productlist/" + "?shopid=" + LevelCode + "&pageIndex=" + pageIndex + "&pageCount=20&sorts=SaleNumber&isASC=false&bewrite=" + Uri.EscapeDataString(bewrite ?? string.Empty);
+                Url = Common.appDomain + "shop/productlist/" + "?shopid=" + LevelCode + "&pageIndex=" + pageIndex + "&pageCount=20&sorts=SaleNumber&isASC=false&bewrite=" + bewrite;
             }
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -234,7 +234,7 @@ namespace com.norvirex.mall.Views.Category
             if (PageSource.Equals("S"))//*搜索
             {
                 CateName = SearchName;
-                url = Common.appDomain + "product/search/-1?sorts=" + conditions + "&isASC=" + sort + "&pageIndex=" + pIndex + "&pageCount=20&name=" + Uri.EscapeDataString(SearchName);
+                url = Common.appDomain + "product/search/-1?sorts=" + conditions + "&isASC=" + sort + "&pageIndex=" + pIndex + "&pageCount=20&name=" + SearchName;
             }
             else if (PageSource.Equals("H"))//*首页
             {
