@@ -333,7 +333,7 @@ namespace com.norvirex.mall.Views.Shop
         {
             if (tag == "all")
             {
-                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + strSearch + "&shopid=" + StoreID + "&isnew=0";
+                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + Uri.EscapeDataString(strSearch) + "&shopid=" + StoreID + "&isnew=0";
             }
             else if (tag == "Category")
             {
@@ -341,7 +341,7 @@ namespace com.norvirex.mall.Views.Shop
             }
             else
             {
-                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + strSearch + "&shopid=" + StoreID + "&isnew=1";
+                loadUrl = Common.appDomain + "product/search2/-1?sorts=SaleNumber&isASC=true&pageIndex=" + pageIndex + "&pageCount=10&name=" + Uri.EscapeDataString(strSearch) + "&shopid=" + StoreID + "&isnew=1";
             }
             searchList.IsVisible = true;
             Device.BeginInvokeOnMainThread(() =>
@@ -355,8 +355,13 @@ namespace com.norvirex.mall.Views.Shop
                 {
                     if (obj.ToString().Contains("empty"))
                     {
-                        stack_l.Children.Clear();
-                        stack_r.Children.Clear();
+                        // Only an empty first page clears the columns; past the last page the
+                        // products already shown stay.
+                        if (pageIndex == 1)
+                        {
+                            stack_l.Children.Clear();
+                            stack_r.Children.Clear();
+                        }
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             ihud.Dismiss();
@@ -510,8 +515,12 @@ namespace com.norvirex.mall.Views.Shop
                         }
 
                         stack_r.Children.Add(g1);
-                        searchList.Children.Add(stack_l);
-                        searchList.Children.Add(stack_r);
+                        // The two columns join the results panel once, on the first load with products.
+                        if (!searchList.Children.Contains(stack_l))
+                        {
+                            searchList.Children.Add(stack_l);
+                            searchList.Children.Add(stack_r);
+                        }
                         locked = true;
                     }
                     else
