@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace MallTests
@@ -171,6 +172,26 @@ namespace MallTests
             mall.Do("tap 立即领取");
             mall.FillAddress("王芳", "13900139000", "科苑路15号", 0, 0);
             Assert.Contains("toast: 对不起，领取商品失败", mall.Screen("tap btn_Submit"));
+        }
+
+        [Fact]
+        public void E4_ProductsAndHelpersPageOnPastTheSecondPage()
+        {
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
+            lock (mall.Store.Sync)
+            {
+                for (int i = 0; i < 22; i++)
+                {
+                    mall.Store.Table("freeNaProducts").Add(new JObject { ["ProductGuid"] = "0becd7b0-3898-4190-b9eb-dacc0cb1e29c", ["Number"] = 3, ["EndTime"] = "2040-06-30T20:00:00" });
+                    mall.Store.Table("spreadTeam").Add(new JObject { ["MemLoginID"] = "ceshi-wang", ["Member"] = "helper" + i, ["DownLoadDate"] = "2025-04-01T10:00:00", ["IsUser"] = "1" });
+                }
+            }
+            Assert.Contains("list_Data (10 rows)", mall.Screen("tap Stack_MFN"));
+            Assert.Contains("list_Data (20 rows)", mall.Screen("scroll list_Data 8"));
+            Assert.Contains("list_Data (25 rows)", mall.Screen("scroll list_Data 18"));
+            Assert.Contains("listView_Vip (10 rows)", mall.Screen("tap lbl_FreeNumber"));
+            Assert.Contains("listView_Vip (20 rows)", mall.Screen("scroll listView_Vip 8"));
+            Assert.Contains("listView_Vip (26 rows)", mall.Screen("scroll listView_Vip 18"));
         }
 
         [Fact]

@@ -72,9 +72,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
         private void List_Data_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // Paging starts only when the list holds exactly 10 items, one full page. It fires
-            // when the second-to-last row appears, so a shorter first page never asks for more.
-            if(ShopData.Count==10)
+            // Paging goes on only while the list holds whole pages of 10 items. It fires when the
+            // second-to-last row appears, so a shorter page never asks for more.
+            if(ShopData.Count > 0 && ShopData.Count % 10 == 0)
             {
                 if(e.Item as FreeNaProduct == ShopData[ShopData.Count-2])
                 {
@@ -86,9 +86,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
         private void ListView_Vip_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // Same rule as the product list: a further page is requested only while exactly 10
-            // helpers are held, when the second-to-last one appears.
-            if (NaProductMember.Count == 10)
+            // Same rule as the product list: a further page is requested only while whole pages
+            // of 10 helpers are held, when the second-to-last one appears.
+            if (NaProductMember.Count > 0 && NaProductMember.Count % 10 == 0)
             {
                 if (e.Item as FreeNaProductMember == NaProductMember[NaProductMember.Count-2])
                 {
@@ -198,12 +198,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 }
                 else
                 {
-                    // The page index advances only after a non-empty page. Each load replaces
-                    // ShopData instead of appending to it.
+                    // The page index advances only after a non-empty page. Each load appends its
+                    // products to ShopData, below the ones already shown.
                     pageIndex++;
-                    ShopData = new ObservableCollection<FreeNaProduct>(FreeListData);
 
-                    foreach (var datalist in ShopData)
+                    foreach (var datalist in FreeListData)
                     {
                         datalist.FreeNumber = datalist.Number + "人助力可拿";
                         // This is integer percent progress, capped at 100. Example: 3 helpers with
@@ -230,13 +229,14 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         {
                             datalist.BtnName = "立即领取";
                         }
+                        ShopData.Add(datalist);
                     }
                 }
                 
                 Device.BeginInvokeOnMainThread(() => {
                     list_Data.ItemsSource = ShopData;
                 });
-                CountDown();
+                CountDown(FreeListData);
             };
             NetHelper.GetStringByUrl(url, msg);
             
@@ -340,12 +340,12 @@ namespace com.norvirex.mall.Views.PersonalCenter
             base.OnDisappearing();
         }
 
-         void CountDown()
+         void CountDown(List<FreeNaProduct> products)
         {
             
             try
             {
-                foreach (var item in ShopData)
+                foreach (var item in products)
                 {
                     // start_time is set once when the page is built, so every countdown is
                     // measured from that moment, not from when the data arrived.
