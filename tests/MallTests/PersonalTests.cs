@@ -195,6 +195,24 @@ namespace MallTests
         }
 
         [Fact]
+        public void E4_CountdownRunsFromWhenTheProductsArrive()
+        {
+            using var mall = Mall.SignedIn("ceshi-wang", "ceshi123");
+            string endTime = DateTime.Now.AddHours(1).ToString("yyyy-MM-ddTHH:mm:ss");
+            lock (mall.Store.Sync)
+            {
+                mall.Store.Find("freeNaProducts", "ProductGuid", "0becd7b0-3898-4190-b9eb-dacc0cb1e29c")["EndTime"] = endTime;
+            }
+            mall.Do("tap Stack_MFN");
+            mall.Do("tap 免费拿 1");
+            mall.Do("wait 6");
+            var time = Regex.Match(mall.Screen("tap img_Close", "wait 2"), "\\[0\\] [^\n]*\"剩余\", \"00\", \"天\", \"(\\d+)\", \":\", \"(\\d+)\", \":\", \"(\\d+)\"").Groups;
+            double shown = int.Parse(time[1].Value) * 3600 + int.Parse(time[2].Value) * 60 + int.Parse(time[3].Value);
+            double left = (DateTime.Parse(endTime) - DateTime.Now).TotalSeconds;
+            Assert.InRange(shown, left - 3, left + 2);
+        }
+
+        [Fact]
         public void E5_ScanOpensTheResult()
         {
             using var mall = Mall.SignedIn("13800138000", "abc123456");

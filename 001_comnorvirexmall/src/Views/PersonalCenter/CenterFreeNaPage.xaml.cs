@@ -345,10 +345,10 @@ namespace com.norvirex.mall.Views.PersonalCenter
             
             try
             {
+                // Each countdown is measured from now, when the page's data has arrived.
+                start_time = DateTime.Now;
                 foreach (var item in products)
                 {
-                    // start_time is set once when the page is built, so every countdown is
-                    // measured from that moment, not from when the data arrived.
                     TimeSpan ts = item.EndTime.Subtract(start_time);
                     int totalseconds =  Convert.ToInt32(ts.TotalSeconds);
                     
