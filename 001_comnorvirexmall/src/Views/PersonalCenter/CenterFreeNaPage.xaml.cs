@@ -145,11 +145,13 @@ namespace com.norvirex.mall.Views.PersonalCenter
             {
                 
                 Device.BeginInvokeOnMainThread(() => {
-                    // Only the page index is reset here; the product list already loaded is shown
-                    // as it is.
+                    // Resets product paging and reloads page 1 into a fresh list, as the helper tab
+                    // does.
                     pageIndex = 1;
                     listView_Vip.IsVisible = false;
                     list_Data.IsVisible = true;
+                    ShopData = null;
+                    LoadFreeData();
                 });
             }else if(sender.Equals(lbl_FreeNumber))
             {
@@ -187,7 +189,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 if(pageIndex == 1 && FreeListData.Count.Equals(0))
                 {
                     Label lb = new Label() { Text = "抱歉，没有相关商品", TextColor = Color.Red, HorizontalOptions = LayoutOptions.CenterAndExpand };
-                    Stack_list.Children.Add(lb);
+                    Device.BeginInvokeOnMainThread(() => { Stack_list.Children.Add(lb); });
                     
                     return;
                 }
@@ -338,6 +340,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            // Stops the countdown timers whenever the page is left; OnAppearing starts new ones.
+            State = false;
         }
 
          void CountDown(List<FreeNaProduct> products)
@@ -366,8 +370,10 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         
                         // Decrementing before dividing makes the first tick show one second less
                         // than the start. Example: 90061 s becomes 90060, giving 01 day, 01 hour,
-                        // 01 minute, 00 seconds.
-                        days = --totalseconds / 86400;
+                        // 01 minute, 00 seconds. The count stops at 0, so an end time already
+                        // passed shows zeros.
+                        totalseconds = Math.Max(totalseconds - 1, 0);
+                        days = totalseconds / 86400;
                         int day = totalseconds % 86400;
                         hours = day / 3600;
                         int hour = day % 3600;
