@@ -218,7 +218,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     // request completes off the UI thread and the Grid and Label controls must
                     // only be touched on the main thread.
                     JObject json1 = NetHelper.LoadTryTwo(obje.ToString());
-                    if (!string.IsNullOrEmpty(json1.ToString()) && json1.ToString().Length > 0)
+                    // A reply without the counts leaves the badges as they are.
+                    if (json1["daifukuan"] != null)
                     {
                         // A count of exactly "0" hides the badge grid, and any other value shows
                         // it with that text; the same rule repeats for the shipment, receipt,
@@ -311,12 +312,12 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     // empty response or a code other than 200 or 400.
                     if (!string.IsNullOrEmpty(json.ToString()))
                     {
-                        if (json["return"].ToString() == "200")//为分销员，去分销管理
+                        if (json["return"]?.ToString() == "200")//为分销员，去分销管理
                         {
                             ViewHelper.OpenPage(new DistributionPage(), false);
                             return;
                         }
-                        else if (json["return"].ToString() == "400")//非分销员,判断为维店审核中还是未申请还是申请后被驳回
+                        else if (json["return"]?.ToString() == "400")//非分销员,判断为维店审核中还是未申请还是申请后被驳回
                         {
                             ViewHelper.OpenPage(new NoDistributionPage(), false);
                             return;
