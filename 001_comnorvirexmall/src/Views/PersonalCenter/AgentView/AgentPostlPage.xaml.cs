@@ -102,9 +102,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                         {
                             AsyncMsg async_1 = new AsyncMsg();
                             string url_1 = Common.appDomain + "yongjingtixiantoalipay/";
-                            // Field values are concatenated into the form body as typed, with no
-                            // encoding applied here.
-                            string postData_1 = "MemloginId=" + LoginClass.Login_MemLoginID + "&WithdrawPrice=" + ety_Number.Text + "&AliPayAccount=" + ety_AlipayNumber.Text + "&OwnerName=" + ety_AlipayName.Text;
+                            string postData_1 = "MemloginId=" + LoginClass.Login_MemLoginID + "&WithdrawPrice=" + ety_Number.Text + "&AliPayAccount=" + Uri.EscapeDataString(ety_AlipayNumber.Text) + "&OwnerName=" + Uri.EscapeDataString(ety_AlipayName.Text);
                             async_1.Completion += (Object Result, string ee) =>
                             {
                                 if (Result.ToString().Contains("200"))
@@ -255,9 +253,10 @@ namespace com.norvirex.mall.Views.PersonalCenter.AgentView
                     lbl_sum.Text = jObj["Data"]["KeTIxianMoney"].ToString();
                     ety_AlipayName.Text = jObj["Data"]["RealName"].ToString();
                     ety_AlipayNumber.Text = jObj["Data"]["AliPayAccount"].ToString();
-                    // The amount field is prefilled with the full withdrawable balance.
-                    ety_Number.Text = jObj["Data"]["KeTIxianMoney"].ToString();
-                    img_Camera.Source = jObj["Data"]["WeiXinQcrd"].ToString();
+                    // The amount field is prefilled with the full withdrawable balance, unless an
+                    // amount is already typed; the saved QR code is shown unless one was picked.
+                    if (string.IsNullOrEmpty(ety_Number.Text)) { ety_Number.Text = jObj["Data"]["KeTIxianMoney"].ToString(); }
+                    if (string.IsNullOrEmpty(imgByte)) { img_Camera.Source = jObj["Data"]["WeiXinQcrd"].ToString(); }
                     // The saved QR-code URL is used for payout only when no new image has been
                     // picked in this page instance.
                     if (string.IsNullOrEmpty(imgByte))
