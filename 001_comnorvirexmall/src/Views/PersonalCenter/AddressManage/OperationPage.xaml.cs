@@ -99,8 +99,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
             if (OperationType == "Free")
             {
                 // addresstype is "Default" only when DefaultAddress found no default address for
-                // the member. In that case a new address is created instead of updating list[0].
-                if (addresstype.Equals("Default"))
+                // the member. In that case, or while no default address has been loaded into list,
+                // a new address is created instead of updating list[0].
+                if (addresstype.Equals("Default") || list == null)
                 {
                     if (!string.IsNullOrWhiteSpace(ety_Name.Text) && !string.IsNullOrWhiteSpace(ety_Phone.Text) && !string.IsNullOrWhiteSpace(ety_Address.Text))
                     {
@@ -232,8 +233,6 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                         string Address = ety_Address.Text.Trim();
                         var loginMemLoginId = LoginClass.Login_MemLoginID;
                         var Area = lbl_Area.Text.Trim() + "|" + Code;
-                        // This relies on list having been filled by DefaultAddress. Otherwise
-                        // list[0] is not set.
                         string url = Common.appDomain + "addressnew/?id=" + list[0].Guid + "&NAME=" + Uri.EscapeDataString(Name) + "&Address=" + Uri.EscapeDataString(Address) + "&Mobile=" + Uri.EscapeDataString(Phone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(Code) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + id;
                         amin.Completion += (object senders, string ee) =>
                         {
