@@ -72,9 +72,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
         private void List_Data_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // Paging starts only when the list holds exactly 10 items, one full page. It fires
-            // when the second-to-last row appears, so a shorter first page never asks for more.
-            if(ShopData.Count==10)
+            // Paging goes on only while the list holds whole pages of 10 items. It fires when the
+            // second-to-last row appears, so a shorter page never asks for more.
+            if(ShopData.Count > 0 && ShopData.Count % 10 == 0)
             {
                 if(e.Item as FreeNaProduct == ShopData[ShopData.Count-2])
                 {
@@ -86,9 +86,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
 
         private void ListView_Vip_ItemAppearing(object sender, ItemVisibilityEventArgs e)
         {
-            // Same rule as the product list: a further page is requested only while exactly 10
-            // helpers are held, when the second-to-last one appears.
-            if (NaProductMember.Count == 10)
+            // Same rule as the product list: a further page is requested only while whole pages
+            // of 10 helpers are held, when the second-to-last one appears.
+            if (NaProductMember.Count > 0 && NaProductMember.Count % 10 == 0)
             {
                 if (e.Item as FreeNaProductMember == NaProductMember[NaProductMember.Count-2])
                 {
@@ -145,11 +145,13 @@ namespace com.norvirex.mall.Views.PersonalCenter
             {
                 
                 Device.BeginInvokeOnMainThread(() => {
-                    // Only the page index is reset here; the product list already loaded is shown
-                    // as it is.
+                    // Resets product paging and reloads page 1 into a fresh list, as the helper tab
+                    // does.
                     pageIndex = 1;
                     listView_Vip.IsVisible = false;
                     list_Data.IsVisible = true;
+                    ShopData = null;
+                    LoadFreeData();
                 });
             }else if(sender.Equals(lbl_FreeNumber))
             {
@@ -187,7 +189,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 if(pageIndex == 1 && FreeListData.Count.Equals(0))
                 {
                     Label lb = new Label() { Text = "抱歉，没有相关商品", TextColor = Color.Red, HorizontalOptions = LayoutOptions.CenterAndExpand };
-                    Stack_list.Children.Add(lb);
+                    Device.BeginInvokeOnMainThread(() => { Stack_list.Children.Add(lb); });
                     
                     return;
                 }
@@ -198,12 +200,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 }
                 else
                 {
-                    // The page index advances only after a non-empty page. Each load replaces
-                    // ShopData instead of appending to it.
+                    // The page index advances only after a non-empty page. Each load appends its
+                    // products to ShopData, below the ones already shown.
                     pageIndex++;
-                    ShopData = new ObservableCollection<FreeNaProduct>(FreeListData);
 
-                    foreach (var datalist in ShopData)
+                    foreach (var datalist in FreeListData)
                     {
                         datalist.FreeNumber = datalist.Number + "人助力可拿";
                         // This is integer percent progress, capped at 100. Example: 3 helpers with
@@ -230,13 +231,14 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         {
                             datalist.BtnName = "立即领取";
                         }
+                        ShopData.Add(datalist);
                     }
                 }
                 
                 Device.BeginInvokeOnMainThread(() => {
                     list_Data.ItemsSource = ShopData;
                 });
-                CountDown();
+                CountDown(FreeListData);
             };
             NetHelper.GetStringByUrl(url, msg);
             
@@ -338,17 +340,19 @@ namespace com.norvirex.mall.Views.PersonalCenter
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            // Stops the countdown timers whenever the page is left; OnAppearing starts new ones.
+            State = false;
         }
 
-         void CountDown()
+         void CountDown(List<FreeNaProduct> products)
         {
             
             try
             {
-                foreach (var item in ShopData)
+                // Each countdown is measured from now, when the page's data has arrived.
+                start_time = DateTime.Now;
+                foreach (var item in products)
                 {
-                    // start_time is set once when the page is built, so every countdown is
-                    // measured from that moment, not from when the data arrived.
                     TimeSpan ts = item.EndTime.Subtract(start_time);
                     int totalseconds =  Convert.ToInt32(ts.TotalSeconds);
                     
@@ -366,8 +370,10 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         
                         // Decrementing before dividing makes the first tick show one second less
                         // than the start. Example: 90061 s becomes 90060, giving 01 day, 01 hour,
-                        // 01 minute, 00 seconds.
-                        days = --totalseconds / 86400;
+                        // 01 minute, 00 seconds. The count stops at 0, so an end time already
+                        // passed shows zeros.
+                        totalseconds = Math.Max(totalseconds - 1, 0);
+                        days = totalseconds / 86400;
                         int day = totalseconds % 86400;
                         hours = day / 3600;
                         int hour = day % 3600;
