@@ -202,6 +202,21 @@ namespace MallTests
         }
 
         [Fact]
+        public void OrderDetail_APickedAddressStaysWhenTheQuantityChanges()
+        {
+            using var mall = Cart("13800138000", "abc123456");
+            mall.Do("tap img_Product 2");
+            mall.Do("tap btn_Buy");
+            mall.Do("tap Stack_Address");
+            mall.Do("row listView 1");
+            string screen = mall.Screen("tap + 0");
+            Assert.Contains("Label lbl_UserName \"张丽\"", screen);
+            mall.Do("tap Stack_zfb");
+            screen = mall.Screen("tap btn_Submit");
+            Assert.Equal("张丽", (string)Assert.Single(Orders(mall, Regex.Match(screen, @"out_trade_no=(\d+)").Groups[1].Value))["Name"]);
+        }
+
+        [Fact]
         public void C3_WeChatPayStaysUnpaidUntilATestPaysIt()
         {
             using var mall = Cart("13800138000", "abc123456");

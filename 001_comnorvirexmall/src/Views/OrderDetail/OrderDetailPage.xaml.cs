@@ -233,7 +233,17 @@ namespace com.norvirex.mall.Views.OrderDetail
                             lbl_UserName.Text = varc.NAME;
                             lbl_UserPhone.Text = varc.Mobile;
                             lbl_UserAddress.Text = varc.AddressDesc;
+                            cAddressCode = oAddressCode = varc.AddressCode;
                         }
+                    }
+
+                    if (shopp.Count > 0)
+                    {
+                        GetEmsMoneny();
+                    }
+                    else
+                    {
+                        DeilEmsMoneny();
                     }
 
                     st_black.IsVisible = false;
@@ -2129,7 +2139,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                 MemberAddress model = JsonConvert.DeserializeObject<MemberAddress>(job["Data"].ToString());
 
-                if (model != null)
+                if (model != null && string.IsNullOrEmpty(oAddressCode))
                 {
                     oAddressCode = model.AddressCode;
                     Device.BeginInvokeOnMainThread(() =>
@@ -2139,7 +2149,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         lbl_UserAddress.Text = model.AddressDesc;
                     });
                 }
-                else
+                else if (model == null)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
