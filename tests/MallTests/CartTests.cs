@@ -217,6 +217,22 @@ namespace MallTests
         }
 
         [Fact]
+        public void OrderDetail_AQuoteInAProductNameStillPlacesTheOrder()
+        {
+            using var mall = new Mall();
+            lock (mall.Store.Sync)
+            {
+                mall.Store.Find("products", "Guid", "57ee05cd-e009-42c7-bebf-f20686734721")["Name"] = "洗发水 \"清爽型\"";
+            }
+            Assert.Contains("page CartPage", mall.LogInFrom("cart", "13800138000", "abc123456"));
+            CheckOut(mall, 2);
+            mall.Do("tap Stack_zfb");
+            string screen = mall.Screen("tap btn_Submit");
+            var order = Assert.Single(Orders(mall, Regex.Match(screen, @"out_trade_no=(\d+)").Groups[1].Value));
+            Assert.Equal("洗发水 \"清爽型\"", (string)order["ProductList"][0]["Name"]);
+        }
+
+        [Fact]
         public void C3_WeChatPayStaysUnpaidUntilATestPaysIt()
         {
             using var mall = Cart("13800138000", "abc123456");

@@ -637,10 +637,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                                     SyncLeirong += scitem.Name + ":" + scitem.leirong + "|";
                                 }
                                 leirong += "{\"BuyPrice\":" + scitem.BuyPrice + ",\"BuyNumber\":" + scitem.BuyNumber + ",\"Attributes\":\"\",\"MarketPrice\":" + scitem.MarketPrice +
-                                          ",\"SpecificationValue\":\"" + scitem.SpecificationValue + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + scitem.ShopName +
-                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + scitem.Name + "\",\"ProductImg\":\"" + scitem.OriginalImge +
+                                          ",\"SpecificationValue\":\"" + JsonText(scitem.SpecificationValue) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(scitem.ShopName) +
+                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(scitem.Name) + "\",\"ProductImg\":\"" + scitem.OriginalImge +
                                           "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" + scitem.ShopID + "\",\"ProductGuid\":\"" + scitem.ProductGuid + "\"" +
-                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + scitem.SpecificationName + "\"},";
+                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(scitem.SpecificationName) + "\"},";
                             }
 
                             sb.Append("{\"ShouldPayPrice\":\"" + Shouldmoney + "\",\"ClientToSellerMsg\":\"" + JsonText(SyncLeirong) + "\",\"ProductPrice\":\"" + item.BuyAmount + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + ShopExpress +
@@ -715,9 +715,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                                      "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + oExpress + "\",\"OrderNumber\":\"" + orderNo + "\",\"TradeID\":\"" + orderNo + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text) + "\",\"VoucherGuid\":\"" + VoucherGuid + "\",\"VoucherMoney\":\"" + Vouchermoeny +
                                      "\",\"FullReceiveMoney\":\"" + (oDownMoney + Convert.ToDecimal(SuiFei)) + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID +
                                      "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + LoginClass.Product_Price + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"ProductList\":[{\"BuyPrice\":" + LoginClass.Product_Price + ",\"BuyNumber\":" + LoginClass.Product_Qty +
-                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + LoginClass.Product_Spec + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
+                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + JsonText(LoginClass.Product_Spec) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
                                      "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(ProductName) + "\",\"ProductImg\":\"" + OriginalImge + "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" +
-                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + LoginClass.Product_Spec + "\"}],\"PostType\":\"2\"}";
+                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(LoginClass.Product_Spec) + "\"}],\"PostType\":\"2\"}";
 
                     cmsg.Completion += (tage, ee) =>
                     {
@@ -792,10 +792,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                                 }
 
                                 leirong += "{\"BuyPrice\":" + scitem.BuyPrice + ",\"BuyNumber\":" + scitem.BuyNumber + ",\"Attributes\":\"\",\"MarketPrice\":" + scitem.MarketPrice +
-                                          ",\"SpecificationValue\":\"" + scitem.SpecificationValue + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + scitem.ShopName +
-                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + scitem.Name + "\",\"ProductImg\":\"" + scitem.OriginalImge +
+                                          ",\"SpecificationValue\":\"" + JsonText(scitem.SpecificationValue) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(scitem.ShopName) +
+                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(scitem.Name) + "\",\"ProductImg\":\"" + scitem.OriginalImge +
                                           "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" + scitem.ShopID + "\",\"ProductGuid\":\"" + scitem.ProductGuid + "\"" +
-                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + scitem.SpecificationName + "\"},";
+                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(scitem.SpecificationName) + "\"},";
                             }
 
                             sb.Append("{\"ShouldPayPrice\":\"" + Shouldmoney + "\",\"ClientToSellerMsg\":\"" + JsonText(SyncLeirong) + "\",\"ProductPrice\":\"" + item.BuyAmount + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + ShopExpress +
@@ -872,9 +872,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                                      "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + oExpress + "\",\"OrderNumber\":\"" + orderNo + "\",\"TradeID\":\"" + orderNo + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text) + "\",\"VoucherGuid\":\"" + VoucherGuid + "\",\"VoucherMoney\":\"" + Vouchermoeny +
                                      "\",\"FullReceiveMoney\":\"" + (oDownMoney + Convert.ToDecimal(SuiFei)) + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID +
                                      "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + LoginClass.Product_Price + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"ProductList\":[{\"BuyPrice\":" + LoginClass.Product_Price + ",\"BuyNumber\":" + LoginClass.Product_Qty +
-                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + LoginClass.Product_Spec + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
+                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + JsonText(LoginClass.Product_Spec) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
                                      "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(ProductName) + "\",\"ProductImg\":\"" + OriginalImge + "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" +
-                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + LoginClass.Product_Spec + "\"}],\"PostType\":\"2\"}";
+                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(LoginClass.Product_Spec) + "\"}],\"PostType\":\"2\"}";
 
                     cmsg.Completion += (tage, ee) =>
                     {
@@ -942,10 +942,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                                 }
 
                                 leirong += "{\"BuyPrice\":" + scitem.BuyPrice + ",\"BuyNumber\":" + scitem.BuyNumber + ",\"Attributes\":\"\",\"MarketPrice\":" + scitem.MarketPrice +
-                                          ",\"SpecificationValue\":\"" + scitem.SpecificationValue + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + scitem.ShopName +
-                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + scitem.Name + "\",\"ProductImg\":\"" + scitem.OriginalImge +
+                                          ",\"SpecificationValue\":\"" + JsonText(scitem.SpecificationValue) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(scitem.ShopName) +
+                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(scitem.Name) + "\",\"ProductImg\":\"" + scitem.OriginalImge +
                                           "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" + scitem.ShopID + "\",\"ProductGuid\":\"" + scitem.ProductGuid + "\"" +
-                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + scitem.SpecificationName + "\"},";
+                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(scitem.SpecificationName) + "\"},";
                             }
 
                             sb.Append("{\"ShouldPayPrice\":\"" + Shouldmoney + "\",\"ClientToSellerMsg\":\"" + JsonText(SyncLeirong) + "\",\"ProductPrice\":\"" + item.BuyAmount + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + ShopExpress +
@@ -1023,9 +1023,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                                      "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + oExpress + "\",\"OrderNumber\":\"" + orderNo + "\",\"TradeID\":\"" + orderNo + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text) + "\",\"VoucherGuid\":\"" + VoucherGuid + "\",\"VoucherMoney\":\"" + Vouchermoeny +
                                      "\",\"FullReceiveMoney\":\"" + (oDownMoney + Convert.ToDecimal(SuiFei)) + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID +
                                      "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + LoginClass.Product_Price + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"ProductList\":[{\"BuyPrice\":" + LoginClass.Product_Price + ",\"BuyNumber\":" + LoginClass.Product_Qty +
-                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + LoginClass.Product_Spec + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
+                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + JsonText(LoginClass.Product_Spec) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
                                      "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(ProductName) + "\",\"ProductImg\":\"" + OriginalImge + "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" +
-                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + LoginClass.Product_Spec + "\"}],\"PostType\":\"2\"}";
+                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(LoginClass.Product_Spec) + "\"}],\"PostType\":\"2\"}";
 
                     cmsg.Completion += (tage, ee) =>
                     {
