@@ -233,6 +233,17 @@ namespace MallTests
         }
 
         [Fact]
+        public void OrderDetail_AFailedSubmitCanBeRetried()
+        {
+            using var mall = Cart("13800138000", "abc123456");
+            CheckOut(mall, 2);
+            mall.StopServer();
+            string screen = mall.Screen("tap btn_Submit");
+            Assert.Contains("toast: 订单提交失败！", screen);
+            Assert.Contains("Button btn_Submit \"提交订单\"\n", screen.Replace("\r", ""));
+        }
+
+        [Fact]
         public void C3_WeChatPayStaysUnpaidUntilATestPaysIt()
         {
             using var mall = Cart("13800138000", "abc123456");

@@ -573,6 +573,15 @@ namespace com.norvirex.mall.Views.OrderDetail
                     }
                 };
 
+                cardMsg.Cancel += (senders, ee) =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ihud.Show_Error("订单提交失败！");
+                        btn_Submit.IsEnabled = true;
+                    });
+                };
+
                 NetHelper.GetStringByUrl(carDPath, cardMsg);
 
                 return;
@@ -695,7 +704,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         jsonorder.Cancel += (tagess, ee) =>
                         {
-                            ihud.Show_Error("订单提交失败！");
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("订单提交失败！");
+                                btn_Submit.IsEnabled = true;
+                            });
                         };
 
                         NetHelper.Post_Data(urljson, "{\"JsonData\":[" + jsonDatas + "]}", jsonorder);
@@ -742,6 +755,15 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                             btn_Submit.IsEnabled = true;
                         }
+                    };
+
+                    cmsg.Cancel += (tagess, ee) =>
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ihud.Show_Error("订单提交失败！");
+                            btn_Submit.IsEnabled = true;
+                        });
                     };
 
                     NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
@@ -852,7 +874,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         jsonorder.Cancel += (tagess, ee) =>
                         {
-                            ihud.Show_Error("订单提交失败！");
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("订单提交失败！");
+                                btn_Submit.IsEnabled = true;
+                            });
                         };
 
                         NetHelper.Post_Data(urljson, "{\"JsonData\":[" + jsonDatas + "]}", jsonorder);
@@ -895,6 +921,14 @@ namespace com.norvirex.mall.Views.OrderDetail
                         {
                             btn_Submit.IsEnabled = true;
                         }
+                    };
+                    cmsg.Cancel += (tagess, ee) =>
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ihud.Show_Error("订单提交失败！");
+                            btn_Submit.IsEnabled = true;
+                        });
                     };
                     NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
                 }
@@ -1003,7 +1037,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         jsonorder.Cancel += (tagess, ee) =>
                         {
-                            ihud.Show_Error("订单提交失败！");
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("订单提交失败！");
+                                btn_Submit.IsEnabled = true;
+                            });
                         };
 
                         NetHelper.Post_Data(urljson, "{\"JsonData\":[" + jsonDatas + "]}", jsonorder);
@@ -1054,6 +1092,14 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                             btn_Submit.IsEnabled = true;
                         }
+                    };
+                    cmsg.Cancel += (tagess, ee) =>
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ihud.Show_Error("订单提交失败！");
+                            btn_Submit.IsEnabled = true;
+                        });
                     };
                     NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
                 }
