@@ -766,7 +766,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         });
                     };
 
-                    NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
+                    NetHelper.Post_FormData(url, "model=" + Uri.EscapeDataString(objjson), cmsg);
                 }
                 else if (WeChatFlag)
                 {
@@ -930,7 +930,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                             btn_Submit.IsEnabled = true;
                         });
                     };
-                    NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
+                    NetHelper.Post_FormData(url, "model=" + Uri.EscapeDataString(objjson), cmsg);
                 }
                 else
                 {
@@ -1101,7 +1101,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                             btn_Submit.IsEnabled = true;
                         });
                     };
-                    NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
+                    NetHelper.Post_FormData(url, "model=" + Uri.EscapeDataString(objjson), cmsg);
                 }
             }
             else
