@@ -257,6 +257,14 @@ namespace com.norvirex.mall.Views.OrderDetail
                     if (t.Status == TaskStatus.RanToCompletion)
                     {
                         XDocument doc = XDocument.Parse(t.Result);
+                        if (doc.Element("xml").Element("prepay_id") == null)
+                        {
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                HUDDependency.Show_Error("统一下单失败:" + (string)(doc.Element("xml").Element("err_code_des") ?? doc.Element("xml").Element("return_msg")));
+                            });
+                            return;
+                        }
                         string prepay_id = doc.Element("xml").Element("prepay_id").Value;
                         string nonce_str = doc.Element("xml").Element("nonce_str").Value;
                         string time_stamp = Common.getTimestamp();
