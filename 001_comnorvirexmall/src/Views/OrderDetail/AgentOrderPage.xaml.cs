@@ -325,7 +325,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         });
                     }
                 };
-                string poststr = "memlogid=" + LoginClass.Login_MemLoginID + "&pwd=" + pwd + "&ProductName=" + ProductName + "&ProductPrice=" + ProductPrice + "&PayType=预存款支付&OrderNumber=" + OrderNo;
+                string poststr = "memlogid=" + LoginClass.Login_MemLoginID + "&pwd=" + Uri.EscapeDataString(pwd) + "&ProductName=" + ProductName + "&ProductPrice=" + ProductPrice + "&PayType=预存款支付&OrderNumber=" + OrderNo;
                 NetHelper.Post_FormData(APIURL, poststr, AM);
             }
             else
