@@ -213,10 +213,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
             {
                 if (Sc.CheckBoxFlag)
                 {
-                    // Each ticked item becomes one hand-built JSON object, and the values are
-                    // inserted without escaping. ShopPrice is written as a bare number, so its
-                    // text form must be a valid JSON number.
-                    productList += "{\"productGuid\":\"" + Sc.ProductGuid + "\",\"cardguid\":\"" + Sc.Guid + "\",\"sellLoginid\":\"" + Sc.ShopID + "\",\"shopname\":\"" + Sc.ShopName + "\",\"MemLoginID\":\"" + Sc.MemLoginID + "\",\"ShopPrice\":" + Sc.BuyPrice + "},";
+                    // Each ticked item becomes one hand-built JSON object; the shop name is written
+                    // as a JSON string and ShopPrice as a JSON number, whatever the device culture.
+                    productList += "{\"productGuid\":\"" + Sc.ProductGuid + "\",\"cardguid\":\"" + Sc.Guid + "\",\"sellLoginid\":\"" + Sc.ShopID + "\",\"shopname\":" + JsonConvert.ToString(Sc.ShopName) + ",\"MemLoginID\":\"" + Sc.MemLoginID + "\",\"ShopPrice\":" + JsonConvert.ToString(Sc.BuyPrice) + "},";
                 }
             }
             if (string.IsNullOrEmpty(productList))
@@ -229,13 +228,13 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 // Trims the last comma and wraps the objects in brackets to make a JSON array,
                 // then sends it as the form field Data.
                 productList = "[" + productList.Remove(productList.Length - 1, 1) + "]";
-                productList = "Data=" + productList;
+                productList = "Data=" + Uri.EscapeDataString(productList);
                 string url1 = Common.appDomain + "newcollectAll";
                 AsyncMsg am = new AsyncMsg();
                 am.Completion += (obj, ee) =>
                 {
                     // A reply containing "202" is treated as newly saved. The stored favourite
-                    // count goes up by one for the whole batch, however many items were ticked.
+                    // count goes up by the number of ticked items.
                     if (obj.ToString().Contains("202"))
                     {
                         Device.BeginInvokeOnMainThread(() =>
@@ -247,7 +246,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             {
                                 LoginClass.Login_CollectProductCount = "0";
                             }
-                            LoginClass.Login_CollectProductCount = (Convert.ToInt32(LoginClass.Login_CollectProductCount) + 1).ToString();
+                            LoginClass.Login_CollectProductCount = (Convert.ToInt32(LoginClass.Login_CollectProductCount) + Shopping.Count(s => s.CheckBoxFlag)).ToString();
                             lbl_Total.Text = "合计：¥0";
                             btn_Settlement.Text = "去结算(0)";
                             img_CheckAll.Source = "icon_CarNoCheck.png";
