@@ -183,11 +183,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             Shopping = null;
                             listView.ItemsSource = null;
                             img_CheckAll.Source = "icon_CarNoCheck.png";
+                            PageIndex = 1;
+                            LoadData();
                         });
-                        // These run on the callback thread and not inside the main-thread block
-                        // above. LoadData may start before the list has been cleared there.
-                        PageIndex = 1;
-                        LoadData();
                     }
                     else if (strResult.Contains("400"))
                     {
@@ -401,13 +399,10 @@ namespace com.norvirex.mall.Views.ShoppingCart
                     }
                     listView.ItemsSource = Shopping;
                     // The page number moves forward inside the UI block, after the items are
-                    // added.
+                    // added, and only then may the next request start.
                     PageIndex = PageIndex + 1;
-
+                    isLoad = false;
                 });
-                // The flag is cleared here before the queued UI block has run, so a new request
-                // could read the old PageIndex.
-                isLoad = false;
             };
             am.Cancel += (tagers, ee) =>
             {
