@@ -635,6 +635,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     productGrid.Children.Add(grid);
+                    ihud.Dismiss();
                 });
             };
             am.Cancel += (obj, ee) =>
@@ -646,9 +647,6 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 });
             };
             NetHelper.GetStringByUrl(uri, am);
-            // This is queued as soon as the request starts and does not wait for it to finish, so
-            // the loading message can close before the suggestions arrive.
-            Device.BeginInvokeOnMainThread(() => ihud.Dismiss());
         }
         protected override bool OnBackButtonPressed()
         { //重写返回按钮 
