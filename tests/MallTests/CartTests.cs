@@ -73,7 +73,7 @@ namespace MallTests
             mall.Do("back");
             string screen = mall.Screen("tap btn_CheckAll");
             Assert.Contains("Image img_CheckAll icon_Check.png", screen);
-            Assert.Contains("Button btn_Settlement \"结算(5)\"", screen);
+            Assert.Contains("Button btn_Settlement \"结算(4)\"", screen);
             mall.Do("tap img_Check 1");
             Assert.Contains("Image img_CheckAll icon_CarNoCheck.png", mall.Screen());
             Assert.Contains("Image img_CheckAll icon_Check.png", mall.Screen("tap img_Check 1"));
@@ -91,7 +91,7 @@ namespace MallTests
             screen = mall.Screen();
             Assert.Contains("Button btn_Settlement \"去结算(0)\"", screen);
             Assert.Contains("Image img_CheckAll icon_CarNoCheck.png", screen);
-            Assert.Contains("Button btn_Settlement \"结算(4)\"", mall.Screen("tap btn_CheckAll"));
+            Assert.Contains("Button btn_Settlement \"结算(3)\"", mall.Screen("tap btn_CheckAll"));
         }
 
         [Fact]

@@ -79,8 +79,8 @@ namespace com.norvirex.mall.Views.ShoppingCart
         }
 
         /// <summary>
-        /// Ticks or unticks every loaded item as a group. Items loaded after this tap keep whatever
-        /// checkbox state the server gave them.
+        /// Ticks every loaded item that is not sold out, or unticks every loaded item, as a group.
+        /// Items loaded after this tap keep whatever checkbox state the server gave them.
         /// </summary>
         private void Btn_CheckAll_Clicked(object sender, EventArgs e)
         {
@@ -99,8 +99,11 @@ namespace com.norvirex.mall.Views.ShoppingCart
             {
                 foreach (Models.ShoppingCart shoppingCart in Shopping)
                 {
-                    shoppingCart.CheckBoxImg = "icon_Check.png";
-                    shoppingCart.CheckBoxFlag = true;
+                    if (!shoppingCart.RepertoryCount.Equals(0))
+                    {
+                        shoppingCart.CheckBoxImg = "icon_Check.png";
+                        shoppingCart.CheckBoxFlag = true;
+                    }
                 }
                 img_CheckAll.Source = "icon_Check.png";
                 MomenySum();
@@ -438,9 +441,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
                         Result.CheckBoxFlag = true;
                     }
                 }
-                // Any unticked item anywhere in the list, including the one just toggled, makes
-                // select-all show as unticked.
-                if(!Result.CheckBoxFlag)
+                // Any unticked item anywhere in the list that is not sold out, including the one
+                // just toggled, makes select-all show as unticked.
+                if(!Result.CheckBoxFlag && !Result.RepertoryCount.Equals(0))
                 {
                     Inumber = 1;
                 }
