@@ -73,7 +73,7 @@ namespace MallTests
             mall.Do("back");
             string screen = mall.Screen("tap btn_CheckAll");
             Assert.Contains("Image img_CheckAll icon_Check.png", screen);
-            Assert.Contains("Button btn_Settlement \"结算(5)\"", screen);
+            Assert.Contains("Button btn_Settlement \"结算(4)\"", screen);
             mall.Do("tap img_Check 1");
             Assert.Contains("Image img_CheckAll icon_CarNoCheck.png", mall.Screen());
             Assert.Contains("Image img_CheckAll icon_Check.png", mall.Screen("tap img_Check 1"));
@@ -91,7 +91,7 @@ namespace MallTests
             screen = mall.Screen();
             Assert.Contains("Button btn_Settlement \"去结算(0)\"", screen);
             Assert.Contains("Image img_CheckAll icon_CarNoCheck.png", screen);
-            Assert.Contains("Button btn_Settlement \"结算(4)\"", mall.Screen("tap btn_CheckAll"));
+            Assert.Contains("Button btn_Settlement \"结算(3)\"", mall.Screen("tap btn_CheckAll"));
         }
 
         [Fact]
@@ -199,6 +199,48 @@ namespace MallTests
             screen = mall.Screen("tap - 0");
             Assert.Contains("Label lbl_Favorable \"暂无优惠券\"", screen);
             Assert.Contains("Label lbl_sum \"101.8\"", screen);
+        }
+
+        [Fact]
+        public void OrderDetail_APickedAddressStaysWhenTheQuantityChanges()
+        {
+            using var mall = Cart("13800138000", "abc123456");
+            mall.Do("tap img_Product 2");
+            mall.Do("tap btn_Buy");
+            mall.Do("tap Stack_Address");
+            mall.Do("row listView 1");
+            string screen = mall.Screen("tap + 0");
+            Assert.Contains("Label lbl_UserName \"张丽\"", screen);
+            mall.Do("tap Stack_zfb");
+            screen = mall.Screen("tap btn_Submit");
+            Assert.Equal("张丽", (string)Assert.Single(Orders(mall, Regex.Match(screen, @"out_trade_no=(\d+)").Groups[1].Value))["Name"]);
+        }
+
+        [Fact]
+        public void OrderDetail_AQuoteInAProductNameStillPlacesTheOrder()
+        {
+            using var mall = new Mall();
+            lock (mall.Store.Sync)
+            {
+                mall.Store.Find("products", "Guid", "57ee05cd-e009-42c7-bebf-f20686734721")["Name"] = "洗发水 \"清爽型\"";
+            }
+            Assert.Contains("page CartPage", mall.LogInFrom("cart", "13800138000", "abc123456"));
+            CheckOut(mall, 2);
+            mall.Do("tap Stack_zfb");
+            string screen = mall.Screen("tap btn_Submit");
+            var order = Assert.Single(Orders(mall, Regex.Match(screen, @"out_trade_no=(\d+)").Groups[1].Value));
+            Assert.Equal("洗发水 \"清爽型\"", (string)order["ProductList"][0]["Name"]);
+        }
+
+        [Fact]
+        public void OrderDetail_AFailedSubmitCanBeRetried()
+        {
+            using var mall = Cart("13800138000", "abc123456");
+            CheckOut(mall, 2);
+            mall.StopServer();
+            string screen = mall.Screen("tap btn_Submit");
+            Assert.Contains("toast: 订单提交失败！", screen);
+            Assert.Contains("Button btn_Submit \"提交订单\"\n", screen.Replace("\r", ""));
         }
 
         [Fact]

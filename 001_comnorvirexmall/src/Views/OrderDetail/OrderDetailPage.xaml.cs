@@ -233,7 +233,17 @@ namespace com.norvirex.mall.Views.OrderDetail
                             lbl_UserName.Text = varc.NAME;
                             lbl_UserPhone.Text = varc.Mobile;
                             lbl_UserAddress.Text = varc.AddressDesc;
+                            cAddressCode = oAddressCode = varc.AddressCode;
                         }
+                    }
+
+                    if (shopp.Count > 0)
+                    {
+                        GetEmsMoneny();
+                    }
+                    else
+                    {
+                        DeilEmsMoneny();
                     }
 
                     st_black.IsVisible = false;
@@ -563,6 +573,15 @@ namespace com.norvirex.mall.Views.OrderDetail
                     }
                 };
 
+                cardMsg.Cancel += (senders, ee) =>
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        ihud.Show_Error("订单提交失败！");
+                        btn_Submit.IsEnabled = true;
+                    });
+                };
+
                 NetHelper.GetStringByUrl(carDPath, cardMsg);
 
                 return;
@@ -627,10 +646,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                                     SyncLeirong += scitem.Name + ":" + scitem.leirong + "|";
                                 }
                                 leirong += "{\"BuyPrice\":" + scitem.BuyPrice + ",\"BuyNumber\":" + scitem.BuyNumber + ",\"Attributes\":\"\",\"MarketPrice\":" + scitem.MarketPrice +
-                                          ",\"SpecificationValue\":\"" + scitem.SpecificationValue + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + scitem.ShopName +
-                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + scitem.Name + "\",\"ProductImg\":\"" + scitem.OriginalImge +
+                                          ",\"SpecificationValue\":\"" + JsonText(scitem.SpecificationValue) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(scitem.ShopName) +
+                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(scitem.Name) + "\",\"ProductImg\":\"" + scitem.OriginalImge +
                                           "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" + scitem.ShopID + "\",\"ProductGuid\":\"" + scitem.ProductGuid + "\"" +
-                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + scitem.SpecificationName + "\"},";
+                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(scitem.SpecificationName) + "\"},";
                             }
 
                             sb.Append("{\"ShouldPayPrice\":\"" + Shouldmoney + "\",\"ClientToSellerMsg\":\"" + JsonText(SyncLeirong) + "\",\"ProductPrice\":\"" + item.BuyAmount + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + ShopExpress +
@@ -685,7 +704,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         jsonorder.Cancel += (tagess, ee) =>
                         {
-                            ihud.Show_Error("订单提交失败！");
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("订单提交失败！");
+                                btn_Submit.IsEnabled = true;
+                            });
                         };
 
                         NetHelper.Post_Data(urljson, "{\"JsonData\":[" + jsonDatas + "]}", jsonorder);
@@ -705,9 +728,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                                      "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + oExpress + "\",\"OrderNumber\":\"" + orderNo + "\",\"TradeID\":\"" + orderNo + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text) + "\",\"VoucherGuid\":\"" + VoucherGuid + "\",\"VoucherMoney\":\"" + Vouchermoeny +
                                      "\",\"FullReceiveMoney\":\"" + (oDownMoney + Convert.ToDecimal(SuiFei)) + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID +
                                      "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + LoginClass.Product_Price + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"ProductList\":[{\"BuyPrice\":" + LoginClass.Product_Price + ",\"BuyNumber\":" + LoginClass.Product_Qty +
-                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + LoginClass.Product_Spec + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
+                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + JsonText(LoginClass.Product_Spec) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
                                      "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(ProductName) + "\",\"ProductImg\":\"" + OriginalImge + "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" +
-                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + LoginClass.Product_Spec + "\"}],\"PostType\":\"2\"}";
+                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(LoginClass.Product_Spec) + "\"}],\"PostType\":\"2\"}";
 
                     cmsg.Completion += (tage, ee) =>
                     {
@@ -734,7 +757,16 @@ namespace com.norvirex.mall.Views.OrderDetail
                         }
                     };
 
-                    NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
+                    cmsg.Cancel += (tagess, ee) =>
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ihud.Show_Error("订单提交失败！");
+                            btn_Submit.IsEnabled = true;
+                        });
+                    };
+
+                    NetHelper.Post_FormData(url, "model=" + Uri.EscapeDataString(objjson), cmsg);
                 }
                 else if (WeChatFlag)
                 {
@@ -782,10 +814,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                                 }
 
                                 leirong += "{\"BuyPrice\":" + scitem.BuyPrice + ",\"BuyNumber\":" + scitem.BuyNumber + ",\"Attributes\":\"\",\"MarketPrice\":" + scitem.MarketPrice +
-                                          ",\"SpecificationValue\":\"" + scitem.SpecificationValue + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + scitem.ShopName +
-                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + scitem.Name + "\",\"ProductImg\":\"" + scitem.OriginalImge +
+                                          ",\"SpecificationValue\":\"" + JsonText(scitem.SpecificationValue) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(scitem.ShopName) +
+                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(scitem.Name) + "\",\"ProductImg\":\"" + scitem.OriginalImge +
                                           "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" + scitem.ShopID + "\",\"ProductGuid\":\"" + scitem.ProductGuid + "\"" +
-                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + scitem.SpecificationName + "\"},";
+                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(scitem.SpecificationName) + "\"},";
                             }
 
                             sb.Append("{\"ShouldPayPrice\":\"" + Shouldmoney + "\",\"ClientToSellerMsg\":\"" + JsonText(SyncLeirong) + "\",\"ProductPrice\":\"" + item.BuyAmount + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + ShopExpress +
@@ -842,7 +874,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         jsonorder.Cancel += (tagess, ee) =>
                         {
-                            ihud.Show_Error("订单提交失败！");
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("订单提交失败！");
+                                btn_Submit.IsEnabled = true;
+                            });
                         };
 
                         NetHelper.Post_Data(urljson, "{\"JsonData\":[" + jsonDatas + "]}", jsonorder);
@@ -862,9 +898,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                                      "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + oExpress + "\",\"OrderNumber\":\"" + orderNo + "\",\"TradeID\":\"" + orderNo + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text) + "\",\"VoucherGuid\":\"" + VoucherGuid + "\",\"VoucherMoney\":\"" + Vouchermoeny +
                                      "\",\"FullReceiveMoney\":\"" + (oDownMoney + Convert.ToDecimal(SuiFei)) + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID +
                                      "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + LoginClass.Product_Price + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"ProductList\":[{\"BuyPrice\":" + LoginClass.Product_Price + ",\"BuyNumber\":" + LoginClass.Product_Qty +
-                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + LoginClass.Product_Spec + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
+                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + JsonText(LoginClass.Product_Spec) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
                                      "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(ProductName) + "\",\"ProductImg\":\"" + OriginalImge + "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" +
-                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + LoginClass.Product_Spec + "\"}],\"PostType\":\"2\"}";
+                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(LoginClass.Product_Spec) + "\"}],\"PostType\":\"2\"}";
 
                     cmsg.Completion += (tage, ee) =>
                     {
@@ -886,7 +922,15 @@ namespace com.norvirex.mall.Views.OrderDetail
                             btn_Submit.IsEnabled = true;
                         }
                     };
-                    NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
+                    cmsg.Cancel += (tagess, ee) =>
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ihud.Show_Error("订单提交失败！");
+                            btn_Submit.IsEnabled = true;
+                        });
+                    };
+                    NetHelper.Post_FormData(url, "model=" + Uri.EscapeDataString(objjson), cmsg);
                 }
                 else
                 {
@@ -932,10 +976,10 @@ namespace com.norvirex.mall.Views.OrderDetail
                                 }
 
                                 leirong += "{\"BuyPrice\":" + scitem.BuyPrice + ",\"BuyNumber\":" + scitem.BuyNumber + ",\"Attributes\":\"\",\"MarketPrice\":" + scitem.MarketPrice +
-                                          ",\"SpecificationValue\":\"" + scitem.SpecificationValue + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + scitem.ShopName +
-                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + scitem.Name + "\",\"ProductImg\":\"" + scitem.OriginalImge +
+                                          ",\"SpecificationValue\":\"" + JsonText(scitem.SpecificationValue) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(scitem.ShopName) +
+                                          "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(scitem.Name) + "\",\"ProductImg\":\"" + scitem.OriginalImge +
                                           "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" + scitem.ShopID + "\",\"ProductGuid\":\"" + scitem.ProductGuid + "\"" +
-                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + scitem.SpecificationName + "\"},";
+                                          ",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(scitem.SpecificationName) + "\"},";
                             }
 
                             sb.Append("{\"ShouldPayPrice\":\"" + Shouldmoney + "\",\"ClientToSellerMsg\":\"" + JsonText(SyncLeirong) + "\",\"ProductPrice\":\"" + item.BuyAmount + "\",\"Name\":\"" + JsonText(lbl_UserName.Text) + "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + ShopExpress +
@@ -993,7 +1037,11 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                         jsonorder.Cancel += (tagess, ee) =>
                         {
-                            ihud.Show_Error("订单提交失败！");
+                            Device.BeginInvokeOnMainThread(() =>
+                            {
+                                ihud.Show_Error("订单提交失败！");
+                                btn_Submit.IsEnabled = true;
+                            });
                         };
 
                         NetHelper.Post_Data(urljson, "{\"JsonData\":[" + jsonDatas + "]}", jsonorder);
@@ -1013,9 +1061,9 @@ namespace com.norvirex.mall.Views.OrderDetail
                                      "\",\"OutOfStockOperate\":\"\",\"Email\":\"\",\"DispatchPrice\":\"" + oExpress + "\",\"OrderNumber\":\"" + orderNo + "\",\"TradeID\":\"" + orderNo + "\",\"IDCard\":\"" + JsonText(lbl_IDCard.Text) + "\",\"VoucherGuid\":\"" + VoucherGuid + "\",\"VoucherMoney\":\"" + Vouchermoeny +
                                      "\",\"FullReceiveMoney\":\"" + (oDownMoney + Convert.ToDecimal(SuiFei)) + "\",\"Address\":\"" + JsonText(lbl_UserAddress.Text) + "\",\"Mobile\":\"" + JsonText(lbl_UserPhone.Text) + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID +
                                      "\",\"Postalcode\":\"\",\"OrderPrice\":\"" + LoginClass.Product_Price + "\",\"Tel\":\"\",\"RegionCode\":\"\",\"ProductList\":[{\"BuyPrice\":" + LoginClass.Product_Price + ",\"BuyNumber\":" + LoginClass.Product_Qty +
-                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + LoginClass.Product_Spec + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
+                                     ",\"Attributes\":\"\",\"MarketPrice\":" + MarketPrice + ",\"SpecificationValue\":\"" + JsonText(LoginClass.Product_Spec) + "\",\"ExtensionAttriutes\":\"\",\"ShopName\":\"" + JsonText(ShopName) +
                                      "\",\"ChildSelected\":true,\"RepertoryNumber\":\"\",\"IsJoinActivity\":0,\"Name\":\"" + JsonText(ProductName) + "\",\"ProductImg\":\"" + OriginalImge + "\",\"Guid\":\"" + Guid.NewGuid() + "\",\"RepertoryCount\":\"399\",\"ShopID\":\"" +
-                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + LoginClass.Product_Spec + "\"}],\"PostType\":\"2\"}";
+                                     ShopID + "\",\"ProductGuid\":\"" + LoginClass.Product_Guid + "\",\"CreateTime\":\"" + DateTime.Now + "\",\"MemLoginID\":\"" + LoginClass.Login_MemLoginID + "\",\"SpecificationName\":\"" + JsonText(LoginClass.Product_Spec) + "\"}],\"PostType\":\"2\"}";
 
                     cmsg.Completion += (tage, ee) =>
                     {
@@ -1045,7 +1093,15 @@ namespace com.norvirex.mall.Views.OrderDetail
                             btn_Submit.IsEnabled = true;
                         }
                     };
-                    NetHelper.Post_FormData(url, "model=" + objjson, cmsg);
+                    cmsg.Cancel += (tagess, ee) =>
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            ihud.Show_Error("订单提交失败！");
+                            btn_Submit.IsEnabled = true;
+                        });
+                    };
+                    NetHelper.Post_FormData(url, "model=" + Uri.EscapeDataString(objjson), cmsg);
                 }
             }
             else
@@ -2129,7 +2185,7 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                 MemberAddress model = JsonConvert.DeserializeObject<MemberAddress>(job["Data"].ToString());
 
-                if (model != null)
+                if (model != null && string.IsNullOrEmpty(oAddressCode))
                 {
                     oAddressCode = model.AddressCode;
                     Device.BeginInvokeOnMainThread(() =>
@@ -2139,7 +2195,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         lbl_UserAddress.Text = model.AddressDesc;
                     });
                 }
-                else
+                else if (model == null)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {

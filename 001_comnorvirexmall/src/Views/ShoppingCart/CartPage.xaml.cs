@@ -79,8 +79,8 @@ namespace com.norvirex.mall.Views.ShoppingCart
         }
 
         /// <summary>
-        /// Ticks or unticks every loaded item as a group. Items loaded after this tap keep whatever
-        /// checkbox state the server gave them.
+        /// Ticks every loaded item that is not sold out, or unticks every loaded item, as a group.
+        /// Items loaded after this tap keep whatever checkbox state the server gave them.
         /// </summary>
         private void Btn_CheckAll_Clicked(object sender, EventArgs e)
         {
@@ -99,8 +99,11 @@ namespace com.norvirex.mall.Views.ShoppingCart
             {
                 foreach (Models.ShoppingCart shoppingCart in Shopping)
                 {
-                    shoppingCart.CheckBoxImg = "icon_Check.png";
-                    shoppingCart.CheckBoxFlag = true;
+                    if (!shoppingCart.RepertoryCount.Equals(0))
+                    {
+                        shoppingCart.CheckBoxImg = "icon_Check.png";
+                        shoppingCart.CheckBoxFlag = true;
+                    }
                 }
                 img_CheckAll.Source = "icon_Check.png";
                 MomenySum();
@@ -183,11 +186,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             Shopping = null;
                             listView.ItemsSource = null;
                             img_CheckAll.Source = "icon_CarNoCheck.png";
+                            PageIndex = 1;
+                            LoadData();
                         });
-                        // These run on the callback thread and not inside the main-thread block
-                        // above. LoadData may start before the list has been cleared there.
-                        PageIndex = 1;
-                        LoadData();
                     }
                     else if (strResult.Contains("400"))
                     {
@@ -213,10 +214,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
             {
                 if (Sc.CheckBoxFlag)
                 {
-                    // Each ticked item becomes one hand-built JSON object, and the values are
-                    // inserted without escaping. ShopPrice is written as a bare number, so its
-                    // text form must be a valid JSON number.
-                    productList += "{\"productGuid\":\"" + Sc.ProductGuid + "\",\"cardguid\":\"" + Sc.Guid + "\",\"sellLoginid\":\"" + Sc.ShopID + "\",\"shopname\":\"" + Sc.ShopName + "\",\"MemLoginID\":\"" + Sc.MemLoginID + "\",\"ShopPrice\":" + Sc.BuyPrice + "},";
+                    // Each ticked item becomes one hand-built JSON object; the shop name is written
+                    // as a JSON string and ShopPrice as a JSON number, whatever the device culture.
+                    productList += "{\"productGuid\":\"" + Sc.ProductGuid + "\",\"cardguid\":\"" + Sc.Guid + "\",\"sellLoginid\":\"" + Sc.ShopID + "\",\"shopname\":" + JsonConvert.ToString(Sc.ShopName) + ",\"MemLoginID\":\"" + Sc.MemLoginID + "\",\"ShopPrice\":" + JsonConvert.ToString(Sc.BuyPrice) + "},";
                 }
             }
             if (string.IsNullOrEmpty(productList))
@@ -229,13 +229,13 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 // Trims the last comma and wraps the objects in brackets to make a JSON array,
                 // then sends it as the form field Data.
                 productList = "[" + productList.Remove(productList.Length - 1, 1) + "]";
-                productList = "Data=" + productList;
+                productList = "Data=" + Uri.EscapeDataString(productList);
                 string url1 = Common.appDomain + "newcollectAll";
                 AsyncMsg am = new AsyncMsg();
                 am.Completion += (obj, ee) =>
                 {
                     // A reply containing "202" is treated as newly saved. The stored favourite
-                    // count goes up by one for the whole batch, however many items were ticked.
+                    // count goes up by the number of ticked items.
                     if (obj.ToString().Contains("202"))
                     {
                         Device.BeginInvokeOnMainThread(() =>
@@ -247,7 +247,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             {
                                 LoginClass.Login_CollectProductCount = "0";
                             }
-                            LoginClass.Login_CollectProductCount = (Convert.ToInt32(LoginClass.Login_CollectProductCount) + 1).ToString();
+                            LoginClass.Login_CollectProductCount = (Convert.ToInt32(LoginClass.Login_CollectProductCount) + Shopping.Count(s => s.CheckBoxFlag)).ToString();
                             lbl_Total.Text = "合计：¥0";
                             btn_Settlement.Text = "去结算(0)";
                             img_CheckAll.Source = "icon_CarNoCheck.png";
@@ -402,13 +402,10 @@ namespace com.norvirex.mall.Views.ShoppingCart
                     }
                     listView.ItemsSource = Shopping;
                     // The page number moves forward inside the UI block, after the items are
-                    // added.
+                    // added, and only then may the next request start.
                     PageIndex = PageIndex + 1;
-
+                    isLoad = false;
                 });
-                // The flag is cleared here before the queued UI block has run, so a new request
-                // could read the old PageIndex.
-                isLoad = false;
             };
             am.Cancel += (tagers, ee) =>
             {
@@ -444,9 +441,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
                         Result.CheckBoxFlag = true;
                     }
                 }
-                // Any unticked item anywhere in the list, including the one just toggled, makes
-                // select-all show as unticked.
-                if(!Result.CheckBoxFlag)
+                // Any unticked item anywhere in the list that is not sold out, including the one
+                // just toggled, makes select-all show as unticked.
+                if(!Result.CheckBoxFlag && !Result.RepertoryCount.Equals(0))
                 {
                     Inumber = 1;
                 }
@@ -641,6 +638,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     productGrid.Children.Add(grid);
+                    ihud.Dismiss();
                 });
             };
             am.Cancel += (obj, ee) =>
@@ -652,9 +650,6 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 });
             };
             NetHelper.GetStringByUrl(uri, am);
-            // This is queued as soon as the request starts and does not wait for it to finish, so
-            // the loading message can close before the suggestions arrive.
-            Device.BeginInvokeOnMainThread(() => ihud.Dismiss());
         }
         protected override bool OnBackButtonPressed()
         { //重写返回按钮 
