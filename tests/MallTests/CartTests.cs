@@ -209,6 +209,10 @@ namespace MallTests
             mall.Do("tap btn_Buy");
             mall.Do("tap Stack_Address");
             mall.Do("row listView 1");
+            mall.Do("tap Stack_Address");
+            mall.Do("tap btnAdd");
+            mall.FillAddress("王五", "13512345678", "车公庙泰然九路1号", 0, 1);
+            Assert.Contains("Label lbl_UserName \"张丽\"", mall.Screen("tap btn_Submit"));
             string screen = mall.Screen("tap + 0");
             Assert.Contains("Label lbl_UserName \"张丽\"", screen);
             mall.Do("tap Stack_zfb");

@@ -1919,7 +1919,9 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                 MemberAddress model = JsonConvert.DeserializeObject<MemberAddress>(job["Data"].ToString());
 
-                if (model != null)
+                // Once an address's code is set (the default's or a picked one's), that address stays
+                // shown when the page appears again.
+                if (model != null && string.IsNullOrEmpty(cAddressCode) && string.IsNullOrEmpty(oAddressCode))
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -1932,7 +1934,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         Stack_Address.IsVisible = true;
                     });
                 }
-                else
+                else if (model == null)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
