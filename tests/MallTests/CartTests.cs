@@ -202,7 +202,7 @@ namespace MallTests
         }
 
         [Fact]
-        public void OrderDetail_APickedAddressStaysWhenTheQuantityChanges()
+        public void OrderDetail_APickedAddressStaysWhenAnotherIsAddedOrTheQuantityChanges()
         {
             using var mall = Cart("13800138000", "abc123456");
             mall.Do("tap img_Product 2");
