@@ -611,7 +611,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         string TradeID = dateTime.ToString("yyyyMMddHHmmssff");
 
                         var query = shopp.GroupBy(x => x.ShopID, x => x)
-                         .Select(x => new c<string, decimal>(x.Key, x.Sum(s => s.BuyPrice * s.BuyNumber)));
+                         .Select(x => new ShopAmount<string, decimal>(x.Key, x.Sum(s => s.BuyPrice * s.BuyNumber)));
 
                         StringBuilder sb = new StringBuilder();
 
@@ -778,7 +778,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         string TradeID = dateTime.ToString("yyyyMMddHHmmssff");
 
                         var query = shopp.GroupBy(x => x.ShopID, x => x)
-                         .Select(x => new c<string, decimal>(x.Key, x.Sum(s => s.BuyPrice * s.BuyNumber)));
+                         .Select(x => new ShopAmount<string, decimal>(x.Key, x.Sum(s => s.BuyPrice * s.BuyNumber)));
 
                         StringBuilder sb = new StringBuilder();
 
@@ -942,7 +942,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                         string TradeID = dateTime.ToString("yyyyMMddHHmmssff");
 
                         var query = shopp.GroupBy(x => x.ShopID, x => x)
-                         .Select(x => new c<string, decimal>(x.Key, x.Sum(s => s.BuyPrice * s.BuyNumber)));
+                         .Select(x => new ShopAmount<string, decimal>(x.Key, x.Sum(s => s.BuyPrice * s.BuyNumber)));
 
                         StringBuilder sb = new StringBuilder();
 

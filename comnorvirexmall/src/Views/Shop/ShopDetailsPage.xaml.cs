@@ -380,12 +380,12 @@ namespace com.norvirex.mall.Views.Shop
                     {
                         lab_NoShop.IsVisible = false;
                         HasData = true;
-                        List<Tupleb<Guid, string, string, decimal, decimal>> bes = products
+                        List<ProductCell<Guid, string, string, decimal, decimal>> bes = products
                             .Where((d, index) => index % 2 == 0)
-                            .Select(d => new Tupleb<Guid, string, string, decimal, decimal>(d.Guid, d.ThumbImage, d.Name, d.ShopPrice, d.MarketPrice)).ToList();
-                        List<Tupleb<Guid, string, string, decimal, decimal>> bes1 = products
+                            .Select(d => new ProductCell<Guid, string, string, decimal, decimal>(d.Guid, d.ThumbImage, d.Name, d.ShopPrice, d.MarketPrice)).ToList();
+                        List<ProductCell<Guid, string, string, decimal, decimal>> bes1 = products
                             .Where((d, index) => index % 2 != 0)
-                            .Select(d => new Tupleb<Guid, string, string, decimal, decimal>(d.Guid, d.ThumbImage, d.Name, d.ShopPrice, d.MarketPrice)).ToList();
+                            .Select(d => new ProductCell<Guid, string, string, decimal, decimal>(d.Guid, d.ThumbImage, d.Name, d.ShopPrice, d.MarketPrice)).ToList();
 
 
 

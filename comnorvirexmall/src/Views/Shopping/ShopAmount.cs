@@ -3,9 +3,9 @@ namespace com.norvirex.mall.Views.Shopping
     /// <summary>
     /// 按店铺分组的购物车：店铺ID与该店铺的商品金额
     /// </summary>
-    public class c<TKey, TValue>
+    public class ShopAmount<TKey, TValue>
     {
-        public c(TKey key, TValue amount)
+        public ShopAmount(TKey key, TValue amount)
         {
             Key = key;
             BuyAmount = amount;

@@ -3,9 +3,9 @@ namespace com.norvirex.mall.Views.Index
     /// <summary>
     /// 商品格子：Guid、缩略图、名称、售价、市场价
     /// </summary>
-    public class Tupleb<T1, T2, T3, T4, T5>
+    public class ProductCell<T1, T2, T3, T4, T5>
     {
-        public Tupleb(T1 guid, T2 image, T3 name, T4 price, T5 marketPrice)
+        public ProductCell(T1 guid, T2 image, T3 name, T4 price, T5 marketPrice)
         {
             Guid = guid;
             sImage = image;
