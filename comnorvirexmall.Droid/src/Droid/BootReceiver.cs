@@ -17,8 +17,8 @@ namespace com.norvirex.mall.Droid
         public override void OnReceive(Context context, Intent intent)
         {
             Toast.MakeText(context, "接收到开机广播", ToastLength.Long).Show();
-            Intent service = context.PackageManager.GetLaunchIntentForPackage("com.norvirex.mall");
-            context.StartActivity(service.AddFlags(ActivityFlags.NewTask));
+            Intent launchIntent = context.PackageManager.GetLaunchIntentForPackage("com.norvirex.mall");
+            context.StartActivity(launchIntent.AddFlags(ActivityFlags.NewTask));
         }
     }
 }

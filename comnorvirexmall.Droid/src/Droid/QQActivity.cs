@@ -147,8 +147,7 @@ namespace com.norvirex.mall.Droid
                         if (t.Status == TaskStatus.RanToCompletion)
                         {
 
-                            string Data = t.Result;
-                            JObject Login_Obj = NetHelper.LoadTryTwo(Data);
+                            JObject Login_Obj = NetHelper.LoadTryTwo(t.Result);
                             if (!string.IsNullOrEmpty(Login_Obj.ToString()))
                             {
                                 if (Login_Obj["return"]?.ToString() == "200")

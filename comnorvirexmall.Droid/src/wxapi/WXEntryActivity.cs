@@ -40,10 +40,10 @@ namespace com.norvirex.mall.wxapi
                         case BaseResp.ErrCode.ErrOk:
 
                             string code = ((SendAuth.Resp)resp).Code;
-                            string url = GetToken(code);
+                            string tokenResponse = GetToken(code);
                             
-                            JObject jsonTokenObj = Helpers.NetHelper.LoadTryTwo(url);
-                            if (!string.IsNullOrEmpty(jsonTokenObj.ToString()) && url.Contains("errcode"))
+                            JObject jsonTokenObj = Helpers.NetHelper.LoadTryTwo(tokenResponse);
+                            if (!string.IsNullOrEmpty(jsonTokenObj.ToString()) && tokenResponse.Contains("errcode"))
                             {
                                 Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + jsonTokenObj["errmsg"].ToString(), Android.Widget.ToastLength.Short).Show();
                                 Finish();
@@ -51,11 +51,11 @@ namespace com.norvirex.mall.wxapi
                             }
                             string token = jsonTokenObj["access_token"].ToString();
                             string openId = jsonTokenObj["openid"].ToString();
-                            string url2 = GetUserInfo(token, openId);
-                            JObject jsonObj = Helpers.NetHelper.LoadTryTwo(url2);
+                            string userInfoResponse = GetUserInfo(token, openId);
+                            JObject jsonObj = Helpers.NetHelper.LoadTryTwo(userInfoResponse);
                             if (!string.IsNullOrEmpty(jsonObj.ToString()))
                             {
-                                if (url2.Contains("errcode"))
+                                if (userInfoResponse.Contains("errcode"))
                                 {
                                     Android.Widget.Toast.MakeText(Xamarin.Forms.Forms.Context, "登录错误:" + jsonObj["errmsg"].ToString(), Android.Widget.ToastLength.Short).Show();
                                     Finish();
@@ -81,8 +81,7 @@ namespace com.norvirex.mall.wxapi
                                     }
                                     if (t.Status == TaskStatus.RanToCompletion)
                                     {
-                                        string Result = t.Result;
-                                        JObject Login_Obj = Helpers.NetHelper.LoadTryTwo(Result);
+                                        JObject Login_Obj = Helpers.NetHelper.LoadTryTwo(t.Result);
                                         if (!string.IsNullOrEmpty(Login_Obj.ToString()))
                                         {
                                             if (Login_Obj["return"]?.ToString() == "200")
@@ -373,8 +372,7 @@ namespace com.norvirex.mall.wxapi
             var url = string.Empty;
             url = Helpers.Common.wxApiDomain + "sns/oauth2/access_token?appid=" + WX_APP_ID + "&secret=" + WX_APP_SECRET + "&code=" + code + "&grant_type=authorization_code";
 
-            string contentString = webClient.DownloadString(url);
-            return contentString;
+            return webClient.DownloadString(url);
         }
 
         /// <summary>
@@ -387,8 +385,7 @@ namespace com.norvirex.mall.wxapi
         {
             var url = string.Empty;
             url = Helpers.Common.wxApiDomain + "sns/userinfo?access_token=" + token + "&openid=" + openid ?? "";
-            string contentString = webClient.DownloadString(url);
-            return contentString;
+            return webClient.DownloadString(url);
         }
     }
 }
