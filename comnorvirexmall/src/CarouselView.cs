@@ -321,15 +321,15 @@ namespace com.norvirex.mall
                 return;
             }
 
-            int aa = CarouselIndex + 1;
+            int newIndex = CarouselIndex + 1;
 
             // Past the last page, wraps to 0 when looping (3 pages: index 2 goes to 0), otherwise
             // nothing moves.
-            if (aa >= ViewList.Count) {
+            if (newIndex >= ViewList.Count) {
                 //如果支持无限循环
                 if (CarouselLoop)
                 {
-                    aa = 0;
+                    newIndex = 0;
                 }
                 else {
                     return;
@@ -338,12 +338,12 @@ namespace com.norvirex.mall
 
             
             // Set before the animation starts, so the dots change at once.
-            CarouselIndex = aa;
+            CarouselIndex = newIndex;
 
-            double aa_w = - 1 * cv_Center.Width;
+            double outX = - 1 * cv_Center.Width;
 
             //设置隐藏容器值
-            v2.Content = ViewList[aa];
+            v2.Content = ViewList[newIndex];
             //设置初始坐标
             v2.Layout(new Rectangle(cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
 
@@ -352,7 +352,7 @@ namespace com.norvirex.mall
             IsLayoutRunning = true;
             v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
             // Roles swap only after v1's move completes, on the main thread.
-            v1.LayoutTo(new Rectangle(aa_w, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
+            v1.LayoutTo(new Rectangle(outX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
                 Device.BeginInvokeOnMainThread(() => { vBool = !vBool; IsLayoutRunning = false; });
             });
             
@@ -367,7 +367,7 @@ namespace com.norvirex.mall
             if (ViewList.Count <= 1 || IsLayoutRunning) {
                 return;
             }
-            int aa = CarouselIndex - 1;
+            int newIndex = CarouselIndex - 1;
 
 
 
@@ -375,12 +375,12 @@ namespace com.norvirex.mall
 
             //左滑，View向右侧移动
 
-            if (aa < 0)
+            if (newIndex < 0)
             {
                 //如果支持无限循环
                 if (CarouselLoop)
                 {
-                    aa = ViewList.Count - 1;
+                    newIndex = ViewList.Count - 1;
                 }
                 else
                 {
@@ -389,20 +389,20 @@ namespace com.norvirex.mall
             }
 
             
-            CarouselIndex = aa;
+            CarouselIndex = newIndex;
 
             // Outgoing view leaves to the right.
-            double aa_w = cv_Center.Width;
+            double outX = cv_Center.Width;
 
 
             //设置隐藏容器值
-            v2.Content = ViewList[aa];
+            v2.Content = ViewList[newIndex];
             //设置初始坐标
             v2.Layout(new Rectangle(-1 * cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
 
             IsLayoutRunning = true;
             v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
-            v1.LayoutTo(new Rectangle(aa_w, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
+            v1.LayoutTo(new Rectangle(outX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
                 Device.BeginInvokeOnMainThread(() => { vBool = !vBool; IsLayoutRunning = false; });
             });
             

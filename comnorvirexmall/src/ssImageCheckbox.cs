@@ -18,8 +18,7 @@ namespace com.norvirex.mall
             // OnScreenTapped compares against this exact name, so any other stored value counts as
             // checked.
             this.Resources.Add("ImageName", "com.norvirex.mall.Images.checkbox_normal.png");
-            object img_Name = this.Resources["ImageName"];
-            image.Source = ImageSource.FromResource(img_Name.ToString());
+            image.Source = ImageSource.FromResource(this.Resources["ImageName"].ToString());
 
             var panel = new StackLayout
             {

@@ -487,10 +487,9 @@ namespace com.norvirex.mall.Controls
 			IsLayoutRunning = true;
 
 			cv_Right.TranslateTo(0, 0, Speed);
-			var ct = cv_Center.TranslateTo(-1 * (cv_Center.Width), 0, Speed);
 			// Runs after the center slide ends; the slot rotation has to happen on the main thread
 			// because it changes views.
-			var ac = ct.ContinueWith(t =>
+			cv_Center.TranslateTo(-1 * (cv_Center.Width), 0, Speed).ContinueWith(t =>
 			{
 				Device.BeginInvokeOnMainThread(() =>
 				{
@@ -547,8 +546,7 @@ namespace com.norvirex.mall.Controls
 			IsLayoutRunning = true;
 
 			cv_Left.TranslateTo(0, 0, Speed);
-			var ct = cv_Center.TranslateTo(cv_Center.Width, 0, Speed);
-			var ac = ct.ContinueWith(t =>
+			cv_Center.TranslateTo(cv_Center.Width, 0, Speed).ContinueWith(t =>
 			{
 				Device.BeginInvokeOnMainThread(() =>
 				{
