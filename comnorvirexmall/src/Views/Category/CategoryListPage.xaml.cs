@@ -401,12 +401,12 @@ namespace com.norvirex.mall.Views.Category
                     // Products are packed two per row. An even index starts a new row, and an odd
                     // index fills the right-hand fields of row i / 2. For example, 5 products give
                     // 3 rows, and the last row has only its left side filled.
-                    var s = new List<ProductList>();
+                    var rows = new List<ProductList>();
                     for (int i = 0; i < release.Count; i++)
                     {
                         if (i % 2 == 0)
                         {
-                            s.Add(release[i]);
+                            rows.Add(release[i]);
                         }
                         else
                         {
@@ -414,17 +414,17 @@ namespace com.norvirex.mall.Views.Category
                             // through State1 instead of being shown blank.
                             if (!string.IsNullOrEmpty(release[i].Name.ToString()))
                             {
-                                s[i / 2].Name1 = release[i].Name;
-                                s[i / 2].Guid1 = release[i].Guid;
-                                s[i / 2].OriginalImage1 = release[i].OriginalImage;
-                                s[i / 2].State1 = true;
-                                s[i / 2].ShopPriceMomey1 = release[i].ShopPriceMomey.ToString();
-                                s[i / 2].productData1 = release[i].productData;
-                                s[i / 2].Dail1 = release[i].Dail;
+                                rows[i / 2].Name1 = release[i].Name;
+                                rows[i / 2].Guid1 = release[i].Guid;
+                                rows[i / 2].OriginalImage1 = release[i].OriginalImage;
+                                rows[i / 2].State1 = true;
+                                rows[i / 2].ShopPriceMomey1 = release[i].ShopPriceMomey.ToString();
+                                rows[i / 2].productData1 = release[i].productData;
+                                rows[i / 2].Dail1 = release[i].Dail;
                             }
                             else
                             {
-                                s[i / 2].State1 = false;
+                                rows[i / 2].State1 = false;
                             }
                         }
                     }
@@ -436,7 +436,7 @@ namespace com.norvirex.mall.Views.Category
                             // The first page replaces the collection and rebinds the list. Later
                             // pages are appended to the bound collection so the scroll position is
                             // kept.
-                            ShopData = new ObservableCollection<ProductList>(s);
+                            ShopData = new ObservableCollection<ProductList>(rows);
                             list_Data.ItemsSource = ShopData;
                         });
                     }
@@ -446,7 +446,7 @@ namespace com.norvirex.mall.Views.Category
                         {
                             try
                             {
-                                foreach (var item in s)
+                                foreach (var item in rows)
                                 {
                                     ShopData.Add(item);
                                 }

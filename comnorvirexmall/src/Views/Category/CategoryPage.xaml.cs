@@ -125,8 +125,7 @@ namespace com.norvirex.mall.Views.Category
                 {
                     CategoryView categoryView = new CategoryView();
                     // Children are shown in ascending OrderID, whatever order the server sends.
-                    List<ProductCatagory> l = HttpResult.OrderBy(a => a.OrderID).ToList<ProductCatagory>();
-                    categoryView.Level2Data = l;
+                    categoryView.Level2Data = HttpResult.OrderBy(a => a.OrderID).ToList<ProductCatagory>();
                     // Only adding the view to vStack is marshalled to the main thread. The
                     // CategoryView is built in the completion callback.
                     Device.BeginInvokeOnMainThread(() =>
@@ -296,8 +295,8 @@ namespace com.norvirex.mall.Views.Category
                     var HttpResult = NetHelper.LoadTry<DataList>(senders, "DataList");
                     if (HttpResult.Count > 0)
                     {
-                        List<DataList> D = new List<DataList>();
-                        List<Brand> L = new List<Brand>();
+                        List<DataList> groups = new List<DataList>();
+                        List<Brand> logoBrands = new List<Brand>();
                         // The group named "pinpai" becomes the logo grid header. Every other group
                         // becomes a titled list of text links below it.
                         foreach (var item in HttpResult)
@@ -306,14 +305,14 @@ namespace com.norvirex.mall.Views.Category
                             {
                                 foreach (var pinpai in item.data)
                                 {
-                                    L.Add(pinpai);
+                                    logoBrands.Add(pinpai);
                                 }
                                 continue;
                             }
-                            D.Add(item);
+                            groups.Add(item);
                         }
                         #region Header
-                        Grid g = new Grid
+                        Grid headerGrid = new Grid
                         {
                             RowSpacing = 0,
                             ColumnSpacing = 2,
@@ -325,12 +324,12 @@ namespace com.norvirex.mall.Views.Category
                         // Logos are laid out three per row. For example, index 4 lands in column
                         // 1, row 1. Each side is (ScreenWidth - 130) / 3, so a 400 wide screen
                         // gives 90.
-                        for (int i = 0; i < L.Count; i++)
+                        for (int i = 0; i < logoBrands.Count; i++)
                         {
                             var tg = new TapGestureRecognizer();
                             // The brand is stored as BindingContext so the shared handler shape
                             // can recover it from the tapped sender.
-                            Image img = new Image { Source = L[i].Logo, Aspect = Aspect.AspectFit ,BindingContext= L[i],HeightRequest= (App.ScreenWidth - 130) / 3, WidthRequest = (App.ScreenWidth - 130) / 3, HorizontalOptions=LayoutOptions.FillAndExpand, VerticalOptions=LayoutOptions.FillAndExpand};
+                            Image img = new Image { Source = logoBrands[i].Logo, Aspect = Aspect.AspectFit ,BindingContext= logoBrands[i],HeightRequest= (App.ScreenWidth - 130) / 3, WidthRequest = (App.ScreenWidth - 130) / 3, HorizontalOptions=LayoutOptions.FillAndExpand, VerticalOptions=LayoutOptions.FillAndExpand};
                             img.GestureRecognizers.Add(tg);
                             tg.Tapped += (object sender, EventArgs e) =>
                             {
@@ -354,7 +353,7 @@ namespace com.norvirex.mall.Views.Category
                                     });
                                 }
                             };
-                            g.Children.Add(img, I_C, I_R);
+                            headerGrid.Children.Add(img, I_C, I_R);
                             I_C++;
                             // Once the column passes 2, it wraps to column 0 on the next row.
                             if (I_C > 2)
@@ -363,22 +362,22 @@ namespace com.norvirex.mall.Views.Category
                                 I_R++;
                             }
                         }
-                        Stack_Header.Children.Add(g);
+                        Stack_Header.Children.Add(headerGrid);
                         #endregion
 
                         #region Content
-                        StackLayout s = new StackLayout
+                        StackLayout contentStack = new StackLayout
                         {
                             Padding = new Thickness(15, 20, 0, 0),
                             Spacing = 0,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand
                         };
-                        for (int i = 0; i < D.Count; i++)
+                        for (int i = 0; i < groups.Count; i++)
                         {
                             Label l_nmae = new Label
                             {
-                                Text = "  " + D[i].name,
+                                Text = "  " + groups[i].name,
                                 TextColor = Color.Black,
                                 FontAttributes = FontAttributes.Bold,
                                 FontSize = Controls.Style.FontSize,
@@ -387,19 +386,19 @@ namespace com.norvirex.mall.Views.Category
                                 VerticalOptions=LayoutOptions.Fill,
                                 VerticalTextAlignment=TextAlignment.Center
                             };
-                            s.Children.Add(l_nmae);
-                            for (int j = 0; j < D[i].data.Count; j++)
+                            contentStack.Children.Add(l_nmae);
+                            for (int j = 0; j < groups[i].data.Count; j++)
                             {
                                 var tg = new TapGestureRecognizer();
                                 Label label = new Label
                                 {
-                                    Text = D[i].data[j].Name,
+                                    Text = groups[i].data[j].Name,
                                     FontSize = Controls.Style.ThreeFontSize,
                                     BackgroundColor = Color.Transparent,
                                     TextColor = Color.Black,
                                     HeightRequest = 30,
                                     VerticalOptions=LayoutOptions.Fill,
-                                    VerticalTextAlignment=TextAlignment.Center    ,BindingContext=D[i].data[j],
+                                    VerticalTextAlignment=TextAlignment.Center    ,BindingContext=groups[i].data[j],
                                 };
                                 label.GestureRecognizers.Add(tg);
                                 // Same routing as the logo taps: open the shop by WebSite first,
@@ -423,10 +422,10 @@ namespace com.norvirex.mall.Views.Category
                                          });
                                      }
                                  };
-                                s.Children.Add(label);
+                                contentStack.Children.Add(label);
                             }
                         }
-                        Stack_Concent.Children.Add(s);
+                        Stack_Concent.Children.Add(contentStack);
                         #endregion    
                     }
                     else

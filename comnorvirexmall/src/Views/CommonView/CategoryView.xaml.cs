@@ -61,8 +61,8 @@ namespace com.norvirex.mall.Views.CommonView
             {
                 // This handler may run off the UI thread, so every view change below goes through
                 // BeginInvokeOnMainThread, and the labels and grid are only attached there.
-                List<CatagoryNew> causes = NetHelper.LoadTry<CatagoryNew>(senders, "productcatagory");
-                if (causes.Count > 0)
+                List<CatagoryNew> categoryRows = NetHelper.LoadTry<CatagoryNew>(senders, "productcatagory");
+                if (categoryRows.Count > 0)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -89,20 +89,20 @@ namespace com.norvirex.mall.Views.CommonView
                     // for example, four records give a four-row grid.
                     int row = 0;
                     int column = 0;
-                    for (int j = 0; j < causes.Count; j++)
+                    for (int j = 0; j < categoryRows.Count; j++)
                     {
                         //第一列
-                        if (causes[j].Name1 != null)
+                        if (categoryRows[j].Name1 != null)
                         {
                             // The category code rides in ClassId so the shared tap handler can
                             // read it back from the tapped label.
                             Label lbl_1 = new Label
                             {
-                                Text = causes[j].Name1,
+                                Text = categoryRows[j].Name1,
                                 BackgroundColor = Color.White,
                                 VerticalOptions = LayoutOptions.Fill,
                                 HeightRequest = 30,
-                                ClassId = causes[j].code1,
+                                ClassId = categoryRows[j].code1,
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
@@ -126,11 +126,11 @@ namespace com.norvirex.mall.Views.CommonView
                             // three-column shape with no tap target there.
                             Label lbl_1 = new Label
                             {
-                                Text = causes[j].Name1,
+                                Text = categoryRows[j].Name1,
                                 BackgroundColor = Color.White,
                                 VerticalOptions = LayoutOptions.Fill,
                                 HeightRequest = 30,
-                                ClassId = causes[j].code1,
+                                ClassId = categoryRows[j].code1,
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
@@ -141,15 +141,15 @@ namespace com.norvirex.mall.Views.CommonView
                         }
 
                         //第二列
-                        if (causes[j].Name2 != null)
+                        if (categoryRows[j].Name2 != null)
                         {
                             Label lbl_2 = new Label
                             {
-                                Text = causes[j].Name2,
+                                Text = categoryRows[j].Name2,
                                 BackgroundColor = Color.White,
                                 VerticalOptions = LayoutOptions.Fill,
                                 HeightRequest = 30,
-                                ClassId = causes[j].code2,
+                                ClassId = categoryRows[j].code2,
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
@@ -169,11 +169,11 @@ namespace com.norvirex.mall.Views.CommonView
                         {
                             Label lbl_2 = new Label
                             {
-                                Text = causes[j].Name2,
+                                Text = categoryRows[j].Name2,
                                 BackgroundColor = Color.White,
                                 VerticalOptions = LayoutOptions.Fill,
                                 HeightRequest = 30,
-                                ClassId = causes[j].code2,
+                                ClassId = categoryRows[j].code2,
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
@@ -184,15 +184,15 @@ namespace com.norvirex.mall.Views.CommonView
                         }
 
                         //第三列
-                        if (causes[j].Name3 != null)
+                        if (categoryRows[j].Name3 != null)
                         {
                             Label lbl_3 = new Label
                             {
-                                Text = causes[j].Name3,
+                                Text = categoryRows[j].Name3,
                                 BackgroundColor = Color.White,
                                 VerticalOptions = LayoutOptions.Fill,
                                 HeightRequest = 30,
-                                ClassId = causes[j].code3,
+                                ClassId = categoryRows[j].code3,
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
@@ -212,11 +212,11 @@ namespace com.norvirex.mall.Views.CommonView
                         {
                             Label lbl_3 = new Label
                             {
-                                Text = causes[j].Name3,
+                                Text = categoryRows[j].Name3,
                                 BackgroundColor = Color.White,
                                 VerticalOptions = LayoutOptions.Fill,
                                 HeightRequest = 30,
-                                ClassId = causes[j].code3,
+                                ClassId = categoryRows[j].code3,
                                 VerticalTextAlignment = TextAlignment.Center,
                                 HorizontalTextAlignment = TextAlignment.Center,
                                 TextColor = Color.FromHex("#555555"),
