@@ -98,14 +98,14 @@ namespace com.norvirex.mall.Views.ImagePage
                 lblNoResult.IsVisible = false;
                 // Even-indexed products fill the left column and odd-indexed ones the right. Five
                 // products give three cards on the left (0, 2, 4) and two on the right (1, 3).
-                var t1 = datas.Where((d, i) => i % 2 == 0).Select(d => new { d.Guid, sImage = d.ThumbImage, d.Name, shopPrice = d.ShopPrice, d.MarketPrice }).ToList();
-                var t2 = datas.Where((d, i) => i % 2 != 0).Select(d => new { d.Guid, sImage = d.ThumbImage, d.Name, shopPrice = d.ShopPrice, d.MarketPrice }).ToList();
-                // pageIndex starts at 1 and is never changed in the shown code, so this branch
+                var leftProducts = datas.Where((d, i) => i % 2 == 0).Select(d => new { d.Guid, sImage = d.ThumbImage, d.Name, shopPrice = d.ShopPrice, d.MarketPrice }).ToList();
+                var rightProducts = datas.Where((d, i) => i % 2 != 0).Select(d => new { d.Guid, sImage = d.ThumbImage, d.Name, shopPrice = d.ShopPrice, d.MarketPrice }).ToList();
+                // pageIndex starts at 1 and is never changed, so this branch
                 // always runs when data arrives.
                 if (pageIndex > 0)
                 {
-                    Grid G = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill };
-                    for (int i = 0; i < t1.Count; i++)
+                    Grid leftGrid = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill };
+                    for (int i = 0; i < leftProducts.Count; i++)
                     {
                         RelativeLayout RL = new RelativeLayout();
                         StackLayout St = new StackLayout()
@@ -114,7 +114,7 @@ namespace com.norvirex.mall.Views.ImagePage
                             Children = {
                                 new Image() {
 
-                                Source=t1[i].sImage,
+                                Source=leftProducts[i].sImage,
                                 HeightRequest= ( App.ScreenWidth-20)/2-30,
                                 WidthRequest = ( App.ScreenWidth-20)/2-50,
                                 Aspect=Aspect.Fill,
@@ -126,7 +126,7 @@ namespace com.norvirex.mall.Views.ImagePage
                                         new MultiLineLabel()
                                 {
 
-                                    Text = t1[i].Name,
+                                    Text = leftProducts[i].Name,
                                     TextColor = Color.Black,
                                     VerticalTextAlignment=TextAlignment.Center,
                                     FontSize=com.norvirex.mall.Controls.Style.TwoFontSize,
@@ -136,7 +136,7 @@ namespace com.norvirex.mall.Views.ImagePage
                                 new Label()
                                 {
 
-                                    Text = "¥"+t1[i].MarketPrice.ToString("0.##"),
+                                    Text = "¥"+leftProducts[i].MarketPrice.ToString("0.##"),
                                     TextColor=Color.Black,
                                     VerticalTextAlignment=TextAlignment.Center,
                                     HorizontalTextAlignment=TextAlignment.Start,
@@ -148,7 +148,7 @@ namespace com.norvirex.mall.Views.ImagePage
                                 new Label()
                                 {
 
-                                    Text = t1[i].Guid.ToString(),
+                                    Text = leftProducts[i].Guid.ToString(),
                                     IsVisible=false
                                 },
 
@@ -166,7 +166,7 @@ namespace com.norvirex.mall.Views.ImagePage
                             Children = {
                                  new Label()
                                 {
-                                    Text = "¥"+t1[i].shopPrice.ToString("0.##"),
+                                    Text = "¥"+leftProducts[i].shopPrice.ToString("0.##"),
                                     TextColor = Color.White,
                                     HorizontalTextAlignment=TextAlignment.Center,
                                      VerticalTextAlignment=TextAlignment.Start,
@@ -213,7 +213,7 @@ namespace com.norvirex.mall.Views.ImagePage
                         };
                         // One card per row in column 0 of this column's grid. Row i holds the i-th
                         // even-indexed product.
-                        G.Children.Add(outerStack, 0, i);
+                        leftGrid.Children.Add(outerStack, 0, i);
 
                         // Each card gets its own recognizer, attached to St. This is why the
                         // handler can cast the sender to StackLayout.
@@ -235,10 +235,10 @@ namespace com.norvirex.mall.Views.ImagePage
 
                     // Each call appends a new grid to the column stacks, rather than replacing
                     // what is there.
-                    stack_l.Children.Add(G);
+                    stack_l.Children.Add(leftGrid);
 
-                    Grid G1 = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill };
-                    for (int i = 0; i < t2.Count; i++)
+                    Grid rightGrid = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Fill };
+                    for (int i = 0; i < rightProducts.Count; i++)
                     {
                         StackLayout St = new StackLayout()
                         {
@@ -246,7 +246,7 @@ namespace com.norvirex.mall.Views.ImagePage
                             Children = {
                                 new Image() {
 
-                                Source=t2[i].sImage,
+                                Source=rightProducts[i].sImage,
                                 HeightRequest= ( App.ScreenWidth-20)/2-30,
                                 WidthRequest = ( App.ScreenWidth-20)/2-50,
                                 Aspect=Aspect.Fill,
@@ -258,7 +258,7 @@ namespace com.norvirex.mall.Views.ImagePage
                                         new MultiLineLabel()
                                 {
 
-                                    Text = t2[i].Name,
+                                    Text = rightProducts[i].Name,
                                     TextColor = Color.Black,
                                     VerticalTextAlignment=TextAlignment.Center,
                                     FontSize=com.norvirex.mall.Controls.Style.TwoFontSize,
@@ -268,7 +268,7 @@ namespace com.norvirex.mall.Views.ImagePage
                                 new Label()
                                 {
 
-                                    Text = "¥"+t2[i].MarketPrice.ToString("0.##"),
+                                    Text = "¥"+rightProducts[i].MarketPrice.ToString("0.##"),
                                     TextColor=Color.Black,
                                     VerticalTextAlignment=TextAlignment.Center,
                                     HorizontalTextAlignment=TextAlignment.Start,
@@ -280,7 +280,7 @@ namespace com.norvirex.mall.Views.ImagePage
                                 new Label()
                                 {
 
-                                    Text = t2[i].Guid.ToString(),
+                                    Text = rightProducts[i].Guid.ToString(),
                                     IsVisible=false
                                 },
 
@@ -299,7 +299,7 @@ namespace com.norvirex.mall.Views.ImagePage
                             Children = {
                                  new Label()
                                 {
-                                    Text = "¥"+t2[i].shopPrice.ToString("0.##"),
+                                    Text = "¥"+rightProducts[i].shopPrice.ToString("0.##"),
                                     TextColor = Color.White,
                                     HorizontalTextAlignment=TextAlignment.Center,
                                      VerticalTextAlignment=TextAlignment.Start,
@@ -339,7 +339,7 @@ namespace com.norvirex.mall.Views.ImagePage
                             Padding = new Thickness(1, 1, 1, 1),
                             BackgroundColor = Color.FromHex("#f0f0f0"),
                         };
-                        G1.Children.Add(outerStack, 0, i);
+                        rightGrid.Children.Add(outerStack, 0, i);
 
                         TapGestureRecognizer tgr = new TapGestureRecognizer();
                         tgr.Tapped += (sender, e) =>
@@ -355,7 +355,7 @@ namespace com.norvirex.mall.Views.ImagePage
                         St.GestureRecognizers.Add(tgr);
 
                     }
-                    stack_r.Children.Add(G1);
+                    stack_r.Children.Add(rightGrid);
                     // The column stacks are the same instances on every call. They are added to
                     // searchList here, after their grids are filled.
                     searchList.Children.Add(stack_l);

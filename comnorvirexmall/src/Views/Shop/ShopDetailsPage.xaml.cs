@@ -78,8 +78,7 @@ namespace com.norvirex.mall.Views.Shop
         {
             if (LoginClass.IsLogin)
             {
-                string Voucher = VoucherGuid;
-                string url = Common.appDomain + "addmembervoucher/?memloginid=" + LoginClass.Login_MemLoginID + "&VoucherGuid=" + Voucher;
+                string url = Common.appDomain + "addmembervoucher/?memloginid=" + LoginClass.Login_MemLoginID + "&VoucherGuid=" + VoucherGuid;
                 string Release = "";
                 AsyncMsg asyncm = new AsyncMsg();
                 asyncm.Completion += (async, ess) =>
@@ -88,7 +87,7 @@ namespace com.norvirex.mall.Views.Shop
                     {
                         Release = async.ToString();
                         Newtonsoft.Json.Linq.JObject jo = NetHelper.LoadTryTwo(Release);
-                        string RoleName = jo["result"].ToString();
+                        string resultCode = jo["result"].ToString();
                         if (!string.IsNullOrEmpty(jo.ToString())&&jo["result"].ToString()=="0")
                         {
                             Device.BeginInvokeOnMainThread(() =>
@@ -249,7 +248,7 @@ namespace com.norvirex.mall.Views.Shop
                         {
                             grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(App.ScreenWidth / 7) });
                         }
-                        int rowGrid = 0;
+                        int columnIndex = 0;
                         int rowIndex = 0;
                         for (int i = 0; i < cates.Count; i++)
                         {
@@ -266,11 +265,11 @@ namespace com.norvirex.mall.Views.Shop
                                 FontSize = 10,
                             };
                             serck.Children.Add(labCateName);
-                            grid.Children.Add(serck, rowGrid, rowIndex);
-                            rowGrid++;
-                            if (rowGrid > 5)
+                            grid.Children.Add(serck, columnIndex, rowIndex);
+                            columnIndex++;
+                            if (columnIndex > 5)
                             {
-                                rowGrid = 0;
+                                columnIndex = 0;
                                 rowIndex++;
                             }
 
@@ -278,9 +277,9 @@ namespace com.norvirex.mall.Views.Shop
                             serck.GestureRecognizers.Add(tap);
                             tap.Tapped += (senders, e) =>
                             {
-                                var e1 = (ShopProductCategory)((StackLayout)senders).BindingContext;
-                                Code = e1.Code;
-                                MemLoginID = e1.MemLoginID;
+                                var category = (ShopProductCategory)((StackLayout)senders).BindingContext;
+                                Code = category.Code;
+                                MemLoginID = category.MemLoginID;
                                 stak_fenglei.IsVisible = false;
                                 stak_bg.IsVisible = false;
                                 list_DownMoney.IsVisible = false;
@@ -380,20 +379,20 @@ namespace com.norvirex.mall.Views.Shop
                     {
                         lab_NoShop.IsVisible = false;
                         HasData = true;
-                        List<ProductCell<Guid, string, string, decimal, decimal>> bes = products
+                        List<ProductCell<Guid, string, string, decimal, decimal>> leftProducts = products
                             .Where((d, index) => index % 2 == 0)
                             .Select(d => new ProductCell<Guid, string, string, decimal, decimal>(d.Guid, d.ThumbImage, d.Name, d.ShopPrice, d.MarketPrice)).ToList();
-                        List<ProductCell<Guid, string, string, decimal, decimal>> bes1 = products
+                        List<ProductCell<Guid, string, string, decimal, decimal>> rightProducts = products
                             .Where((d, index) => index % 2 != 0)
                             .Select(d => new ProductCell<Guid, string, string, decimal, decimal>(d.Guid, d.ThumbImage, d.Name, d.ShopPrice, d.MarketPrice)).ToList();
 
 
 
-                        Grid g = new Grid()
+                        Grid leftGrid = new Grid()
                         {
                             RowSpacing = 10
                         };
-                        for (int i = 0; i < bes.Count; i++)
+                        for (int i = 0; i < leftProducts.Count; i++)
                         {
                             StackLayout summ = new StackLayout()
                             {
@@ -401,7 +400,7 @@ namespace com.norvirex.mall.Views.Shop
                             };
                             summ.Children.Add(new Image()
                             {
-                                Source = bes[i].sImage,
+                                Source = leftProducts[i].sImage,
                                 HeightRequest = (App.ScreenWidth - 20) / 2 - 30,
                                 Aspect = Aspect.Fill
                             });
@@ -411,7 +410,7 @@ namespace com.norvirex.mall.Views.Shop
                                 Children = {
                                     new Label()
                                     {
-                                        Text = bes[i].Name,
+                                        Text = leftProducts[i].Name,
                                         TextColor = Color.FromHex("#666666"),
                                         VerticalTextAlignment = TextAlignment.Center,
                                         FontSize = Controls.Style.TwoFontSize,
@@ -426,7 +425,7 @@ namespace com.norvirex.mall.Views.Shop
                                         {
                                             new Label()
                                             {
-                                                Text = "¥" +bes[i].shopPrice.ToString("0.##"),
+                                                Text = "¥" +leftProducts[i].shopPrice.ToString("0.##"),
                                                 HorizontalOptions = LayoutOptions.StartAndExpand,
                                                 FontSize = Controls.Style.DistributionFontSize,
                                                 TextColor = Color.FromHex("#c83015"),
@@ -438,10 +437,10 @@ namespace com.norvirex.mall.Views.Shop
                             });
                             summ.Children.Add(new Label()
                             {
-                                Text = bes[i].Guid.ToString(),
+                                Text = leftProducts[i].Guid.ToString(),
                                 IsVisible = false
                             });
-                            g.Children.Add(summ, 0, i);
+                            leftGrid.Children.Add(summ, 0, i);
                             TapGestureRecognizer tap = new TapGestureRecognizer();
                             summ.GestureRecognizers.Add(tap);
                             tap.Tapped += (sender, e) =>
@@ -451,12 +450,12 @@ namespace com.norvirex.mall.Views.Shop
                             };
                         }
 
-                        stack_l.Children.Add(g);
-                        Grid g1 = new Grid()
+                        stack_l.Children.Add(leftGrid);
+                        Grid rightGrid = new Grid()
                         {
                             RowSpacing = 10
                         };
-                        for (int i = 0; i < bes1.Count; i++)
+                        for (int i = 0; i < rightProducts.Count; i++)
                         {
                             StackLayout summ = new StackLayout()
                             {
@@ -464,7 +463,7 @@ namespace com.norvirex.mall.Views.Shop
                             };
                             summ.Children.Add(new Image()
                             {
-                                Source = bes1[i].sImage,
+                                Source = rightProducts[i].sImage,
                                 HeightRequest = (App.ScreenWidth - 20) / 2 - 30,
                                 Aspect = Aspect.Fill
                             });
@@ -474,7 +473,7 @@ namespace com.norvirex.mall.Views.Shop
                                 Children = {
                                     new Label()
                                     {
-                                        Text = bes1[i].Name,
+                                        Text = rightProducts[i].Name,
                                         TextColor = Color.FromHex("#666666"),
                                         VerticalTextAlignment = TextAlignment.Center,
                                         FontSize = Controls.Style.TwoFontSize,
@@ -489,7 +488,7 @@ namespace com.norvirex.mall.Views.Shop
                                         {
                                             new Label()
                                             {
-                                                Text = "¥" +bes1[i].shopPrice.ToString("0.##"),
+                                                Text = "¥" +rightProducts[i].shopPrice.ToString("0.##"),
                                                 HorizontalOptions = LayoutOptions.StartAndExpand,
                                                 FontSize = Controls.Style.DistributionFontSize,
                                                 TextColor = Color.FromHex("#c83015"),
@@ -501,10 +500,10 @@ namespace com.norvirex.mall.Views.Shop
                             });
                             summ.Children.Add(new Label()
                             {
-                                Text = bes1[i].Guid.ToString(),
+                                Text = rightProducts[i].Guid.ToString(),
                                 IsVisible = false
                             });
-                            g1.Children.Add(summ, 0, i);
+                            rightGrid.Children.Add(summ, 0, i);
                             TapGestureRecognizer tap = new TapGestureRecognizer();
                             tap.Tapped += (sender, e) =>
                             {
@@ -514,7 +513,7 @@ namespace com.norvirex.mall.Views.Shop
                             summ.GestureRecognizers.Add(tap);
                         }
 
-                        stack_r.Children.Add(g1);
+                        stack_r.Children.Add(rightGrid);
                         // The two columns join the results panel once, on the first load with products.
                         if (!searchList.Children.Contains(stack_l))
                         {

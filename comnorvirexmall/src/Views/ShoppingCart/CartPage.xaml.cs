@@ -18,7 +18,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
         /// True while the select-all toggle is on. Btn_CheckAll_Clicked flips it, so the next tap
         /// on select-all does the opposite.
         /// </summary>
-        bool hasData;
+        bool allChecked;
         TapGestureRecognizer tgr = new TapGestureRecognizer();
         /// <summary>
         /// Backing list for the loaded cart pages. Setting Shopping to null makes the next read
@@ -84,7 +84,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
         /// </summary>
         private void Btn_CheckAll_Clicked(object sender, EventArgs e)
         {
-            if (hasData)
+            if (allChecked)
             {
                 foreach (Models.ShoppingCart shoppingCart in Shopping)
                 {
@@ -93,7 +93,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 }
                 img_CheckAll.Source = "icon_CarNoCheck.png";
                 MomenySum();
-                hasData = false;
+                allChecked = false;
             }
             else
             {
@@ -107,7 +107,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                 }
                 img_CheckAll.Source = "icon_Check.png";
                 MomenySum();
-                hasData = true;
+                allChecked = true;
             }
         }
 
@@ -180,7 +180,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             ihud.Show_Success("删除成功");
                             lbl_Total.Text = "合计：¥0";
                             btn_Settlement.Text = "去结算(0)";
-                            hasData = false;
+                            allChecked = false;
                             // On success the list is reloaded from page 1 and not patched in
                             // place, because the server now holds the true cart.
                             Shopping = null;
@@ -251,7 +251,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             lbl_Total.Text = "合计：¥0";
                             btn_Settlement.Text = "去结算(0)";
                             img_CheckAll.Source = "icon_CarNoCheck.png";
-                            hasData = false;
+                            allChecked = false;
                             Shopping = null;
                             listView.ItemsSource = null;
                             PageIndex = 1;
@@ -270,7 +270,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
                             lbl_Total.Text = "合计：¥0";
                             btn_Settlement.Text = "去结算(0)";
                             img_CheckAll.Source = "icon_CarNoCheck.png";
-                            hasData = false;
+                            allChecked = false;
                             Shopping = null;
                             listView.ItemsSource = null;
                             PageIndex = 1;
@@ -321,7 +321,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
             lbl_Total.Text = "合计：¥0";
             btn_Settlement.Text = "去结算(0)";
             img_CheckAll.Source = "icon_CarNoCheck.png";
-            hasData = false;
+            allChecked = false;
             listView.ItemsSource = null;
             Shopping = null;
             PageIndex = 1;
@@ -417,9 +417,8 @@ namespace com.norvirex.mall.Views.ShoppingCart
         {
             Models.ShoppingCart Shop = (Models.ShoppingCart)((Image)senders).BindingContext;
             Guid guid = Shop.Guid;
-            int? RepertoryCount = Shop.RepertoryCount;
             // RepertoryCount is int?, so a null stock is not treated as sold out here.
-            if (RepertoryCount.Equals(0))
+            if (Shop.RepertoryCount.Equals(0))
             {
                 Device.BeginInvokeOnMainThread(() => ihud.Show_Toast("亲，此商品已经售完。"));
                 return;
@@ -456,7 +455,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
             {
                 Device.BeginInvokeOnMainThread(() => img_CheckAll.Source = "icon_CarNoCheck.png");
             }
-            hasData = Inumber == 0;
+            allChecked = Inumber == 0;
             MomenySum();
         }
         private void Tap_Reduce(object senders, EventArgs e)
@@ -507,8 +506,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
         {
             Models.ShoppingCart Shop = (Models.ShoppingCart)((StackLayout)senders).BindingContext;
             Guid guid = Shop.Guid;
-            int? RepertoryCount = Shop.RepertoryCount;
-            if (RepertoryCount.Equals(0))
+            if (Shop.RepertoryCount.Equals(0))
             {
                 Device.BeginInvokeOnMainThread(() => ihud.Show_Toast("亲，此商品已经售完。"));
                 return;
@@ -538,10 +536,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
         /// </summary>
         private void MomenySum()
         {
-            decimal ShopPice = 0;
             // Nullable, because BuySum may be nullable. Adding a null BuySum makes the whole total
             // null, and the label then shows no amount.
-            decimal? Sum = ShopPice;
+            decimal? Sum = 0;
             int Number = 0;
             foreach (Models.ShoppingCart Result in Shopping)
             {
