@@ -84,8 +84,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             string APIURL = Common.appDomain + "daili/price/";
             AM.Completion += (Result, ee) =>
             {
-                string tage = Result.ToString();
-                JObject jObj = NetHelper.LoadTryTwo(tage);
+                JObject jObj = NetHelper.LoadTryTwo(Result.ToString());
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     this.img_Agentimg.Source = jObj["Data"]["ProductPIC"].ToString();
@@ -230,19 +229,19 @@ namespace com.norvirex.mall.Views.OrderDetail
             string mchId = "YOUR_WECHAT_MCH_ID";
             string outKey = "YOUR_WECHAT_API_KEY";
             int price = Convert.ToInt32(ProductPrice * 100);
-            Dictionary<string, string> _aDic = new Dictionary<string, string>();
-            _aDic.Add("appid", appId);
-            _aDic.Add("mch_id", mchId);
-            _aDic.Add("nonce_str", randomStr);
-            _aDic.Add("body", "乐购坊电子商城");
-            _aDic.Add("out_trade_no", OrderNo);
-            _aDic.Add("total_fee", price.ToString());
-            _aDic.Add("spbill_create_ip", "127.0.0.1");
-            _aDic.Add("notify_url", notifyUrl);
-            _aDic.Add("trade_type", "APP");
-            string aString = Common.GetSignContent(_aDic);
+            Dictionary<string, string> orderParams = new Dictionary<string, string>();
+            orderParams.Add("appid", appId);
+            orderParams.Add("mch_id", mchId);
+            orderParams.Add("nonce_str", randomStr);
+            orderParams.Add("body", "乐购坊电子商城");
+            orderParams.Add("out_trade_no", OrderNo);
+            orderParams.Add("total_fee", price.ToString());
+            orderParams.Add("spbill_create_ip", "127.0.0.1");
+            orderParams.Add("notify_url", notifyUrl);
+            orderParams.Add("trade_type", "APP");
+            string orderSignContent = Common.GetSignContent(orderParams);
             iCryptProvider Dependency = DependencyService.Get<iCryptProvider>(DependencyFetchTarget.GlobalInstance);
-            string sign = Dependency.GetMD5(aString + "&key=" + outKey).ToUpper();
+            string sign = Dependency.GetMD5(orderSignContent + "&key=" + outKey).ToUpper();
             NetHelper.Unifiedorder("<xml><appid>YOUR_WECHAT_APP_ID</appid><mch_id>YOUR_WECHAT_MCH_ID</mch_id><nonce_str>" + randomStr + "</nonce_str><sign>" + sign + "</sign><body>乐购坊电子商城</body><out_trade_no>" + OrderNo + "</out_trade_no> <total_fee>" + price.ToString() + "</total_fee><spbill_create_ip>127.0.0.1</spbill_create_ip><notify_url>" +
                 notifyUrl + "</notify_url><trade_type>APP</trade_type></xml>", Common.wxPayDomain + "pay/unifiedorder").ContinueWith(t =>
                 {
@@ -268,15 +267,15 @@ namespace com.norvirex.mall.Views.OrderDetail
                         string prepay_id = doc.Element("xml").Element("prepay_id").Value;
                         string nonce_str = doc.Element("xml").Element("nonce_str").Value;
                         string time_stamp = Common.getTimestamp();
-                        Dictionary<string, string> _bDic = new Dictionary<string, string>();
-                        _bDic.Add("appid", "YOUR_WECHAT_APP_ID");
-                        _bDic.Add("partnerid", "YOUR_WECHAT_MCH_ID");
-                        _bDic.Add("prepayid", prepay_id);
-                        _bDic.Add("noncestr", nonce_str);
-                        _bDic.Add("timestamp", time_stamp);
-                        _bDic.Add("package", "Sign=WXPay");
-                        string bString = Common.GetSignContent(_bDic);
-                        string sign2 = Dependency.GetMD5(bString + "&key=" + outKey).ToUpper();
+                        Dictionary<string, string> payParams = new Dictionary<string, string>();
+                        payParams.Add("appid", "YOUR_WECHAT_APP_ID");
+                        payParams.Add("partnerid", "YOUR_WECHAT_MCH_ID");
+                        payParams.Add("prepayid", prepay_id);
+                        payParams.Add("noncestr", nonce_str);
+                        payParams.Add("timestamp", time_stamp);
+                        payParams.Add("package", "Sign=WXPay");
+                        string paySignContent = Common.GetSignContent(payParams);
+                        string sign2 = Dependency.GetMD5(paySignContent + "&key=" + outKey).ToUpper();
                         LoginClass.payOrderNo = OrderNo;
                         LoginClass.payOrderPrice = ProductPrice.ToString();
                         WXDependency.WXPay(prepay_id, nonce_str, sign2, time_stamp);

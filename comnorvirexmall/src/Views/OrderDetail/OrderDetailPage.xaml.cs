@@ -164,8 +164,7 @@ namespace com.norvirex.mall.Views.OrderDetail
             // 优惠券选择
             list_Voucher.ItemTapped += (sender, e) => {
                 ShopVoucher voucher = (ShopVoucher)e.Item;
-                var tvoucher = voucher.VoucherGuid;
-                VoucherGuid = tvoucher.ToString();
+                VoucherGuid = voucher.VoucherGuid.ToString();
 
                 Vouchermoeny = voucher.ParValue;
                 if (shopp.Count > 0)
@@ -224,16 +223,16 @@ namespace com.norvirex.mall.Views.OrderDetail
             {
                 if (e.Item != null && e.Item is MemberAddress)
                 {
-                    var yy = ((MemberAddress)e.Item).Guid;
+                    var selectedGuid = ((MemberAddress)e.Item).Guid;
 
-                    foreach (MemberAddress varc in QueryData)
+                    foreach (MemberAddress address in QueryData)
                     {
-                        if (varc.Guid == yy)
+                        if (address.Guid == selectedGuid)
                         {
-                            lbl_UserName.Text = varc.NAME;
-                            lbl_UserPhone.Text = varc.Mobile;
-                            lbl_UserAddress.Text = varc.AddressDesc;
-                            cAddressCode = oAddressCode = varc.AddressCode;
+                            lbl_UserName.Text = address.NAME;
+                            lbl_UserPhone.Text = address.Mobile;
+                            lbl_UserAddress.Text = address.AddressDesc;
+                            cAddressCode = oAddressCode = address.AddressCode;
                         }
                     }
 
@@ -1211,15 +1210,15 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                             var st = (Controls.MyEntry)sendersd;
 
-                            var gg = (ShoppingCart)st.BindingContext;
+                            var cartItem = (ShoppingCart)st.BindingContext;
 
-                            string yy = e.NewTextValue;
+                            string remark = e.NewTextValue;
 
                             foreach (var ss in shopp)
                             {
-                                if (ss.Guid.Equals(gg.Guid))
+                                if (ss.Guid.Equals(cartItem.Guid))
                                 {
-                                    ss.leirong = yy;
+                                    ss.leirong = remark;
                                 }
                             }
                         };
@@ -1517,19 +1516,19 @@ namespace com.norvirex.mall.Views.OrderDetail
                                     LoginClass.Product_Qty = "0";
                                 }
 
-                                var yy = Convert.ToInt32(LoginClass.Product_Qty) + 1;
+                                var newQty = Convert.ToInt32(LoginClass.Product_Qty) + 1;
 
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    lbl_Number.Text = yy.ToString();
+                                    lbl_Number.Text = newQty.ToString();
 
-                                    oamounta = product.ShopPrice * yy;
+                                    oamounta = product.ShopPrice * newQty;
 
                                     if (string.IsNullOrEmpty(product.SuiFei))
                                     {
                                         product.SuiFei = "0";
                                     }
-                                    SuiFei = Convert.ToDecimal(product.SuiFei) * yy;
+                                    SuiFei = Convert.ToDecimal(product.SuiFei) * newQty;
 
                                     lbl_suifei.Text = "¥" + SuiFei;
 
@@ -1542,7 +1541,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                                     GetVoucher();
                                 });
 
-                                LoginClass.Product_Qty = yy.ToString();
+                                LoginClass.Product_Qty = newQty.ToString();
                             }
 
                             if (sender.Equals(lbl_Reduce))
@@ -1554,19 +1553,19 @@ namespace com.norvirex.mall.Views.OrderDetail
 
                                 if (Convert.ToInt32(LoginClass.Product_Qty) > 1)
                                 {
-                                    var yy = Convert.ToInt32(LoginClass.Product_Qty) - 1;
+                                    var newQty = Convert.ToInt32(LoginClass.Product_Qty) - 1;
 
                                     Device.BeginInvokeOnMainThread(() =>
                                     {
-                                        lbl_Number.Text = yy.ToString();
+                                        lbl_Number.Text = newQty.ToString();
 
-                                        oamounta = product.ShopPrice * yy;
+                                        oamounta = product.ShopPrice * newQty;
 
                                         if (string.IsNullOrEmpty(product.SuiFei))
                                         {
                                             product.SuiFei = "0";
                                         }
-                                        SuiFei = Convert.ToDecimal(product.SuiFei) * yy;
+                                        SuiFei = Convert.ToDecimal(product.SuiFei) * newQty;
                                         lbl_suifei.Text = "¥" + SuiFei;
 
                                         oAmount = oamounta + oExpress - oDownMoney - Vouchermoeny + SuiFei;
@@ -1578,7 +1577,7 @@ namespace com.norvirex.mall.Views.OrderDetail
                                         GetVoucher();
                                     });
 
-                                    LoginClass.Product_Qty = yy.ToString();
+                                    LoginClass.Product_Qty = newQty.ToString();
                                 }
                             }
                         };
