@@ -374,11 +374,11 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         // passed shows zeros.
                         totalseconds = Math.Max(totalseconds - 1, 0);
                         days = totalseconds / 86400;
-                        int day = totalseconds % 86400;
-                        hours = day / 3600;
-                        int hour = day % 3600;
-                        minutes = hour / 60;
-                        Tseconds = hour % 60;
+                        int dayRemainder = totalseconds % 86400;
+                        hours = dayRemainder / 3600;
+                        int hourRemainder = dayRemainder % 3600;
+                        minutes = hourRemainder / 60;
+                        Tseconds = hourRemainder % 60;
 
                         // Pads each field to at least two digits, so 5 shows as "05". Values of
                         // 100 or more keep every digit.
@@ -392,9 +392,9 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     });
                 }
             }
-            catch (Exception q)
+            catch (Exception ex)
             {
-                ihud.Show_Toast("错误" + q.Message);
+                ihud.Show_Toast("错误" + ex.Message);
             }
         }
         private void Button_Clicked(object sender, EventArgs e)

@@ -78,12 +78,12 @@ namespace com.norvirex.mall.Views.PersonalCenter
         protected override void OnAppearing()
         {
             //解决ios 屏幕拉伸
-            Label mm = new Label()
+            Label layoutLabel = new Label()
             {
                 HeightRequest = App.ScreenWidth * 0.156,
                 WidthRequest = App.ScreenWidth * 0.09
             };
-            BindingContext = mm;
+            BindingContext = layoutLabel;
 
             // Order counts are fetched again on every appearance so the badges reflect any order
             // state change made on pages opened from here.
@@ -209,63 +209,63 @@ namespace com.norvirex.mall.Views.PersonalCenter
         private void LoadOrdweNumber()
         {
             string url = Common.appDomain + "order/member/OrderListCount/?memLoginID=" + LoginClass.Login_MemLoginID;
-            AsyncMsg cc = new AsyncMsg();
-            cc.Completion += (object obje, string ee) =>
+            AsyncMsg am = new AsyncMsg();
+            am.Completion += (object obje, string ee) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // The badge counts are applied inside the main-thread callback because the
                     // request completes off the UI thread and the Grid and Label controls must
                     // only be touched on the main thread.
-                    JObject json1 = NetHelper.LoadTryTwo(obje.ToString());
+                    JObject json = NetHelper.LoadTryTwo(obje.ToString());
                     // A reply without the counts leaves the badges as they are.
-                    if (json1["daifukuan"] != null)
+                    if (json["daifukuan"] != null)
                     {
                         // A count of exactly "0" hides the badge grid, and any other value shows
                         // it with that text; the same rule repeats for the shipment, receipt,
                         // refund and review counts below.
-                        if (json1["daifukuan"].ToString().Equals("0"))
+                        if (json["daifukuan"].ToString().Equals("0"))
                         {
                             Grid_Dfk.IsVisible = false;
                         }
                         else
                         {
                             Grid_Dfk.IsVisible = true;
-                            lbl_Dfk.Text = json1["daifukuan"].ToString();
+                            lbl_Dfk.Text = json["daifukuan"].ToString();
                         }
 
-                        if (json1["daifahuo"].ToString().Equals("0"))
+                        if (json["daifahuo"].ToString().Equals("0"))
                         {
                             Grid_Dfh.IsVisible = false;
                         }
                         else
                         {
                             Grid_Dfh.IsVisible = true;
-                            lbl_Dfh.Text = json1["daifahuo"].ToString();
+                            lbl_Dfh.Text = json["daifahuo"].ToString();
                         }
 
-                        if (json1["daishouhuo"].ToString().Equals("0"))
+                        if (json["daishouhuo"].ToString().Equals("0"))
                         {
                             Grid_Dsh.IsVisible = false;
                         }
                         else
                         {
                             Grid_Dsh.IsVisible = true;
-                            lbl_Dsh.Text = json1["daishouhuo"].ToString();
+                            lbl_Dsh.Text = json["daishouhuo"].ToString();
                         }
 
-                        if (json1["daituikuan"].ToString().Equals("0"))
+                        if (json["daituikuan"].ToString().Equals("0"))
                         {
                             Grid_Dtk.IsVisible = false;
                         }
                         else
                         {
                             Grid_Dtk.IsVisible = true;
-                            lbl_Dtk.Text = json1["daituikuan"].ToString();
+                            lbl_Dtk.Text = json["daituikuan"].ToString();
                         }
 
 
-                        if (json1["daipingjia"].ToString().Equals("0"))
+                        if (json["daipingjia"].ToString().Equals("0"))
                         {
                             Grid_Dpj.IsVisible = false;
 
@@ -273,16 +273,16 @@ namespace com.norvirex.mall.Views.PersonalCenter
                         else
                         {
                             Grid_Dpj.IsVisible = true;
-                            lbl_Dpj.Text = json1["daipingjia"].ToString();
+                            lbl_Dpj.Text = json["daipingjia"].ToString();
                         }
                         // The reviewed count is kept on the page so that a later tap on the
                         // pending-review button can pass it to PendingEvaluatePage through its YPJ
                         // property.
-                        YPJ = json1["yipingjia"].ToString();
+                        YPJ = json["yipingjia"].ToString();
                     }
                 });
             };
-            NetHelper.GetStringByUrl(url, cc);
+            NetHelper.GetStringByUrl(url, am);
         }
         /// <summary>
         /// 分销管理view点击事件
@@ -334,13 +334,13 @@ namespace com.norvirex.mall.Views.PersonalCenter
         /// <summary>
         /// 已赚收益
         /// </summary>
-        /// <param name="text"></param>
-        private void getDistributionprofit(string text)
+        /// <param name="loginId"></param>
+        private void getDistributionprofit(string loginId)
         {
             string Distributionprofit = string.Empty;
-            string url14 = Common.appDomain + "account/YiYingLi/" + text;
-            AsyncMsg aaa = new AsyncMsg();
-            aaa.Completion += (object obje, string ee) =>
+            string url = Common.appDomain + "account/YiYingLi/" + loginId;
+            AsyncMsg am = new AsyncMsg();
+            am.Completion += (object obje, string ee) =>
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -357,7 +357,7 @@ namespace com.norvirex.mall.Views.PersonalCenter
                     }
                 });
             };
-            NetHelper.GetStringByUrl(url14, aaa);
+            NetHelper.GetStringByUrl(url, am);
         }
 
         /// <summary>
@@ -502,8 +502,8 @@ namespace com.norvirex.mall.Views.PersonalCenter
                 {
                     // Non-agents are asked to confirm first; choosing the first button opens the
                     // agent list with the same "Daili" source as the footer tab.
-                    bool Flag = await DisplayAlert("提示", "您还不是代理商，请去代理中心申请成为代理商后查看【进入代理商中心】", "进入代理商中心", "取消");
-                    if (Flag)
+                    bool confirmed = await DisplayAlert("提示", "您还不是代理商，请去代理中心申请成为代理商后查看【进入代理商中心】", "进入代理商中心", "取消");
+                    if (confirmed)
                     {
                         ViewHelper.AgentListPage.PageSource = "Daili";
                         ViewHelper.OpenPage(ViewHelper.AgentListPage, false);

@@ -26,8 +26,8 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
         public string imgurl = string.Empty;
         string spec = string.Empty;
         string code = "0";
-        int AddresDefault = -1;
-        private int id = 1;
+        int newAddressId = -1;
+        private int isDefault = 1;
         private string addresstype=string.Empty;
         public string order = string.Empty;
         TapGestureRecognizer tap = new TapGestureRecognizer();
@@ -66,14 +66,14 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
         /// </summary>
         private void List_spec_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            var b = (Specification)e.Item;
+            var option = (Specification)e.Item;
             spec = string.Empty;
             for (int i = 0; i < Stack_SpecificationList.Children.Count; i++)
             { 
                 var stack = (StackLayout)Stack_SpecificationList.Children[i];
-                if (((Label)(stack.Children[0])).Text.Equals(b.SpecName))
+                if (((Label)(stack.Children[0])).Text.Equals(option.SpecName))
                 {
-                    ((Label)(stack.Children[1])).Text = b.SpecValueName;
+                    ((Label)(stack.Children[1])).Text = option.SpecValueName;
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         st_top.IsVisible = false;
@@ -120,9 +120,9 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                         string strAddress = ety_Address.Text.Trim();
                         var loginMemLoginId = LoginClass.Login_MemLoginID;
                         var strArea = lbl_Area.Text.Trim() + "|" + strCode;
-                        // AddresDefault stays -1 here, which is used as the id when creating a new
-                        // address. IsDefault sends the checkbox state held in id, either 1 or 0.
-                        string url = Common.appDomain + "addressnew/?id=" + AddresDefault + "&NAME=" + Uri.EscapeDataString(strName) + "&Address=" + Uri.EscapeDataString(strAddress) + "&Mobile=" + Uri.EscapeDataString(strPhone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(strCode) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + id;
+                        // newAddressId stays -1 here, which is used as the id when creating a new
+                        // address. IsDefault sends the checkbox state held in isDefault, either 1 or 0.
+                        string url = Common.appDomain + "addressnew/?id=" + newAddressId + "&NAME=" + Uri.EscapeDataString(strName) + "&Address=" + Uri.EscapeDataString(strAddress) + "&Mobile=" + Uri.EscapeDataString(strPhone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(strCode) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + isDefault;
                         amin.Completion += (object senders, string ee) =>
                         {
                             JObject objSoure = NetHelper.LoadTryTwo(senders.ToString());
@@ -233,7 +233,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                         string Address = ety_Address.Text.Trim();
                         var loginMemLoginId = LoginClass.Login_MemLoginID;
                         var Area = lbl_Area.Text.Trim() + "|" + Code;
-                        string url = Common.appDomain + "addressnew/?id=" + list[0].Guid + "&NAME=" + Uri.EscapeDataString(Name) + "&Address=" + Uri.EscapeDataString(Address) + "&Mobile=" + Uri.EscapeDataString(Phone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(Code) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + id;
+                        string url = Common.appDomain + "addressnew/?id=" + list[0].Guid + "&NAME=" + Uri.EscapeDataString(Name) + "&Address=" + Uri.EscapeDataString(Address) + "&Mobile=" + Uri.EscapeDataString(Phone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(Code) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + isDefault;
                         amin.Completion += (object senders, string ee) =>
                         {
                             JObject objSoure = NetHelper.LoadTryTwo(senders.ToString());
@@ -331,7 +331,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                     string strAddress = ety_Address.Text.Trim();
                     var loginMemLoginId = LoginClass.Login_MemLoginID;
                     var strArea = lbl_Area.Text.Trim()+ "|" + strCode;
-                    string url = Common.appDomain + "addressnew/?id=" + AddresDefault + "&NAME=" + Uri.EscapeDataString(strName) + "&Address=" + Uri.EscapeDataString(strAddress) + "&Mobile=" + Uri.EscapeDataString(strPhone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(strCode) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + id;
+                    string url = Common.appDomain + "addressnew/?id=" + newAddressId + "&NAME=" + Uri.EscapeDataString(strName) + "&Address=" + Uri.EscapeDataString(strAddress) + "&Mobile=" + Uri.EscapeDataString(strPhone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(strCode) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + isDefault;
                     amin.Completion += (object senders, string ee) =>
                     {
                         JObject objSoure = NetHelper.LoadTryTwo(senders.ToString());
@@ -393,7 +393,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                     string strAddress = ety_Address.Text.Trim();
                     var loginMemLoginId = LoginClass.Login_MemLoginID;
                     var strArea = lbl_Area.Text.Trim() + "|" + strCode;
-                    string url = Common.appDomain + "addressnew/?id=" + list[0].Guid + "&NAME=" + Uri.EscapeDataString(strName) + "&Address=" + Uri.EscapeDataString(strAddress) + "&Mobile=" + Uri.EscapeDataString(strPhone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(strCode) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + id;
+                    string url = Common.appDomain + "addressnew/?id=" + list[0].Guid + "&NAME=" + Uri.EscapeDataString(strName) + "&Address=" + Uri.EscapeDataString(strAddress) + "&Mobile=" + Uri.EscapeDataString(strPhone) + "&MemLoginID=" + loginMemLoginId + "&AddressCode=" + Uri.EscapeDataString(strCode) + "&AddressValue=" + Uri.EscapeDataString(lbl_Area.Text.Trim()) + "&IsDefault=" + isDefault;
 
                     amin.Completion += (object senders, string ee) =>
                     {
@@ -496,7 +496,7 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
             {
                 img_Default.Source = ImageSource.FromFile("icon_CarNoCheck.png");
             }
-            id = list[0].IsDefault;
+            isDefault = list[0].IsDefault;
             ety_Name.Text = list[0].NAME;//收货人
             ety_Phone.Text = list[0].Mobile;
             lbl_Area.Text = list[0].AddressValue;
@@ -520,23 +520,23 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
             if (sender.Equals(Stack_Default))
             {
                 // In the "add" order the default flag can only be turned on, never off. Elsewhere
-                // each tap toggles id between 1 and 0.
+                // each tap toggles isDefault between 1 and 0.
                 if (order.Equals("add"))
                 {
                     img_Default.Source = ImageSource.FromFile("icon_Check.png");
-                    id = 1;
+                    isDefault = 1;
                 }
                 else
                 {
-                    if (id.Equals(1))
+                    if (isDefault.Equals(1))
                     {
                         img_Default.Source = ImageSource.FromFile("icon_CarNoCheck.png");
-                        id = 0;
+                        isDefault = 0;
                     }
                     else
                     {
                         img_Default.Source = ImageSource.FromFile("icon_Check.png");
-                        id = 1;
+                        isDefault = 1;
                     }
                 }
             }
@@ -550,33 +550,33 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
         {
             // Region levels are 1 for province, 2 for city and 3 for district. Each pick stores
             // its ID in the next label's ClassId so tapping that label reloads its level.
-            var b = (Region)e.Item;
-            if (b.CategoryLevel==1)
+            var region = (Region)e.Item;
+            if (region.CategoryLevel==1)
             {
                 //获取省
-                lbl_one.Text = b.Name;
-                lbl_two.ClassId = b.ID.ToString();
-                code = b.ID.ToString();
+                lbl_one.Text = region.Name;
+                lbl_two.ClassId = region.ID.ToString();
+                code = region.ID.ToString();
                 // Loading with the province ID lists that province's cities.
                 LoadArea(code);
             }
-            else if(b.CategoryLevel==2)
+            else if(region.CategoryLevel==2)
             {
                 lbl_two.IsVisible = true;
-                lbl_two.Text = b.Name;
-                lbl_three.ClassId = b.ID.ToString();
-                code = b.ID.ToString();
+                lbl_two.Text = region.Name;
+                lbl_three.ClassId = region.ID.ToString();
+                code = region.ID.ToString();
                 LoadArea(code);
             }
-            else if(b.CategoryLevel==3)
+            else if(region.CategoryLevel==3)
             {
                 lbl_three.IsVisible = true;
-                lbl_three.Text = b.Name;
-                code = b.ID.ToString();
+                lbl_three.Text = region.Name;
+                code = region.ID.ToString();
                 // This reloads the district list from the city ID instead of querying with the
                 // district's ID, so the picker stays on districts.
                 LoadArea(lbl_three.ClassId);
-                lbl_AreaCode.Text = b.Code;
+                lbl_AreaCode.Text = region.Code;
                 // The area text joins the three names with commas, for example "P,C,D".
                 // lbl_AreaCode takes the district's Code.
                 lbl_Area.Text = lbl_one.Text + "," + lbl_two.Text + "," + lbl_three.Text;
@@ -604,13 +604,13 @@ namespace com.norvirex.mall.Views.PersonalCenter.AddressManage
                 // Reopening the city level hides the district, since a different city may be
                 // chosen.
                 lbl_three.IsVisible = false;
-                string a = ((Label)sender).ClassId;
-                LoadArea(a);
+                string parentId = ((Label)sender).ClassId;
+                LoadArea(parentId);
             }
             if (sender.Equals(lbl_three))
             {
-                string a = ((Label)sender).ClassId;
-                LoadArea(a);
+                string parentId = ((Label)sender).ClassId;
+                LoadArea(parentId);
             }
             // Tapping the overlay closes it together with the spec picker.
             if (sender.Equals(st_top))
