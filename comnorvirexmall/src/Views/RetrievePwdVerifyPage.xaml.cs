@@ -293,17 +293,17 @@ namespace com.norvirex.mall.Views
 
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {
-                var state = initialSeconds - 1;
-                CountDown.Text =  state + "s后重新获取";
-                initialSeconds = state;
+                var remainingSeconds = initialSeconds - 1;
+                CountDown.Text =  remainingSeconds + "s后重新获取";
+                initialSeconds = remainingSeconds;
 
-                if (state == 1)
+                if (remainingSeconds == 1)
                 {
                     CountDown.IsVisible = false;//倒计时不可见
                     btnGetCode.IsVisible = true ;//获取验证码可见
                 }
 
-                return state > 0;
+                return remainingSeconds > 0;
             });
         }
 

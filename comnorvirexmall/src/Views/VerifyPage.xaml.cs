@@ -12,7 +12,7 @@ namespace com.norvirex.mall.Views
 {
     public partial class VerifyPage : ContentPage
     {
-        public bool flag = false;
+        public bool agreementUnchecked = false;
         public RegisterPage OwnerPage { get; set; }
         iHUD ihud = DependencyService.Get<iHUD>(DependencyFetchTarget.GlobalInstance);
         TapGestureRecognizer tgr = new TapGestureRecognizer(); 
@@ -76,7 +76,7 @@ namespace com.norvirex.mall.Views
             {
                 btn_Verify.IsEnabled = false;
             });
-            if (flag == false)
+            if (agreementUnchecked == false)
             {
                 if (!String.IsNullOrWhiteSpace(ety_Verify.Text))
                 {
@@ -255,15 +255,15 @@ namespace com.norvirex.mall.Views
 
         private void OnTap_CheckBox_Tapped(object sender, EventArgs args)
         {
-            if (flag == false)
+            if (agreementUnchecked == false)
             {
                 im_pressed.Source = "checkbox_normal.png";
-                flag = true;
+                agreementUnchecked = true;
             }
             else
             {
                 im_pressed.Source = "checkbox_pressed.png";
-                flag = false;
+                agreementUnchecked = false;
             }
 
         }
@@ -271,8 +271,7 @@ namespace com.norvirex.mall.Views
         public void SaveUserInfo(string text)
         {
             string Url = Common.appDomain + "account/" + text;
-            var result = NetHelper.GetStringByUrl(Url);
-                result.ContinueWith(a =>
+            NetHelper.GetStringByUrl(Url).ContinueWith(a =>
                 {
                     if (a.Exception != null)
                     {
