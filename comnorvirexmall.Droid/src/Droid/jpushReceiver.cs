@@ -66,15 +66,15 @@ namespace com.norvirex.mall.Droid
                     }
                     else if (MsgType == "oid")
                     {
-                        String[] test = ((JValue)json["MsgValue"]).ToString().Split(',');
-                        if (test.Length < 2 || string.IsNullOrWhiteSpace(test[1]))
+                        String[] parts = ((JValue)json["MsgValue"]).ToString().Split(',');
+                        if (parts.Length < 2 || string.IsNullOrWhiteSpace(parts[1]))
                         {
                             App.Odetail = "";
                         }
                         else {
-                            App.Odetail = test[1];
+                            App.Odetail = parts[1];
                         }
-                        App.Release = test[0];
+                        App.Release = parts[0];
                         openNotification(context, bundle, "oid");
                     }
                     else if (MsgType.ToLower() == "free")
