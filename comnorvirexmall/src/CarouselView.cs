@@ -71,10 +71,10 @@ namespace com.norvirex.mall
         bool IsLayoutRunning;
 
         /// <summary>
-        /// Container currently in view; v2 is always the other one, which receives the incoming
+        /// Container currently in view; incomingView is always the other one, which receives the incoming
         /// page.
         /// </summary>
-        ContentView v1 {
+        ContentView currentView {
             get {
                 if (vBool) {
                     return cv_Center;
@@ -82,7 +82,7 @@ namespace com.norvirex.mall
                 return cv_Hide;
             }
         }
-        ContentView v2
+        ContentView incomingView
         {
             get {
                 if (vBool) {
@@ -343,16 +343,16 @@ namespace com.norvirex.mall
             double outX = - 1 * cv_Center.Width;
 
             //设置隐藏容器值
-            v2.Content = ViewList[newIndex];
+            incomingView.Content = ViewList[newIndex];
             //设置初始坐标
-            v2.Layout(new Rectangle(cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
+            incomingView.Layout(new Rectangle(cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
 
             // Both moves run together over 250 ms. The incoming container was first placed one
-            // width to the right, so it slides in while v1 slides out to the left.
+            // width to the right, so it slides in while currentView slides out to the left.
             IsLayoutRunning = true;
-            v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
-            // Roles swap only after v1's move completes, on the main thread.
-            v1.LayoutTo(new Rectangle(outX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
+            incomingView.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
+            // Roles swap only after currentView's move completes, on the main thread.
+            currentView.LayoutTo(new Rectangle(outX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
                 Device.BeginInvokeOnMainThread(() => { vBool = !vBool; IsLayoutRunning = false; });
             });
             
@@ -396,13 +396,13 @@ namespace com.norvirex.mall
 
 
             //设置隐藏容器值
-            v2.Content = ViewList[newIndex];
+            incomingView.Content = ViewList[newIndex];
             //设置初始坐标
-            v2.Layout(new Rectangle(-1 * cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
+            incomingView.Layout(new Rectangle(-1 * cv_Center.Width, cv_Center.Y, cv_Center.Width, cv_Center.Height));
 
             IsLayoutRunning = true;
-            v2.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
-            v1.LayoutTo(new Rectangle(outX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
+            incomingView.LayoutTo(new Rectangle(0, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250);
+            currentView.LayoutTo(new Rectangle(outX, cv_Center.Y, cv_Center.Width, cv_Center.Height), 250).ContinueWith(t=> {
                 Device.BeginInvokeOnMainThread(() => { vBool = !vBool; IsLayoutRunning = false; });
             });
             
