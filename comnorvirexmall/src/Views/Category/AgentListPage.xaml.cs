@@ -185,7 +185,7 @@ namespace com.norvirex.mall.Views.Category
                 }
                 if (sList.Count > 0)
                 {
-                    List<ProductList> Data3 = new List<ProductList>();
+                    List<ProductList> products = new List<ProductList>();
                     for (int i = 0; i < sList.Count; i++)
                     {
                         ProductList p = new ProductList();
@@ -212,36 +212,36 @@ namespace com.norvirex.mall.Views.Category
                             p.Dail = " ";
                         }
                         p.productData = sList[i];
-                        Data3.Add(p);
+                        products.Add(p);
                     }
 
                     //把处理过的列表 换到另一个数据源去
-                    var aRelease = new List<ProductList>();
+                    var rows = new List<ProductList>();
                     // Folds pairs together: even indexes start a row and odd ones fill its right
                     // half, so 5 products give 3 rows and the last one has only a left item.
-                    for (int j = 0; j < Data3.Count; j++)
+                    for (int j = 0; j < products.Count; j++)
                     {
                         if (j % 2 == 0)
                         {
-                            aRelease.Add(Data3[j]);
+                            rows.Add(products[j]);
                         }
                         else
                         {
-                            if (!string.IsNullOrEmpty(Data3[j].Name.ToString()))
+                            if (!string.IsNullOrEmpty(products[j].Name.ToString()))
                             {
                                 // j / 2 is the row begun by the even index just before, for
                                 // example j=3 goes to row 1.
-                                aRelease[j / 2].Name1 = Data3[j].Name;
-                                aRelease[j / 2].Guid1 = Data3[j].Guid;
-                                aRelease[j / 2].OriginalImage1 = Data3[j].OriginalImage;
-                                aRelease[j / 2].State1 = true;
-                                aRelease[j / 2].ShopPriceMomey1 = Data3[j].ShopPriceMomey.ToString();
-                                aRelease[j / 2].productData1 = Data3[j].productData;
-                                aRelease[j / 2].Dail1 = Data3[j].Dail;
+                                rows[j / 2].Name1 = products[j].Name;
+                                rows[j / 2].Guid1 = products[j].Guid;
+                                rows[j / 2].OriginalImage1 = products[j].OriginalImage;
+                                rows[j / 2].State1 = true;
+                                rows[j / 2].ShopPriceMomey1 = products[j].ShopPriceMomey.ToString();
+                                rows[j / 2].productData1 = products[j].productData;
+                                rows[j / 2].Dail1 = products[j].Dail;
                             }
                             else
                             {
-                                aRelease[j / 2].State1 = false;
+                                rows[j / 2].State1 = false;
                             }
                         }
                     }
@@ -251,7 +251,7 @@ namespace com.norvirex.mall.Views.Category
                         {
                             // Page 1 swaps in a new collection, which resets the list; later pages
                             // append to the bound one so the scroll position stays.
-                            ShopData = new ObservableCollection<ProductList>(aRelease);
+                            ShopData = new ObservableCollection<ProductList>(rows);
                             list_Data.ItemsSource = ShopData;
                         });
                     }
@@ -261,7 +261,7 @@ namespace com.norvirex.mall.Views.Category
                         {
                             try
                             {
-                                foreach (var model in aRelease)
+                                foreach (var model in rows)
                                 {
                                     ShopData.Add(model);
                                 }
@@ -274,7 +274,7 @@ namespace com.norvirex.mall.Views.Category
                     }
 
                     // The index advances here, before the UI posts above have run, which is safe
-                    // because they only read the captured aRelease.
+                    // because they only read the captured rows.
                     pageIndex++;
                     locker = true;
                 }
