@@ -92,6 +92,8 @@ namespace MallTests
             Assert.Contains("Button btn_Settlement \"去结算(0)\"", screen);
             Assert.Contains("Image img_CheckAll icon_CarNoCheck.png", screen);
             Assert.Contains("Button btn_Settlement \"结算(3)\"", mall.Screen("tap btn_CheckAll"));
+            mall.Do("tap btn_Edit");
+            Assert.Contains("购物车还是空的", mall.Screen("tap btn_Delete"));
         }
 
         [Fact]

@@ -79,8 +79,9 @@ namespace com.norvirex.mall.Views.ShoppingCart
         }
 
         /// <summary>
-        /// Ticks every loaded item that is not sold out, or unticks every loaded item, as a group.
-        /// Items loaded after this tap keep whatever checkbox state the server gave them.
+        /// Ticks or unticks every loaded item as a group, sold-out ones too, so that edit mode can
+        /// delete them or move them to favourites. Items loaded after this tap keep whatever
+        /// checkbox state the server gave them.
         /// </summary>
         private void Btn_CheckAll_Clicked(object sender, EventArgs e)
         {
@@ -99,11 +100,8 @@ namespace com.norvirex.mall.Views.ShoppingCart
             {
                 foreach (Models.ShoppingCart shoppingCart in Shopping)
                 {
-                    if (!shoppingCart.RepertoryCount.Equals(0))
-                    {
-                        shoppingCart.CheckBoxImg = "icon_Check.png";
-                        shoppingCart.CheckBoxFlag = true;
-                    }
+                    shoppingCart.CheckBoxImg = "icon_Check.png";
+                    shoppingCart.CheckBoxFlag = true;
                 }
                 img_CheckAll.Source = "icon_Check.png";
                 MomenySum();
@@ -531,8 +529,8 @@ namespace com.norvirex.mall.Views.ShoppingCart
             MomenySum();
         }
         /// <summary>
-        /// Totals only ticked items, using BuySum values that are already stored, and also counts
-        /// them for the checkout button.
+        /// Totals only ticked items that are not sold out, using BuySum values that are already
+        /// stored, and also counts them for the checkout button.
         /// </summary>
         private void MomenySum()
         {
@@ -542,7 +540,7 @@ namespace com.norvirex.mall.Views.ShoppingCart
             int Number = 0;
             foreach (Models.ShoppingCart Result in Shopping)
             {
-                if (Result.CheckBoxFlag)
+                if (Result.CheckBoxFlag && !Result.RepertoryCount.Equals(0))
                 {
                     Sum += Result.BuySum;
                     Number += 1;
